@@ -1,0 +1,42 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+namespace eSign.Core.Signatures
+{
+    public static class Imaging
+    {
+        public static byte[] getImageData(Image img)
+        {
+            using (MemoryStream m = new MemoryStream())
+            {
+                img.Save(m, ImageFormat.Png);
+                byte[] imgData = m.ToArray();
+                m.Close();
+                return imgData;
+            }
+        }
+
+        public static string ConvertImageToBase64(Image img)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                img.Save(ms, img.RawFormat);
+                return Convert.ToBase64String(ms.ToArray());
+            }
+        }
+
+        public static Image ConvertBase64ToImage(string data)
+        {
+            try
+            {
+                byte[] imageBytes = Convert.FromBase64String(data);
+                MemoryStream ms = new MemoryStream(imageBytes);
+                Image image = Image.FromStream(ms);
+                return image;
+            }
+            catch { return null; }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace AlraLia
+{ 
+    class FileConvertEventArg : System.EventArgs
+    {
+        public bool Continue { get; set; }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Windows;
+using AlraLia.ViewModels;
+
+namespace AlraLia
+{
+    /// <summary>
+    /// Interaction logic for SignatureManagerWindow.xaml
+    /// </summary>
+    public partial class SignatureManagerWindow : Window
+    {
+        SignaturesVM vm;
+        
+        public SignatureManagerWindow(string sgnFolder)
+        {
+            InitializeComponent();
+            vm = new SignaturesVM(sgnFolder);
+        }
+
+        public SignatureManagerWindow(SignaturesVM dataContext)
+        {
+            InitializeComponent();
+            vm = dataContext;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The view model becomes the DataContext only once the window has loaded. Until then,
+            // bindings see no data.
+            DataContext = vm;
+        }
+        /// <summary>
+        /// Every close writes all templates back, whatever button was used.
+        /// </summary>
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            ((SignaturesVM)DataContext).SaveAll();
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}

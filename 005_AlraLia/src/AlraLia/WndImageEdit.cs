@@ -1,0 +1,197 @@
+using LibESign;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+
+namespace AlraLia {
+    /// <summary>
+    /// Interaction logic for WndImageEdit.xaml
+    /// </summary>
+    public partial class WndImageEdit :Window, System.ComponentModel.INotifyPropertyChanged
+    {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        Signature _signature;
+        /// <summary>
+        /// Edits the size of the given signature in place, so the caller's object changes as soon
+        /// as a value is entered, before OK or Cancel.
+        /// </summary>
+        public WndImageEdit(Signature signature)
+        {
+            _signature = signature;
+            DpiSource = new List<int>() {
+                 300,200,102,96,72
+            };
+            ImageSizeUnitSource = new List<ImageSizeUnitVM>() {
+                new ImageSizeUnitVM(){Value=ImageSizeunit.Pixel,Title="Pixel"},
+                new ImageSizeUnitVM(){Value=ImageSizeunit.Point,Title="Point"},
+                new ImageSizeUnitVM(){Value=ImageSizeunit.Millimeter,Title="mm"},
+                new ImageSizeUnitVM(){Value=ImageSizeunit.Centimeter,Title="cm"},
+                new ImageSizeUnitVM(){Value=ImageSizeunit.Inch,Title="in"}
+            };
+            // DataContext is set before InitializeComponent so the bindings created there find
+            // this window and its filled lists at once.
+            this.DataContext = this;
+            InitializeComponent();
+        }
+
+
+        ImageSource _imgSrc;
+        public ImageSource ImageSource {
+            get {
+                // Built once from the signature image; later changes to that image are not picked
+                // up.
+                if (_imgSrc == null) {
+                    _imgSrc = Imaging.ImageToImageSource(_signature.Image);
+                }
+                return _imgSrc;
+            }
+        }
+        /// <summary>
+        /// The signature keeps its size at 72 per inch (points), and this shows it in the selected
+        /// unit, e.g. 144 pt reads as 50.8 at 25.4 mm per inch.
+        /// </summary>
+        public float EditWidth {
+            get {
+                float unit = UnitPerInch(SizeUnit);
+                return LibESign.Dpis.Convert(_signature.ImageWidth, 72, unit);
+            }
+            set {
+                float unit = UnitPerInch(SizeUnit);
+                float wdValue = LibESign.Dpis.Convert(value, unit, 72);
+                // The ratio is taken from the old size before either field is overwritten, so the
+                // aspect ratio holds: 144×72 pt set to 288 wide becomes 288×144.
+                float htValue = wdValue * (_signature.ImageHeight / _signature.ImageWidth);
+                _signature.ImageWidth = wdValue;
+                _signature.ImageHeight = htValue;
+                // Both sides change, so the dependent properties of both are raised.
+                NotifyImgWidthChanged();
+                NotifyImgHeightChanged();
+            }
+        }
+        public float EditHeight {
+            get {
+                float unit = UnitPerInch(SizeUnit);
+                return LibESign.Dpis.Convert(_signature.ImageHeight, 72, unit);
+            }
+            set {
+                float unit = UnitPerInch(SizeUnit);
+                float htValue = LibESign.Dpis.Convert(value, unit, 72);
+                float wdValue = htValue * (_signature.ImageWidth / _signature.ImageHeight);
+                _signature.ImageWidth = wdValue;
+                _signature.ImageHeight = htValue;
+                NotifyImgWidthChanged();
+                NotifyImgHeightChanged();
+            }
+        }
+        public float ImageWidth {
+            get { return _signature.ImageWidth; }
+        }
+        public float ImageHeight {
+            get { return _signature.ImageHeight; }
+        }
+
+        /// <summary>
+        /// WPF lays out at 96 units per inch, so converting points to 96 shows the preview at its
+        /// physical size.
+        /// </summary>
+        public double PrevImgWidth {
+            get {
+                return LibESign.Dpis.Convert(_signature.ImageWidth, 72, 96);
+            }
+        }
+        public double PrevImgHeight {
+            get {
+                return LibESign.Dpis.Convert(_signature.ImageHeight, 72, 96);
+            }
+        }
+        public int Dpi {
+            get {
+                // A non-positive DPI shows as 300, the first choice in the list.
+                return _signature.ImageDpi <= 0 ? 300 : _signature.ImageDpi;
+            }
+            set {
+                _signature.ImageDpi = value;
+                NotifyPropertyChanged("Dpi");
+            }
+        }
+        /// <summary>
+        /// Raises no change of its own; the unit setter below refreshes the edit boxes.
+        /// </summary>
+        public ImageSizeunit SizeUnit { get; set; }
+        public List<int> DpiSource { get; set; }
+        public List<ImageSizeUnitVM> ImageSizeUnitSource { get; set; }
+        public ImageSizeUnitVM SelectedImageSizeUnit {
+            get {
+                return ImageSizeUnitSource.Where(i => i.Value == SizeUnit).FirstOrDefault();
+            }
+            set {
+                float oldUnit = UnitPerInch(SizeUnit);
+                float unit = UnitPerInch(value.Value);
+                SizeUnit = value.Value;
+                // Writing the width back in the new unit round-trips to the same size in points,
+                // but runs the setter so both edit boxes are raised again in the new unit.
+                EditWidth = LibESign.Dpis.Convert(_signature.ImageWidth, 72, unit);
+            }
+        }
+        /// <summary>
+        /// How many of the unit fit in one inch; pixels count at 96 per inch, and an unlisted unit
+        /// falls back to inches.
+        /// </summary>
+        private float UnitPerInch(ImageSizeunit unit) {
+            switch (unit) {
+                case ImageSizeunit.Centimeter:
+                    return 2.54F;
+                case ImageSizeunit.Inch:
+                    return 1.0F;
+                case ImageSizeunit.Millimeter:
+                    return 25.4F;
+                case ImageSizeunit.Pixel:
+                    return 96;
+                case ImageSizeunit.Point:
+                    return 72;
+            }
+            return 1.0F;
+        }
+
+        private void NotifyImgWidthChanged() {
+            NotifyPropertyChanged("ImageWidth");
+            NotifyPropertyChanged("EditWidth");
+            NotifyPropertyChanged("PrevImgWidth");
+        }
+        private void NotifyImgHeightChanged() {
+            NotifyPropertyChanged("ImageHeight");
+            NotifyPropertyChanged("EditHeight");
+            NotifyPropertyChanged("PrevImgHeight");
+        }
+        private void NotifyPropertyChanged(string propName) {
+            if (PropertyChanged != null)
+                PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propName));
+        }
+        private void btnOk_Click(object sender, RoutedEventArgs e) {
+            this.DialogResult = true;
+            this.Close();
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e) {
+            this.DialogResult = false;
+            this.Close();
+        }
+
+        private void btn100_Click(object sender, RoutedEventArgs e) {
+            // Resets to the bitmap's own pixel size taken at 96 per inch, e.g. 192 px becomes 144
+            // pt.
+            _signature.ImageWidth = LibESign.Dpis.Convert(_signature.Image.Width, 96, 72);
+            _signature.ImageHeight = LibESign.Dpis.Convert(_signature.Image.Height, 96, 72);
+            this.Dpi = 96;
+            NotifyImgWidthChanged();
+            NotifyImgHeightChanged();
+        }
+    }
+
+    public class ImageSizeUnitVM {
+        public ImageSizeunit Value { get; set; }
+        public string Title { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace LibUpdate
+{
+    public enum RemindLaterFormat
+    {
+        Minutes,
+        Hours,
+        Days
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using eSign.Core.Signatures;
+
+namespace eSign.Components.Vms
+{
+    /// <summary>
+    /// Bindable source for signer details. Each dependency property mirrors one field of
+    /// SignatureData. Every change re-raises PropertyChanged for SignatureData as a whole, so
+    /// listeners bind to the aggregate object.
+    /// </summary>
+    class SignatureDataBuilder
+        : DependencyObject, INotifyPropertyChanged
+    {
+        public SignatureDataBuilder()
+        {
+            // The signing time starts as the construction time. Until SignedTime is set,
+            // SignatureData holds this value and not the dependency property default.
+            SignatureData = new SignatureData()
+            {
+                SignedTime = DateTime.Now
+            };
+        }
+        /// <summary>
+        /// Two-way by default, so bindings from input controls write back without setting a mode.
+        /// </summary>
+        public static DependencyProperty SignedByProperty =
+            DependencyProperty.Register(nameof(SignedBy), typeof(string), typeof(SignatureDataBuilder),
+            new FrameworkPropertyMetadata(null,
+                FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                new PropertyChangedCallback(SignedByChanged)));
+
+        public static DependencyProperty OrgnizationProperty =
+    DependencyProperty.Register(nameof(Orgnization), typeof(string), typeof(SignatureDataBuilder),
+        new FrameworkPropertyMetadata(null,
+            FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+            new PropertyChangedCallback(OrgnizationChanged)));
+
+        public static DependencyProperty ReasonProperty =
+DependencyProperty.Register(nameof(Reason), typeof(string), typeof(SignatureDataBuilder),
+    new FrameworkPropertyMetadata(null,
+        FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+        new PropertyChangedCallback(ReasonChanged)));
+
+        public static DependencyProperty LocationProperty =
+DependencyProperty.Register(nameof(Location), typeof(string), typeof(SignatureDataBuilder),
+    new FrameworkPropertyMetadata(null,
+        FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+        new PropertyChangedCallback(LocationChanged)));
+
+        public static DependencyProperty EmailProperty =
+DependencyProperty.Register(nameof(Email), typeof(string), typeof(SignatureDataBuilder),
+    new FrameworkPropertyMetadata(null,
+        FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+        new PropertyChangedCallback(EmailChanged)));
+
+        /// <summary>
+        /// This default is evaluated once, when the type registers the property. It is shared by
+        /// every instance and can be older than the time set in the constructor.
+        /// </summary>
+        public static DependencyProperty SignedTimeProperty =
+DependencyProperty.Register(nameof(SignedTime), typeof(DateTime), typeof(SignatureDataBuilder),
+    new FrameworkPropertyMetadata(DateTime.Now,
+        FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+        new PropertyChangedCallback(SignedTimeChanged)));
+
+        /// <summary>
+        /// Only raised when the dependency property value actually changes. Setting the same value
+        /// again does not update SignatureData.
+        /// </summary>
+        private static void SignedByChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var obj = d as SignatureDataBuilder;
+            // The cast assumes d is always a SignatureDataBuilder. The callback is registered only
+            // for this type.
+            obj.SignatureData.SignedBy = (string)e.NewValue;
+
+            // The notification names SignatureData, not SignedBy, because the exposed object was
+            // mutated in place.
+            obj.NotifyPropertyChanged(nameof(SignatureData));
+        }
+
+        private static void OrgnizationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var obj = d as SignatureDataBuilder;
+            obj.SignatureData.Orgnization = (string)e.NewValue;
+
+            obj.NotifyPropertyChanged(nameof(SignatureData));
+        }
+
+        private static void ReasonChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var obj = d as SignatureDataBuilder;
+            obj.SignatureData.Reason = (string)e.NewValue;
+
+            obj.NotifyPropertyChanged(nameof(SignatureData));
+        }
+
+        private static void LocationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var obj = d as SignatureDataBuilder;
+            obj.SignatureData.Location = (string)e.NewValue;
+
+            obj.NotifyPropertyChanged(nameof(SignatureData));
+        }
+
+        private static void EmailChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var obj = d as SignatureDataBuilder;
+            obj.SignatureData.Email = (string)e.NewValue;
+
+            obj.NotifyPropertyChanged(nameof(SignatureData));
+        }
+
+        private static void SignedTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var obj = d as SignatureDataBuilder;
+            obj.SignatureData.SignedTime = (DateTime)e.NewValue;
+
+            obj.NotifyPropertyChanged(nameof(SignatureData));
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public SignatureData SignatureData { get; private set; }
+
+        public string SignedBy
+        {
+            get
+            {
+                return (string)GetValue(SignedByProperty);
+            }
+            set
+            {
+                SetValue(SignedByProperty, value);
+            }
+        }
+
+        public string Orgnization
+        {
+            get
+            {
+                return (string)GetValue(OrgnizationProperty);
+            }
+            set
+            {
+                SetValue(OrgnizationProperty, value);
+            }
+        }
+
+        public string Reason
+        {
+            get
+            {
+                return (string)GetValue(ReasonProperty);
+            }
+            set
+            {
+                SetValue(ReasonProperty, value);
+            }
+        }
+
+        public string Location
+        {
+            get
+            {
+                return (string)GetValue(LocationProperty);
+            }
+            set
+            {
+                SetValue(LocationProperty, value);
+            }
+        }
+
+        public string Email
+        {
+            get
+            {
+                return (string)GetValue(EmailProperty);
+            }
+            set
+            {
+                SetValue(EmailProperty, value);
+            }
+        }
+
+        public DateTime SignedTime
+        {
+            get
+            {
+                return (DateTime)GetValue(SignedTimeProperty);
+            }
+            set
+            {
+                SetValue(SignedTimeProperty, value);
+            }
+        }
+
+        protected void NotifyPropertyChanged(string propName)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(propName));
+            }
+        }
+    }
+}

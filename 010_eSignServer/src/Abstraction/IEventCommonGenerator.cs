@@ -1,0 +1,13 @@
+using System;
+
+namespace eSign.Server.Abstraction;
+
+/// <summary>
+/// Raises named events with optional arguments.
+/// </summary>
+public interface IEventCommonGenerator
+{
+	event Action<string, object?>? NameGenerator;
+
+	void FireEvent(string name, object? args);
+}

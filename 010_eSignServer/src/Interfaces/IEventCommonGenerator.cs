@@ -1,0 +1,11 @@
+using System;
+
+namespace eSign.Server.Interfaces
+{
+    public interface IEventCommonGenerator
+    {
+        //事件名 事件的数据
+        event Action<string,object> NameGenerator;
+        void FireEvent(string name,object args);
+    }
+}
