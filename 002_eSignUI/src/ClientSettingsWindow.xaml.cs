@@ -1,5 +1,5 @@
 using eSign.Core.ClientSettings;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using eSign.Core.Signatures;
 using eSign.Core;
 using eSign.UI.ViewModels;

@@ -1,4 +1,3 @@
-using eSign.Core.Common;
 using System.Windows;
 
 namespace eSign.UI

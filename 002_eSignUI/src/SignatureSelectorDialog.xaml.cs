@@ -1,4 +1,4 @@
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using eSign.Core;
 using eSign.UI.ViewModels;
 using System;

@@ -1,5 +1,4 @@
 using eSign.Core.Certificates;
-using eSign.Core.Controls;
 using eSign.Core;
 using eSign.Components.Vms;
 using System.Collections.Generic;

@@ -156,15 +156,15 @@ namespace eSign.Core
         }
         public static string GetUserDataDir()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DaldaZa\\eSign\\v2\\");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DaldaZa", "eSign", "v2");
         }
         public static string GetSignatureDir()
         {
-            return Path.Combine(GetUserDataDir(), "sgns\\");
+            return Path.Combine(GetUserDataDir(), "sgns");
         }
         public static string GetBuiltInSignatureDir()
         {
-            return Path.Combine(GetAssemblyDir(), "sgns\\");
+            return Path.Combine(GetAssemblyDir(), "sgns");
         }
         public static string GetSettingsPath()
         {
@@ -176,8 +176,8 @@ namespace eSign.Core
         }
         public static string GetAppTmpDir()
         {
-            // Throws if TEMP is unset, since GetFullPath does not accept null.
-            return Path.Combine(Path.GetFullPath(Environment.GetEnvironmentVariable("TEMP")), "DaldaZa\\eSign\\v2\\");
+            // Falls back to the system temp folder where TEMP is unset (Mono on Linux).
+            return Path.Combine(Path.GetFullPath(Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath()), "DaldaZa", "eSign", "v2");
         }
         public static string GetLauncherPath()
         {

@@ -24,7 +24,9 @@ namespace eSign.Core
                             LogEventLevel.Verbose,
                             "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
                             shared: true,
-                            rollingInterval: RollingInterval.Day).CreateLogger());
+                            rollingInterval: RollingInterval.Day)
+                        .WriteTo.Sink(new ConsoleSink())
+                        .CreateLogger());
                 }
                 return s_logger;
             }

@@ -79,8 +79,8 @@ namespace eSign.Stdio
         }
 
         /// <summary>
-        /// Reads one message: a 4-byte length in native byte order, then that many characters. For
-        /// example, the bytes 05 00 00 00 announce a 5-unit message on little-endian Windows.
+        /// Reads one message: a 4-byte length in native byte order, then that many bytes of UTF-8.
+        /// For example, the bytes 05 00 00 00 announce a 5-byte message on little-endian Windows.
         /// </summary>
         private static string Read()
         {
@@ -91,42 +91,53 @@ namespace eSign.Stdio
             // description: https://github.com/dotnet/runtime/issues/29150
 
             var buffer = new byte[4];
-            // The return value is ignored, so a short read of the prefix leaves zero bytes in the
-            // buffer and yields a smaller or zero length.
-            inputStream.Read(buffer, 0, 4);
+            // A pipe may deliver the prefix in parts, so it is read until all 4 bytes are in; an
+            // input closed before that yields an empty string.
+            if (ReadFully(inputStream, buffer, 4) < 4)
+                return string.Empty;
             var totalLength = BitConverter.ToInt32(buffer, 0);
             // A zero or negative length produces an empty string, which the caller treats as
             // termination.
             if (totalLength <= 0)
                 return string.Empty;
 
-            // Counts decoded chars, not bytes, so with multibyte UTF-8 input the loop can consume
-            // past the declared byte length.
-            var totalRead = 0;
-
             // storage grows with the data actually received, not with the declared length
-            var data = new StringBuilder();
-            // The chunk is capped at 4096 chars so a huge declared length does not allocate a huge
+            var data = new MemoryStream();
+            // The chunk is capped at 4096 bytes so a huge declared length does not allocate a huge
             // array up front.
-            var chunk = new char[Math.Min(totalLength, 4096)];
+            var chunk = new byte[Math.Min(totalLength, 4096)];
 
-            using (var reader = new StreamReader(inputStream))
+            // Reads exactly the declared bytes, so nothing of the next message is consumed.
+            var totalRead = 0;
+            while (totalRead < totalLength)
             {
-                // need to try read all data by double check total length and size of already readed data
-                while (totalRead < totalLength && reader.Peek() >= 0)
-                {
-                    // reader.Read return zero of something wrong
-                    var read = reader.Read(chunk, 0, Math.Min(chunk.Length, totalLength - totalRead));
-                    // Stops on end of stream and returns whatever has arrived so far.
-                    if (read <= 0)
-                        break;
+                var read = inputStream.Read(chunk, 0, Math.Min(chunk.Length, totalLength - totalRead));
+                // An input closed inside a message ends the loop like a closed input.
+                if (read <= 0)
+                    return string.Empty;
 
-                    data.Append(chunk, 0, read);
-                    totalRead += read;
-                }
+                data.Write(chunk, 0, read);
+                totalRead += read;
             }
 
-            return data.ToString();
+            // Decoded only once all bytes are in, so a character split across reads stays whole.
+            return Encoding.UTF8.GetString(data.GetBuffer(), 0, (int)data.Length);
+        }
+
+        /// <summary>
+        /// Reads until count bytes are in or the input ends; returns the number read.
+        /// </summary>
+        private static int ReadFully(Stream input, byte[] buffer, int count)
+        {
+            var total = 0;
+            while (total < count)
+            {
+                var read = input.Read(buffer, total, count - total);
+                if (read <= 0)
+                    break;
+                total += read;
+            }
+            return total;
         }
     }
 

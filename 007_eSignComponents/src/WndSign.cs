@@ -311,9 +311,9 @@ namespace eSign.Components
             var height = pgPos.Height < 10 ? placement.Height : pgPos.Height;
 
             placement.Page = pgPos.PageInfo.PageIndex;
-            placement.PageCountDirection = PageOrder.Asc;
-            placement.HAlignment = Alignment.Left;
-            placement.VAlignment = Alignment.Top;
+            placement.PageCountDirection = PageOrder.Ascending;
+            placement.HAlignment = Alignment.Near;
+            placement.VAlignment = Alignment.Near;
             placement.X = pgPos.X;
             placement.Y = pgPos.Y;
             // The box is never smaller than 50 by 12, whatever was drawn or stored.
@@ -360,8 +360,8 @@ namespace eSign.Components
             placement.Y = (float)Dpis.Convert((double)cp.GetValue(Canvas.TopProperty), 96, 72);
             // A dragged box is positioned absolutely from the top-left corner, so any earlier
             // alignment is reset.
-            placement.HAlignment = Alignment.Left;
-            placement.VAlignment = Alignment.Top;
+            placement.HAlignment = Alignment.Near;
+            placement.VAlignment = Alignment.Near;
         }
 
         private void DoOnSignatureResize(object param)
@@ -452,7 +452,7 @@ namespace eSign.Components
                 {
                     new SignatureOptions
                     {
-                        Selection = SignatureSelection.Signatures
+                        Selection = SignatureSelection.User
                     }
                 };
             }
@@ -466,11 +466,11 @@ namespace eSign.Components
                 SignatureData sgnData = signData != null ? signData.Clone() : new SignatureData();
                 switch (sgnOpt.Selection)
                 {
-                    case SignatureSelection.FreeDraw:
+                    case SignatureSelection.None:
                         sgnApp = null;
                         sgnPlt = null;
                         break;
-                    case SignatureSelection.Custom:
+                    case SignatureSelection.Preset:
                         sgnApp = new SignatureAppearanceVM(sgnOpt.Appearance, false);
                         sgnPlt = sgnOpt.Placement;
                         break;
@@ -484,7 +484,7 @@ namespace eSign.Components
                 }
                 if (sgnPlt != null)
                 {
-                    if (sgnPlt.PageCountDirection == PageOrder.Desc)
+                    if (sgnPlt.PageCountDirection == PageOrder.Descending)
                     {
                         try
                         {
@@ -497,7 +497,7 @@ namespace eSign.Components
                         {
                             //ignore
                         }
-                        sgnPlt.PageCountDirection = PageOrder.Asc;
+                        sgnPlt.PageCountDirection = PageOrder.Ascending;
                     }
                     try
                     {
@@ -505,17 +505,17 @@ namespace eSign.Components
                         // mirrored into Left/Top offsets so the rest of the dialog only handles
                         // one origin. For example, on a page 595 wide, X 20 and Width 150 become X
                         // 425.
-                        if (sgnPlt.HAlignment == Alignment.Right || sgnPlt.VAlignment == Alignment.Bottom)
+                        if (sgnPlt.HAlignment == Alignment.Far || sgnPlt.VAlignment == Alignment.Far)
                         {
                             var psize = GetPdfReader().GetPageSize(sgnPlt.Page);
-                            if (sgnPlt.HAlignment == Alignment.Right)
+                            if (sgnPlt.HAlignment == Alignment.Far)
                             {
-                                sgnPlt.HAlignment = Alignment.Left;
+                                sgnPlt.HAlignment = Alignment.Near;
                                 sgnPlt.X = psize.Width - sgnPlt.X - sgnPlt.Width;
                             }
-                            if (sgnPlt.VAlignment == Alignment.Bottom)
+                            if (sgnPlt.VAlignment == Alignment.Far)
                             {
-                                sgnPlt.VAlignment = Alignment.Top;
+                                sgnPlt.VAlignment = Alignment.Near;
                                 sgnPlt.Y = psize.Height - sgnPlt.Y - sgnPlt.Height;
                             }
                         }
@@ -536,7 +536,7 @@ namespace eSign.Components
                         SignaturePlacement = sgnPlt,
                         SignatureOptions = sgnOpt,
                         SignatureData = sgnData,
-                        ShowSignatureSelect = sgnOpt.Selection == SignatureSelection.Signatures
+                        ShowSignatureSelect = sgnOpt.Selection == SignatureSelection.User
                     }
                 });
             }

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using eSign.Components.Properties;
 using eSign.Core;
 using eSign.Core.Helpers;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using Squirrel;
 using Timer = System.Windows.Forms.Timer;
 

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Security.Policy;
 using System.Threading.Tasks;
 using eSign.Core;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 
 namespace eSign.Update
 {

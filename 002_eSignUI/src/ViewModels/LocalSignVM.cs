@@ -2,7 +2,7 @@ using eSign.Components;
 using eSign.Components.Vms;
 using eSign.Core;
 using eSign.Core.Certificates;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using eSign.Core.Signatures;
 using eSign.UI.Models;
 using eSign.UI.Properties;
@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Settings = eSign.Core.Settings;
 using Win32Dialogs = eSign.Components.Win32;
+using App = System.Windows.Application;
 
 namespace eSign.UI.ViewModels
 {
@@ -690,8 +691,8 @@ namespace eSign.UI.ViewModels
 						case CertificateStatus.Revoked:
 							msg = "Chứng thư đã bị thu hồi.";
 							break;
-						case CertificateStatus.CannotConnectToServer:
-						case CertificateStatus.InvalidCertificate:
+						case CertificateStatus.Unknown:
+						case CertificateStatus.NotPresent:
 						default:
 							msg = "Không thể kiểm tra tình trạng chứng thư.";
 							break;

@@ -2,7 +2,7 @@ using iTextSharp.text.pdf.security;
 using Org.BouncyCastle.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using static iTextSharp.text.pdf.security.CertificateInfo;
+using static iTextSharp.text.pdf.PdfPkcs7;
 
 namespace eSign.Core.Helpers
 {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
@@ -17,6 +18,7 @@ namespace eSign.Core.Helpers
         private readonly bool _hasHandle;
 
         private Mutex _mutex;
+        private FileStream _lockFile;
 
         public bool HasHandle => _hasHandle;
 
@@ -33,7 +35,16 @@ namespace eSign.Core.Helpers
             MutexSecurity securitySettings = new MutexSecurity();
             securitySettings.AddAccessRule(allowEveryoneRule);
 
-            _mutex.SetAccessControl(securitySettings);
+            try
+            {
+                _mutex.SetAccessControl(securitySettings);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Mono keeps named mutexes inside one process, so a locked file in the temp
+                // folder holds the name across processes there.
+                _lockFile = new FileStream(Path.Combine(Path.GetTempPath(), mutexId.Replace('\\', '_')), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+            }
         }
 
         public SingleGlobalInstance(int timeOut, string name)
@@ -49,6 +60,11 @@ namespace eSign.Core.Helpers
                 // A mutex left behind by a process that died still counts as acquired.
                 _hasHandle = true;
             }
+            if (_hasHandle && _lockFile != null)
+            {
+                try { _lockFile.Lock(0, 0); }
+                catch (IOException) { _hasHandle = false; }
+            }
         }
 
         public void Dispose()
@@ -61,6 +77,7 @@ namespace eSign.Core.Helpers
                 }
                 _mutex.Close();
             }
+            _lockFile?.Dispose();
         }
 
         /// <summary>

@@ -264,6 +264,7 @@ namespace eSign.Core.INI
         /// Only looks in group 0, unlike the one-argument indexer. A null comment keeps the
         /// existing comment.
         /// </summary>
+        public void SetValue(string valueName, string value) => SetValue(valueName, value, null);
         public void SetValue(string valueName, string value, string comment)
         {
             INIConfigValue v = GetValue(valueName, null);
@@ -324,7 +325,7 @@ namespace eSign.Core.INI
             catch
             {
             }
-            using Stream s = File.Open(fileName, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None);
+            using Stream s = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.None);
             Save(s);
         }
         public INIConfigGroup GetGroup(string groupName)

@@ -11,6 +11,8 @@ namespace eSign.Core.Migrations
 
         Ignored,
 
-        NotNeeded
+        NotNeeded,
+
+        AskForImport
     }
 }

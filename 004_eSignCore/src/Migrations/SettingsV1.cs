@@ -348,18 +348,18 @@ namespace eSign.Core.Migrations
             }
         }
 
-        public static Conversion.ConversionTooling ConversionTool
+        public static eSign.Conversion.ConversionTooling ConversionTool
         {
             get
             {
                 INIConfigValue v = Config.GetValue(CK_CONVERSION_TOOL);
                 // Stored as the enum name, not its integer like the other enums. Enum.TryParse
                 // also accepts a numeric string.
-                if (v != null && Enum.TryParse(v.Value, out Conversion.ConversionTooling t))
+                if (v != null && Enum.TryParse(v.Value, out eSign.Conversion.ConversionTooling t))
                 {
                     return t;
                 }
-                return Conversion.ConversionTooling.OpenOfficeThenMsOffice;
+                return eSign.Conversion.ConversionTooling.OpenOfficeThenMsOffice;
             }
             set
             {

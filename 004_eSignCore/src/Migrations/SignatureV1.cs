@@ -280,7 +280,7 @@ namespace eSign.Core.Migrations
                             string color = el.GetAttribute("color");
                             if (!string.IsNullOrEmpty(color))
                             {
-                                s.TextColor = Helpers.ColorFromCode(color);
+                                s.TextColor = Signatures.Helpers.ColorFromCode(color);
                             }
                             break;
                     }

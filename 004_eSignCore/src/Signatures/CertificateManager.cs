@@ -108,9 +108,28 @@ namespace eSign.Core.Signatures
             return Validate(true);
         }
 
+        /// <summary>
+        /// Kiểm tra thu hồi bằng OCSP: true nếu bị thu hồi, false nếu còn hiệu lực, null nếu không có trả lời hợp lệ
+        /// </summary>
+        public bool? IsRevokedByOCSP()
+        {
+            string strOcspURL = CertificateUtil.GetOcspUrl(new X509CertificateParser().ReadCertificate(_cert.RawData));
+            if (GetOCSPStatus(strOcspURL, _cert, out bool revoked)) return false;
+            return revoked ? true : (bool?)null;
+        }
+
+        /// <summary>
+        /// Kiểm tra thu hồi bằng CRL: true nếu bị thu hồi, false nếu không, null nếu không lấy được CRL
+        /// </summary>
+        public bool? IsRevokedByCRL()
+        {
+            bool good = GetCrlStatus(_cert, out bool found);
+            return found ? !good : (bool?)null;
+        }
+
         private bool CheckCertOCSP(X509Certificate2 X509cert2)
         {
-            string strOcspURL = CertificateUtil.GetOCSPURL(new X509CertificateParser().ReadCertificate(X509cert2.RawData));
+            string strOcspURL = CertificateUtil.GetOcspUrl(new X509CertificateParser().ReadCertificate(X509cert2.RawData));
             return GetOCSPStatus(strOcspURL, X509cert2);
         }
 
@@ -128,7 +147,7 @@ namespace eSign.Core.Signatures
 
         bool CheckCertOCSP()
         {
-            string strOcspURL = CertificateUtil.GetOCSPURL(new X509CertificateParser().ReadCertificate(_cert.RawData));
+            string strOcspURL = CertificateUtil.GetOcspUrl(new X509CertificateParser().ReadCertificate(_cert.RawData));
             return GetOCSPStatus(strOcspURL, _cert);
         }
 
@@ -169,6 +188,11 @@ namespace eSign.Core.Signatures
         }
 
         private bool GetCrlStatus(X509Certificate2 X509cert2)
+        {
+            return GetCrlStatus(X509cert2, out _);
+        }
+
+        private bool GetCrlStatus(X509Certificate2 X509cert2, out bool crlFound)
         {
             byte[] crlData = null;
             bool bResult = false;
@@ -212,29 +236,31 @@ namespace eSign.Core.Signatures
                 if (done) break;
             }       
                   
+            crlFound = crl != null;
             return bResult;
         }
 
         private bool GetOCSPStatus(string uri, X509Certificate2 cert)
         {
+            return GetOCSPStatus(uri, cert, out _);
+        }
+
+        private bool GetOCSPStatus(string uri, X509Certificate2 cert, out bool revoked)
+        {
             var bResult = true;
+            revoked = false;
 
             try
             {
-                var ocspClient = new OcspClientBouncyCastle();
                 var issuerCert = GetChain()[1] as X509Certificate2;
 
                 var certParser = new X509CertificateParser();
                 var cert0 = certParser.ReadCertificate(cert.RawData);
                 var issuerCert0 = certParser.ReadCertificate(issuerCert.RawData);
 
-                var basicOcspResp = ocspClient.GetBasicOCSPResp(cert0, issuerCert0, uri);
-                List<BasicOcspResp> chain = new List<BasicOcspResp>();
-                chain.Add(basicOcspResp);
-                var ocspVerifier = new OcspVerifier(null, chain);
-                ocspVerifier.IsValidResponse(basicOcspResp, issuerCert0);
+                var basicOcspResp = GetBasicOCSPResp(cert0, issuerCert0, uri);
 
-                bResult = VerifyOCSP(basicOcspResp, cert0, issuerCert0, DateTime.Now);
+                bResult = VerifyOCSP(basicOcspResp, cert0, issuerCert0, DateTime.Now, out revoked);
             }
             catch
             {
@@ -244,9 +270,33 @@ namespace eSign.Core.Signatures
             return bResult;
         }
 
-        private bool VerifyOCSP(BasicOcspResp ocspResp, X509Certificate signCert, X509Certificate issuerCert, DateTime signDate)
+        /// <summary>
+        /// Gửi yêu cầu OCSP (POST) cho chứng thư tới địa chỉ uri, trả về null nếu máy chủ không trả lời thành công
+        /// </summary>
+        private static BasicOcspResp GetBasicOCSPResp(X509Certificate checkCert, X509Certificate issuerCert, string uri)
         {
+            var reqGen = new OcspReqGenerator();
+            reqGen.AddRequest(new CertificateID(CertificateID.DigestSha1, issuerCert, checkCert.SerialNumber));
+            byte[] respData;
+            using (WebClient wc = new WebClient())
+            {
+                wc.Headers[HttpRequestHeader.ContentType] = "application/ocsp-request";
+                respData = wc.UploadData(new Uri(uri), reqGen.Generate().GetEncoded());
+            }
+            var ocspResp = new OcspResp(respData);
+            if (ocspResp.Status != OcspRespStatus.Successful) return null;
+            return ocspResp.GetResponseObject() as BasicOcspResp;
+        }
+
+        private bool VerifyOCSP(BasicOcspResp ocspResp, X509Certificate signCert, X509Certificate issuerCert, DateTime signDate, out bool revoked)
+        {
+            revoked = false;
             if (ocspResp == null)
+            {
+                return false;
+            }
+            // Trả lời phải được ký bởi CA cấp chứng thư hoặc bởi máy chủ OCSP được CA ủy quyền
+            if (!IsOcspSignatureValid(ocspResp, issuerCert ?? signCert, signDate))
             {
                 return false;
             }
@@ -272,7 +322,7 @@ namespace eSign.Core.Signatures
                 {
                     continue;
                 }
-                Org.BouncyCastle.Utilities.Date.DateTimeObject nextUpdate = resp[i].NextUpdate;
+                DateTime? nextUpdate = resp[i].NextUpdate;
                 DateTime checkDate;
                 if (nextUpdate == null)
                 {
@@ -288,9 +338,42 @@ namespace eSign.Core.Signatures
                 }
                 if (resp[i].GetCertStatus() != null)
                 {
+                    if (resp[i].GetCertStatus() is RevokedStatus) revoked = true;
                     continue;
                 }
                 return true;
+            }
+            return false;
+        }
+
+        private static bool IsOcspSignatureValid(BasicOcspResp ocspResp, X509Certificate issuerCert, DateTime signDate)
+        {
+            try
+            {
+                if (ocspResp.Verify(issuerCert.GetPublicKey())) return true;
+            }
+            catch { }
+            X509Certificate[] certs;
+            try
+            {
+                certs = ocspResp.GetCerts();
+            }
+            catch
+            {
+                return false;
+            }
+            if (certs == null) return false;
+            foreach (X509Certificate responder in certs)
+            {
+                try
+                {
+                    responder.Verify(issuerCert.GetPublicKey());
+                    var eku = responder.GetExtendedKeyUsage();
+                    if (eku == null || !eku.Contains(KeyPurposeID.id_kp_OCSPSigning)) continue;
+                    if (!responder.IsValid(signDate)) continue;
+                    if (ocspResp.Verify(responder.GetPublicKey())) return true;
+                }
+                catch { }
             }
             return false;
         }

@@ -1,4 +1,3 @@
-using eSign.Core.Logging;
 using iTextSharp.text.pdf.security;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Cms;
@@ -62,13 +61,16 @@ namespace eSign.Core.Signatures
                 var data = GetInputData();
 
                 // The content is always typed as PKCS #7 data, whatever the input file holds.
-                var signedCms = new SignedCms(new ContentInfo(Oids.OidPkcs7Data, data), _detached);
+                var signedCms = new SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(Oids.OidPkcs7Data, data), _detached);
+                // The digest follows the certificate's own signature algorithm, SHA-256 when it is
+                // not a known one.
+                Oids.TryGetAlgorithmsFromSignatureOid(Certificate.SignatureAlgorithm.Value, out _, out var digestOid);
                 // Only the end certificate is embedded, so a verifier must find any intermediate
                 // certificates elsewhere.
                 var signer = new CmsSigner(Certificate)
                 {
                     IncludeOption = X509IncludeOption.EndCertOnly,
-                    DigestAlgorithm = Certificate.SignatureAlgorithm
+                    DigestAlgorithm = new Oid(digestOid)
                 };
 
                 if (SigningTimeType == SigningTimeType.Local)
@@ -122,7 +124,7 @@ namespace eSign.Core.Signatures
             }
             catch (WebException ex)
             {
-                if (ex.StackTrace.Contains("TSAClientBouncyCastle.GetTSAResponse"))
+                if (ex.StackTrace.Contains("TsaClientBouncyCastle.GetTsaResponse"))
                 {
                     throw new TimeStampRequestException("Error request TSA server", ex);
                 }
@@ -169,7 +171,8 @@ namespace eSign.Core.Signatures
             var timestampObj = (Asn1Sequence)input.ReadObject();
             // The token goes in as an unsigned attribute, so adding it does not invalidate the
             // existing signature.
-            var timestampAttr = new Org.BouncyCastle.Asn1.Cms.Attribute(CmsAttributes.SigningTime, new DerSet(timestampObj));
+            var timestampAttr = new Org.BouncyCastle.Asn1.Cms.Attribute(
+                Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.IdAASignatureTimeStampToken, new DerSet((Asn1Encodable)timestampObj));
             var v = new Asn1EncodableVector();
             v.Add(timestampAttr);
             var attributeTable = new AttributeTable(v);
@@ -185,12 +188,13 @@ namespace eSign.Core.Signatures
         private byte[] RequestTimestamp(byte[] data)
         {
             // 4096 is the size estimate passed to the timestamp client.
-            var tsa = new TSAClientBouncyCastle(TSAServer, TSAUserName, TSAPassword, 4096,
-                DigestUtils.GetTSPHashAlgorithm(TimestampingHashAlgorithm));
+            var tsa = new iTextSharp.text.pdf.TsaClientBouncyCastle(TSAServer, TSAUserName, TSAPassword, 4096);
 
-            var hash = DigestUtils.ComputeDigest(data, TimestampingHashAlgorithm);
+            // The client always requests a SHA-1 imprint, so the digest is SHA-1 whatever
+            // TimestampingHashAlgorithm holds.
+            var hash = DigestUtils.ComputeDigest(data, HashAlgorithm.SHA1);
 
-            return tsa.GetTimeStampToken(hash);
+            return ((iTextSharp.text.pdf.ITsaClient)tsa).GetTimeStampToken(null, hash);
         }
 
         private byte[] GetInputData()

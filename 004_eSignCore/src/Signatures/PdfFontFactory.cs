@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using eSign.Core.Logging;
 using iTextSharp.text.pdf;
 
 namespace eSign.Core.Signatures

@@ -7,6 +7,7 @@ using iTextSharp.text.pdf;
 using System.Text.RegularExpressions;
 using System.Linq;
 using Font = System.Drawing.Font;
+using DataServices = eSign.Core.Signatures;
 
 namespace eSign.Core.Signatures
 {
@@ -449,25 +450,25 @@ namespace eSign.Core.Signatures
             string family = options?.FontFamily ?? signature?.FontFamily ?? DEF_FONT;
             float size = options?.FontSize ?? signature?.FontSize ?? 0;
             DataServices.FontStyle style = options?.FontStyle ?? signature?.FontStyle ?? DataServices.FontStyle.Regular;
-            FontStyle fontStyle = ConvertFontStyle(style);
+            System.Drawing.FontStyle fontStyle = ConvertFontStyle(style);
             if (size <= 0) { size = DEF_FONT_SIZE; }
             return new Font(family, size, fontStyle, GraphicsUnit.Pixel);
         }
 
-        private static FontStyle ConvertFontStyle(DataServices.FontStyle fromStyle)
+        private static System.Drawing.FontStyle ConvertFontStyle(DataServices.FontStyle fromStyle)
         {
-            FontStyle fontStyle = FontStyle.Regular;
+            System.Drawing.FontStyle fontStyle = System.Drawing.FontStyle.Regular;
             if ((fromStyle & DataServices.FontStyle.Bold) == DataServices.FontStyle.Bold)
             {
-                fontStyle |= FontStyle.Bold;
+                fontStyle |= System.Drawing.FontStyle.Bold;
             }
             if ((fromStyle & DataServices.FontStyle.Italic) == DataServices.FontStyle.Italic)
             {
-                fontStyle |= FontStyle.Italic;
+                fontStyle |= System.Drawing.FontStyle.Italic;
             }
             if ((fromStyle & DataServices.FontStyle.Underline) == DataServices.FontStyle.Underline)
             {
-                fontStyle |= FontStyle.Underline;
+                fontStyle |= System.Drawing.FontStyle.Underline;
             }
 
             return fontStyle;

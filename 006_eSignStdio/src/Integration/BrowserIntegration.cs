@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Serialization;
 using eSign.Core;
-using eSign.Core.Diagnostics;
 
 namespace eSign.Stdio.Integration
 {
@@ -230,6 +229,17 @@ namespace eSign.Stdio.Integration
         public BrowserNotSupportException(string message) : base(message) { }
         public BrowserNotSupportException(string message, Exception inner) : base(message, inner) { }
         protected BrowserNotSupportException(
+            SerializationInfo info,
+            StreamingContext context) : base(info, context) { }
+    }
+
+    [Serializable]
+    public class IntegrationException : Exception
+    {
+        public IntegrationException() { }
+        public IntegrationException(string message) : base(message) { }
+        public IntegrationException(string message, Exception inner) : base(message, inner) { }
+        protected IntegrationException(
             SerializationInfo info,
             StreamingContext context) : base(info, context) { }
     }

@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 using eSign.Core;
 using eSign.Components.Pdf;
 using eSign.Components.Forms;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;

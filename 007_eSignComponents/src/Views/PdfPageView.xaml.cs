@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using eSign.Components.Vms;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using eSign.Core.Pdf;
 using System.ComponentModel;
 using System.Windows.Media;

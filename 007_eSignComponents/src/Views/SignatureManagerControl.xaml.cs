@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 
 namespace eSign.Components.Views
 {

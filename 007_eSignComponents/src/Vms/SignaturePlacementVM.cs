@@ -58,9 +58,9 @@ namespace eSign.Components.Vms
                 // A position set by hand replaces any alignment, so the alignment is cleared to
                 // None before being adjusted to the page width.
                 _placement.X = value;
-                if (_placement.HAlignment != Alignment.None)
+                if (_placement.HAlignment != Alignment.Near)
                 {
-                    _placement.HAlignment = Alignment.None;
+                    _placement.HAlignment = Alignment.Near;
                 }
                 _placement.AdjustHAlignment(Page.PageWidth);
                 NotifyXChanged();
@@ -76,9 +76,9 @@ namespace eSign.Components.Vms
             set
             {
                 _placement.Y = value;
-                if (_placement.VAlignment != Alignment.None)
+                if (_placement.VAlignment != Alignment.Near)
                 {
-                    _placement.VAlignment = Alignment.None;
+                    _placement.VAlignment = Alignment.Near;
                 }
                 _placement.AdjustVAlignment(Page.PageHeight);
                 NotifyYChanged();
@@ -99,9 +99,9 @@ namespace eSign.Components.Vms
                     // While aligned, X is first resolved to its current absolute value. This way,
                     // switching the alignment to None does not move the box when its width
                     // changes.
-                    if (_placement.HAlignment != Alignment.None)
+                    if (_placement.HAlignment != Alignment.Near)
                     {
-                        _placement.HAlignment = Alignment.None;
+                        _placement.HAlignment = Alignment.Near;
                         _placement.X = _placement.GetCoordinateX(Page.PageWidth, true);
                     }
                     _placement.AdjustHAlignment(Page.PageWidth);
@@ -124,9 +124,9 @@ namespace eSign.Components.Vms
                 if (value != _placement.Height)
                 {
                     _placement.Height = value;
-                    if (_placement.VAlignment != Alignment.None)
+                    if (_placement.VAlignment != Alignment.Near)
                     {
-                        _placement.VAlignment = Alignment.None;
+                        _placement.VAlignment = Alignment.Near;
                         // Same as the width setter: Y is frozen at its resolved position before
                         // the vertical alignment is cleared.
                         _placement.Y = _placement.GetCoordinateY(Page.PageHeight, true);
@@ -223,7 +223,7 @@ namespace eSign.Components.Vms
                     if (y + _placement.Height > Page.PageHeight)
                     {
                         _placement.Y = 0;
-                        _placement.VAlignment = Alignment.Bottom;
+                        _placement.VAlignment = Alignment.Far;
                     }
 
                     // Y is notified only when the resolved position actually moved.

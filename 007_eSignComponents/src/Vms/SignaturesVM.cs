@@ -189,12 +189,12 @@ namespace eSign.Components.Vms
 				{
 					new SignatureField
 					{
-						Type = SignatureFieldType.SignedBy,
+						Type = SignatureFieldType.Name,
 						Caption = "Ký bởi: "
 					},
 					new SignatureField
 					{
-						Type = SignatureFieldType.SignedTime,
+						Type = SignatureFieldType.Time,
 						Caption = "Giờ ký: ",
 						Format = "o"
 					},

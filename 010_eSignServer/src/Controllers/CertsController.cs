@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using eSign.Core;
 using eSign.Core.Certificates;
-using eSign.Core.Services;
 using eSign.Core.Signatures;
 using eSign.Server.Dtos;
 using eSign.Server.Services;

@@ -1,4 +1,3 @@
-using eSign.Core.Formats;
 using eSign.Server.Services;
 using System;
 using System.Threading.Tasks;

@@ -29,7 +29,7 @@ namespace eSign.Server.Controllers
 			return $"Pong from {typeof(FileController).FullName}:{_session.SessionID}: {message}";
 		}
 
-		public async Task<string> Push(WorkingFileInfo fileInfo, [FromBinary] Stream binaryStream)
+		public async Task<string> Push(WorkingFileInfo fileInfo, [Abstraction.FromBinary] Stream binaryStream)
 		{
 			// The uploaded body arrives as a separate binary stream, not inside the JSON message.
 			var file = await _storage.PushFile(fileInfo.Name, fileInfo.Type, binaryStream);

@@ -1,9 +1,7 @@
 using eSign.Core;
-using eSign.Core.Formats;
 using eSign.Core.Signatures;
 using eSign.Server.Abstraction;
 using eSign.Server.Dtos;
-using eSign.Server.Infrastructures;
 using eSign.Server.Services;
 using System;
 using System.Collections.Generic;
@@ -53,7 +51,7 @@ namespace eSign.Server.Controllers
 			{
 				Signature = Convert.ToBase64String(signValue),
 				Certificate = Convert.ToBase64String(userCert.Export(X509ContentType.Cert)),
-				CertFormat = CryptoMessageFormat.Pkcs7
+				CertFormat = CryptoMessageFormat.DER
 			};
 
 			return signature;

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Markup;
 using eSign.Core;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 
 namespace eSign.Server.GUIs
 {
@@ -19,7 +19,7 @@ namespace eSign.Server.GUIs
     {
         public abstract void Run();
 
-        public static Task<object> Start<T>(object[] args) where T : GUIProgram
+        public static Task<object> Start<T>(params object[] args) where T : GUIProgram
         {
             var source = new TaskCompletionSource<object>();
             var appDomain = AppDomain.CurrentDomain;

@@ -1,5 +1,5 @@
 using eSign.Core;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using eSign.Server.Abstraction;
 using eSign.Server.Controllers;
 using Newtonsoft.Json;
@@ -20,9 +20,9 @@ namespace eSign.Server.Infrastructures
     {
         private DefaultController _defController;
         private readonly IControllerContainer _controllers;
-        private readonly ClientInfo _client;
+        private readonly Abstraction.ClientInfo _client;
 
-        public MessageHandler(IControllerContainer controllers, ClientInfo client = null)
+        public MessageHandler(IControllerContainer controllers, Abstraction.ClientInfo client = null)
         {
             _controllers = controllers;
             _client = client;
@@ -115,8 +115,8 @@ namespace eSign.Server.Infrastructures
             for (int i = 0; i < parameters.Length; i++)
             {
                 var param = parameters[i];
-                var binAttr = param.GetCustomAttribute(typeof(FromBinaryAttribute));
-                var origAttr = param.GetCustomAttribute(typeof(ClientOriginAttribute));
+                var binAttr = param.GetCustomAttribute(typeof(Abstraction.FromBinaryAttribute));
+                var origAttr = param.GetCustomAttribute(typeof(Abstraction.ClientOriginAttribute));
                 if (binAttr != null)
                 {
                     if (param.ParameterType != typeof(Stream))

@@ -1,5 +1,5 @@
 using eSign.Core;
-using eSign.Core.Log;
+using static eSign.Core.Log;
 using eSign.Core.Signatures;
 using eSign.Server.Abstraction;
 using eSign.Server.Dtos;
@@ -186,7 +186,7 @@ namespace eSign.Server.Services
 
                 // TSA settings are copied only for authority timestamps; other signing time types
                 // leave them unset.
-                if (signingTimeType == SigningTimeType.TimestampingAuthority)
+                if (signingTimeType == SigningTimeType.Trusted)
                 {
                     messageSigner.TSAServer = Settings.TSAServer;
                     messageSigner.TSAUserName = Settings.TSAUser;

@@ -288,7 +288,7 @@ namespace eSign.Server.Signatures
             signData = signData?.Clone() ?? new SignatureData();
             switch (opts.Selection)
             {
-                case SignatureSelection.DoNotSign:
+                case SignatureSelection.None:
                     return null;
 
                 case SignatureSelection.Preset:
@@ -309,7 +309,7 @@ namespace eSign.Server.Signatures
                             return new SignaturePlacement() { Width = measure.Width, Height = measure.Height };
                     }
 
-                case SignatureSelection.UserSpecified:
+                case SignatureSelection.User:
                 default:
                     {
                         if (sgn != null)
@@ -348,7 +348,7 @@ namespace eSign.Server.Signatures
                 return new SignatureOptions()
                 {
                     Name = "Chữ ký",
-                    Selection = SignatureSelection.UserSpecified
+                    Selection = SignatureSelection.User
                 };
             }
 
@@ -365,7 +365,7 @@ namespace eSign.Server.Signatures
                 opts.Appearance = new Signature()
                 {
                     Label = sgn.Name,
-                    RenderingMode = SignatureRenderingMode.TextAndDescription,
+                    RenderingMode = SignatureRenderingMode.Description,
                     Fields = visual.Fields,
 
                     TextAlign = (TextAlign)(visual.TextAlign ?? TextAlign.Center),

@@ -305,7 +305,7 @@ namespace eSign.Server.Signatures
                     new SignatureOptions
                     {
                         Name = "Chữ ký",
-                        Selection = SignatureSelection.Automatic
+                        Selection = SignatureSelection.User
                     }
                 };
             }
@@ -339,14 +339,14 @@ namespace eSign.Server.Signatures
                         sgnOpts.Appearance = new Core.Signatures.Signature
                         {
                             Label = x.Name,
-                            RenderingMode = SignatureRenderingMode.SVG,
+                            RenderingMode = SignatureRenderingMode.Description,
                             Fields = apm.Fields,
                             TextAlign = apm.TextAlign ?? default,
                             VerticalAlign = apm.VerticalAlign ?? default,
                             WrapText = apm.WrapText ?? true,
                         };
                     }
-                    else if (x.Selection == SignatureSelectionDto.Automatic ||
+                    else if (x.Selection == SignatureSelectionDto.User ||
                         x.Selection == SignatureSelectionDto.Named)
                     {
                         // A named entry is resolved through this origin's client settings. An
@@ -423,10 +423,10 @@ namespace eSign.Server.Signatures
             var sgnData = signData?.Clone() ?? new SignatureData();
             switch (opts.Selection)
             {
-                case SignatureSelection.Invisible:
+                case SignatureSelection.None:
                     //Invisible signature has no location
                     return null;
-                case SignatureSelection.Manual:
+                case SignatureSelection.Preset:
                     var scale = eSign.Core.Signatures.SignatureRenderer.MeasureSignature(sgn, sgnData, opts, 300, 200);
                     if (apos != null)
                     {
@@ -450,7 +450,7 @@ namespace eSign.Server.Signatures
                             Height = scale.Height
                         };
                     }
-                case SignatureSelection.Automatic:
+                case SignatureSelection.User:
                 default:
                     if (sgn != null)
                     {

@@ -52,20 +52,16 @@ namespace eSign.Server.Signatures
                         message = "Chứng thư đã bị thu hồi.";
                         break;
 
-                    case CertificateStatus.None:
+                    case CertificateStatus.Valid:
                         break;
 
-                    case CertificateStatus.RevokedByCRL:
-                    case CertificateStatus.RevokedByOCSP:
-                    // CRL/OCSP revocation results are shown as "could not check" rather than as
-                    // revoked.
                     case CertificateStatus.Unknown:
                     default:
                         message = "Không thể kiểm tra tình trạng chứng thư.";
                         break;
                 }
 
-                if (certificateStatus != CertificateStatus.None)
+                if (certificateStatus != CertificateStatus.Valid)
                 {
                     if (logger.IsEnabled(LogLevel.Debug))
                         logger.Debug($"Verification returns {certificateStatus}. Type: {verificationType}");
@@ -191,14 +187,14 @@ namespace eSign.Server.Signatures
             switch (selection)
             {
                 case eSign.Server.Dtos.SignatureSelectionDto.None:
-                    return Core.Signatures.SignatureSelection.DoNotSign;
+                    return Core.Signatures.SignatureSelection.None;
 
                 case eSign.Server.Dtos.SignatureSelectionDto.Preset:
                     return Core.Signatures.SignatureSelection.Preset;
 
                 case eSign.Server.Dtos.SignatureSelectionDto.User:
                 default:
-                    return Core.Signatures.SignatureSelection.UserSpecified;
+                    return Core.Signatures.SignatureSelection.User;
             }
         }
     }

@@ -1,4 +1,4 @@
-namespace AlraLia.Properties {
+namespace eSign.UI.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
@@ -22,18 +22,6 @@ namespace AlraLia.Properties {
             }
             set {
                 this["LastPath"] = value;
-            }
-        }
-        
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("False")]
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        public bool AutoUpdate {
-            get {
-                return ((bool)(this["AutoUpdate"]));
-            }
-            set {
-                this["AutoUpdate"] = value;
             }
         }
     }

@@ -1,0 +1,312 @@
+using eSign.Core;
+using eSign.Core.Signatures;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace eSign.Tests
+{
+    public class AppearanceTests : IDisposable
+    {
+        const string AnchorText = "Representative of Party A";
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "esign-appearance-" + Guid.NewGuid().ToString("N"));
+
+        public AppearanceTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        /// <summary>
+        /// Two A4 pages; the anchor line is drawn in Helvetica 12 on page 2 with its baseline at
+        /// (100, 700) in PDF space, i.e. 142 points below the top edge.
+        /// </summary>
+        string MakePdf()
+        {
+            string path = Path.Combine(_dir, "doc.pdf");
+            using (var fs = new FileStream(path, FileMode.Create))
+            {
+                var doc = new Document(PageSize.A4);
+                var writer = PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                doc.Add(new Paragraph("First page"));
+                doc.NewPage();
+                var cb = writer.DirectContent;
+                cb.BeginText();
+                cb.SetFontAndSize(BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.WINANSI, false), 12);
+                cb.SetTextMatrix(100, 700);
+                cb.ShowText(AnchorText);
+                cb.EndText();
+                doc.Close();
+            }
+            return path;
+        }
+
+        static Signature PlainAppearance()
+        {
+            return new Signature
+            {
+                Id = "plain",
+                RenderingMode = SignatureRenderingMode.Description,
+                Fields =
+                {
+                    new SignatureField { Type = SignatureFieldType.Name, Caption = "Ký bởi: " },
+                    new SignatureField { Type = SignatureFieldType.Time, Caption = "Giờ ký: ", Format = "dd/MM/yyyy HH:mm" },
+                },
+            };
+        }
+
+        static SignatureAutoPosition FindTextPosition(string text)
+        {
+            return new SignatureAutoPosition
+            {
+                Method = SignaturePositionMethod.FindText,
+                Patterns = new List<TextFindingPattern> { new TextFindingPattern { Pattern = text } },
+                PositionX = SignatureRelativePosition.Start,
+                PositionY = SignatureRelativePosition.After,
+                MarginY = 5,
+            };
+        }
+
+        [Fact]
+        public void Locater_places_signature_below_found_text_on_its_page()
+        {
+            var data = new SignatureData { SignedBy = "Nguyễn Văn A" };
+            var size = SignatureRenderer.MeasureSignature(PlainAppearance(), data, null, 300f, 200f);
+
+            using (var locater = PdfSignatureLocater.FromFile(MakePdf()))
+            {
+                Assert.True(locater.TryFindLocation(FindTextPosition("party a"), size.Width, size.Height, out var place));
+
+                Assert.Equal(2, place.Page);
+                Assert.Equal(size.Width, place.Width);
+                Assert.Equal(Alignment.Near, place.HAlignment);
+                Assert.Equal(Alignment.Near, place.VAlignment);
+                // Left edge lines up with the text; the top sits just under the text line
+                // (baseline 142 from the top, descent about 3, then the 5 point margin).
+                Assert.InRange(place.X, 99f, 101f);
+                Assert.InRange(place.Y, 145f, 155f);
+            }
+        }
+
+        [Fact]
+        public void Locater_reports_text_not_found_and_FindLocation_keeps_only_the_size()
+        {
+            using (var locater = PdfSignatureLocater.FromFile(MakePdf()))
+            {
+                Assert.False(locater.TryFindLocation(FindTextPosition("Party B"), 150, 50, out var place));
+                Assert.Null(place);
+
+                var fallback = locater.FindLocation(FindTextPosition("Party B"), 120, 40);
+                Assert.Equal(new[] { 1f, 0f, 0f, 120f, 40f }, new[] { fallback.Page, fallback.X, fallback.Y, fallback.Width, fallback.Height });
+            }
+        }
+
+        [Fact]
+        public void Locater_uses_page_fallback_when_text_is_missing()
+        {
+            var pos = FindTextPosition("Party B");
+            pos.Fallbacks = new List<AutoPositionFallback>
+            {
+                // Needs pattern 0 to be found, so it must be skipped.
+                new AutoPositionFallback { Found = new List<int> { 0 }, Method = SignaturePositionMethod.Page, Page = 1 },
+                new AutoPositionFallback { Method = SignaturePositionMethod.Page, Page = 1, PageOrder = PageOrder.Descending, PositionX = SignatureRelativePosition.End, PositionY = SignatureRelativePosition.End },
+            };
+
+            using (var locater = PdfSignatureLocater.FromFile(MakePdf()))
+            {
+                Assert.True(locater.TryFindLocation(pos, 150, 50, out var place));
+
+                // Last page, bottom-right corner of the page.
+                Assert.Equal(2, place.Page);
+                Assert.Equal(Alignment.Far, place.HAlignment);
+                Assert.Equal(Alignment.Far, place.VAlignment);
+                Assert.Equal(0f, place.X, 2);
+                Assert.Equal(0f, place.Y, 2);
+            }
+        }
+
+        [Fact]
+        public void Saved_user_appearance_reads_back_through_provider()
+        {
+            // Helper.GetSignatureDir follows LocalApplicationData, which Mono takes from
+            // XDG_DATA_HOME; the provider reads the folder once, when its stores open.
+            string old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dir);
+            try
+            {
+                var store = SignatureAppearanceStore.OpenStore(Helper.GetSignatureDir(), false);
+                var sgn = PlainAppearance();
+                sgn.Id = "sgn1";
+                sgn.Label = "Mẫu của tôi";
+                sgn.RenderingMode = SignatureRenderingMode.DescriptionAtRight;
+                sgn.Image = PngImage(40, 20);
+                sgn.FontFamily = "DejaVu Sans";
+                sgn.FontSize = 11;
+                sgn.FontStyle = Core.Signatures.FontStyle.Bold;
+                sgn.TextColor = 0x123456;
+                store.Items.Add(sgn);
+                store.DefaultSignature = "sgn1";
+                store.SignaturePlacement.SetValue(10.5f, 20.25f, 160, 60, Alignment.Far, Alignment.Near);
+                store.SignaturePlacement.Page = 2;
+                store.SignaturePlacement.PageCountDirection = PageOrder.Descending;
+                store.SaveItems();
+                store.SaveSettings();
+
+                var provider = new SignatureAppearanceProvider();
+                var read = provider.GetById("sgn1");
+
+                Assert.Equal("sgn1", provider.DefaultId);
+                Assert.Equal("sgn1", provider.GetDefault().Id);
+                Assert.Equal("Mẫu của tôi", read.Label);
+                Assert.Equal(SignatureRenderingMode.DescriptionAtRight, read.RenderingMode);
+                Assert.Equal(new[] { SignatureFieldType.Name, SignatureFieldType.Time }, read.Fields.Select(x => x.Type));
+                Assert.Equal("dd/MM/yyyy HH:mm", read.Fields[1].Format);
+                Assert.Equal(new Size(40, 20), read.Image.Size);
+                Assert.Equal("DejaVu Sans", read.FontFamily);
+                Assert.Equal(11f, read.FontSize);
+                Assert.Equal(Core.Signatures.FontStyle.Bold, read.FontStyle);
+                Assert.Equal(0x123456, read.TextColor & 0xFFFFFF);
+
+                var place = provider.Placement;
+                Assert.Equal(new object[] { 2, PageOrder.Descending, 10.5f, 20.25f, 160f, 60f, Alignment.Far, Alignment.Near },
+                    new object[] { place.Page, place.PageCountDirection, place.X, place.Y, place.Width, place.Height, place.HAlignment, place.VAlignment });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", old);
+            }
+        }
+
+        [Fact]
+        public void Built_in_store_ships_a_plain_appearance()
+        {
+            var store = SignatureAppearanceStore.OpenStore(Helper.GetBuiltInSignatureDir(), true);
+
+            Assert.NotNull(store);
+            var sgn = Assert.Single(store.Items);
+            Assert.Null(sgn.Image);
+            Assert.NotEmpty(SignatureRenderer.GetSignatureText(sgn, new SignatureData { SignedBy = "A" }));
+        }
+
+        [Fact]
+        public void OpenStore_with_mustExist_gives_null_for_missing_folder()
+        {
+            string missing = Path.Combine(_dir, "none");
+
+            Assert.Null(SignatureAppearanceStore.OpenStore(missing, true));
+            var store = SignatureAppearanceStore.OpenStore(missing, false);
+            Assert.Empty(store.Items);
+            Assert.Null(store.GetDefaultOrFirst());
+        }
+
+        [Fact]
+        public void SaveItems_deletes_files_of_removed_items()
+        {
+            var store = SignatureAppearanceStore.OpenStore(_dir, false);
+            store.Items.Add(new Signature { Id = "a" });
+            store.Items.Add(new Signature { Id = "ba" });
+            store.SaveItems();
+
+            // "ba.sgn" ends with "a.sgn", so only a whole-name match may keep a file.
+            store.Items.RemoveAll(x => x.Id == "ba");
+            store.SaveItems();
+
+            Assert.Equal(new[] { "a.sgn" }, Directory.GetFiles(_dir, "*.sgn").Select(Path.GetFileName));
+            Assert.Equal("a", SignatureAppearanceStore.OpenStore(_dir, true).Items.Single().Id);
+        }
+
+        [Fact]
+        public void Unreadable_sgn_is_skipped_and_unknown_default_falls_back_to_first()
+        {
+            File.WriteAllText(Path.Combine(_dir, "broken.sgn"), "<signature>v1 or garbage</signature>");
+            File.WriteAllText(Path.Combine(_dir, "noid.sgn"), "{\"label\":\"x\"}");
+            File.WriteAllText(Path.Combine(_dir, "conf"), "<conf><default value=\"gone\"/><place page=\"x\" x=\"7\"/></conf>");
+
+            var store = SignatureAppearanceStore.OpenStore(_dir, true);
+
+            Assert.Equal("noid", store.GetDefaultOrFirst().Id);
+            Assert.Equal("gone", store.DefaultSignature);
+            Assert.Equal(1, store.SignaturePlacement.Page);
+            Assert.Equal(7f, store.SignaturePlacement.X);
+        }
+
+        [Fact]
+        public void Renderer_draws_non_empty_image_within_measured_size()
+        {
+            var sgn = PlainAppearance();
+            sgn.RenderingMode = SignatureRenderingMode.DescriptionAtRight;
+            sgn.Image = PngImage(60, 30);
+            var data = new SignatureData { SignedBy = "Nguyễn Văn A", SignedTime = new DateTime(2024, 1, 2, 3, 4, 0) };
+
+            var size = SignatureRenderer.MeasureSignature(sgn, data, null, 300f, 200f);
+            int w = (int)Math.Ceiling(size.Width), h = (int)Math.Ceiling(size.Height);
+
+            // A margin of 20 pixels around the measured box must stay untouched.
+            using (var bmp = new Bitmap(w + 20, h + 20))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    SignatureRenderer.Render(g, sgn, data, null, 0, 0, 300f, 200f);
+                }
+                bool inside = false, outside = false;
+                for (int x = 0; x < bmp.Width; x++)
+                    for (int y = 0; y < bmp.Height; y++)
+                        if (bmp.GetPixel(x, y).A != 0)
+                        {
+                            if (x < w && y < h) inside = true; else outside = true;
+                        }
+                Assert.True(inside);
+                Assert.False(outside);
+            }
+        }
+
+        [Fact]
+        public void Signature_text_follows_fields_and_fills_template_tags()
+        {
+            var sgn = new Signature
+            {
+                Fields =
+                {
+                    new SignatureField { Type = SignatureFieldType.Name, Caption = "Ký bởi: " },
+                    // No caption and no value: the line is left out.
+                    new SignatureField { Type = SignatureFieldType.Email },
+                    new SignatureField { Type = SignatureFieldType.Text, Value = "{org} / {signedBy,6} {unknown}." },
+                    new SignatureField { Type = SignatureFieldType.Time, Caption = "Giờ: ", Format = "yyyy-MM-dd" },
+                },
+            };
+            var data = new SignatureData { SignedBy = "An", Orgnization = "Cty X", SignedTime = new DateTime(2024, 5, 6) };
+
+            string text = SignatureRenderer.GetSignatureText(sgn, data);
+
+            Assert.Equal(new[] { "Ký bởi: An", "Cty X /     An .", "Giờ: 2024-05-06", "" }, text.Split(new[] { Environment.NewLine }, StringSplitOptions.None));
+        }
+
+        static System.Drawing.Image PngImage(int width, int height)
+        {
+            // Loaded back from PNG bytes, as an image picked from a file would be, so it keeps a
+            // format it can be saved in.
+            using (var bmp = new Bitmap(width, height))
+            {
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(Color.DarkRed);
+                }
+                var ms = new MemoryStream();
+                bmp.Save(ms, ImageFormat.Png);
+                ms.Position = 0;
+                return System.Drawing.Image.FromStream(ms);
+            }
+        }
+    }
+}

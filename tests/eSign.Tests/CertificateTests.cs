@@ -1,0 +1,291 @@
+using eSign.Core.Certificates;
+using eSign.Core.Helpers;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Ocsp;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Xunit;
+using BcCertificate = Org.BouncyCastle.X509.X509Certificate;
+using CertificateStatus = eSign.Core.Certificates.CertificateStatus;
+
+namespace eSign.Tests
+{
+    /// <summary>
+    /// Certificates made with BouncyCastle are put in Mono's CurrentUser stores and removed again in
+    /// Dispose. CRLs and OCSP answers come from a local HTTP server on 127.0.0.1.
+    /// </summary>
+    public class CertificateTests : IDisposable
+    {
+        static readonly SecureRandom Random = new SecureRandom();
+        static readonly AsymmetricCipherKeyPair CaKeys = NewKeys();
+        static readonly BcCertificate CaCert = MakeCert("CN=eSign Test CA, O=Test Org", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(30), CaKeys, null, null, null);
+
+        readonly List<(StoreName, X509Certificate2)> _added = new List<(StoreName, X509Certificate2)>();
+        readonly List<RSACryptoServiceProvider> _keys = new List<RSACryptoServiceProvider>();
+        readonly HttpListener _server = new HttpListener();
+        readonly string _baseUrl;
+        Func<HttpListenerRequest, byte[]> _handler = req => null;
+
+        public CertificateTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _baseUrl = "http://127.0.0.1:" + port + "/";
+            _server.Prefixes.Add(_baseUrl);
+            _server.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            foreach (var (name, cert) in _added)
+            {
+                var store = new X509Store(name, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(cert);
+                store.Close();
+            }
+            foreach (var rsa in _keys)
+            {
+                rsa.PersistKeyInCsp = false;
+                rsa.Clear();
+            }
+            _server.Close();
+        }
+
+        void Serve()
+        {
+            try
+            {
+                while (true)
+                {
+                    var ctx = _server.GetContext();
+                    var body = _handler(ctx.Request);
+                    if (body == null)
+                        ctx.Response.StatusCode = 404;
+                    else
+                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                }
+            }
+            catch (Exception) { }
+        }
+
+        static AsymmetricCipherKeyPair NewKeys()
+        {
+            var gen = new RsaKeyPairGenerator();
+            gen.Init(new KeyGenerationParameters(Random, 1024));
+            return gen.GenerateKeyPair();
+        }
+
+        /// <summary>
+        /// Self-signed when issuerCert is null; crlUrl and ocspUrl add a CRL distribution point and an
+        /// OCSP responder address.
+        /// </summary>
+        static BcCertificate MakeCert(string subject, DateTime notBefore, DateTime notAfter, AsymmetricCipherKeyPair keys,
+            BcCertificate issuerCert, AsymmetricKeyParameter issuerKey, string crlUrl, string ocspUrl = null)
+        {
+            var gen = new X509V3CertificateGenerator();
+            gen.SetSerialNumber(new BigInteger(64, Random).Add(BigInteger.One));
+            gen.SetSubjectDN(new X509Name(subject));
+            gen.SetIssuerDN(issuerCert?.SubjectDN ?? new X509Name(subject));
+            gen.SetNotBefore(notBefore);
+            gen.SetNotAfter(notAfter);
+            gen.SetPublicKey(keys.Public);
+            if (issuerCert == null)
+                gen.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
+            if (crlUrl != null)
+            {
+                var name = new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, crlUrl));
+                gen.AddExtension(X509Extensions.CrlDistributionPoints, false,
+                    new CrlDistPoint(new[] { new DistributionPoint(new DistributionPointName(name), null, null) }));
+            }
+            if (ocspUrl != null)
+                gen.AddExtension(X509Extensions.AuthorityInfoAccess, false,
+                    new AuthorityInformationAccess(new AccessDescription(AccessDescription.IdADOcsp,
+                        new GeneralName(GeneralName.UniformResourceIdentifier, ocspUrl))));
+            return gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", issuerKey ?? keys.Private, Random));
+        }
+
+        /// <summary>
+        /// Mono's store gives a certificate its private key from the key container named by the hex
+        /// SHA-256 (the certificate's signature hash) of its to-be-signed part.
+        /// </summary>
+        X509Certificate2 AddToStore(StoreName storeName, BcCertificate cert, AsymmetricKeyParameter privateKey)
+        {
+            if (privateKey != null)
+            {
+                var container = BitConverter.ToString(SHA256.Create().ComputeHash(cert.GetTbsCertificate())).Replace("-", "");
+                var rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
+                rsa.PersistKeyInCsp = true;
+                rsa.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)privateKey));
+                _keys.Add(rsa);
+            }
+            var cert2 = new X509Certificate2(cert.GetEncoded());
+            var store = new X509Store(storeName, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(cert2);
+            store.Close();
+            _added.Add((storeName, cert2));
+            return cert2;
+        }
+
+        static bool Lists(X509Certificate2Collection certs, X509Certificate2 cert)
+        {
+            return certs.Cast<X509Certificate2>().Any(x => x.Thumbprint == cert.Thumbprint);
+        }
+
+        byte[] Crl(params BcCertificate[] revoked)
+        {
+            var gen = new X509V2CrlGenerator();
+            gen.SetIssuerDN(CaCert.SubjectDN);
+            gen.SetThisUpdate(DateTime.UtcNow.AddHours(-1));
+            gen.SetNextUpdate(DateTime.UtcNow.AddDays(1));
+            foreach (var cert in revoked)
+                gen.AddCrlEntry(cert.SerialNumber, DateTime.UtcNow.AddHours(-1), CrlReason.KeyCompromise);
+            return gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", CaKeys.Private, Random)).GetEncoded();
+        }
+
+        /// <summary>
+        /// Answers each OCSP request with the given status, signed with signerKey.
+        /// </summary>
+        static byte[] OcspAnswer(HttpListenerRequest request, Org.BouncyCastle.Ocsp.CertificateStatus status, AsymmetricCipherKeyPair signerKey)
+        {
+            byte[] data;
+            using (var ms = new MemoryStream())
+            {
+                request.InputStream.CopyTo(ms);
+                data = ms.ToArray();
+            }
+            var gen = new BasicOcspRespGenerator(signerKey.Public);
+            foreach (var req in new OcspReq(data).GetRequestList())
+                gen.AddResponse(req.GetCertID(), status, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddDays(1), null);
+            var basic = gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", signerKey.Private, Random), null, DateTime.UtcNow);
+            return new OCSPRespGenerator().Generate(OCSPRespGenerator.Successful, basic).GetEncoded();
+        }
+
+        [Fact]
+        public void GetCertificates_ValidOnly_ListsTheValidSigningCertificateOnly()
+        {
+            var keys = NewKeys();
+            var valid = AddToStore(StoreName.My, MakeCert("CN=Valid Signer, O=Test Org", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, null), keys.Private);
+            var expired = AddToStore(StoreName.My, MakeCert("CN=Expired Signer", DateTime.UtcNow.AddDays(-20), DateTime.UtcNow.AddDays(-10), keys, null, null, null), keys.Private);
+
+            var certs = DigitalCertificate.GetCertificates(true, null, true);
+
+            Assert.True(Lists(certs, valid));
+            Assert.False(Lists(certs, expired));
+            var listed = certs.Cast<X509Certificate2>().First(x => x.Thumbprint == valid.Thumbprint);
+            Assert.Equal("Valid Signer", DigitalCertificate.GetSubjectName(listed));
+            Assert.Equal("eSign Test CA", DigitalCertificate.GetIssuerName(listed));
+            Assert.Equal(valid.NotAfter, listed.NotAfter);
+            Assert.True(Lists(DigitalCertificate.GetCertificates(false, "", true), expired));
+        }
+
+        [Fact]
+        public void GetCertificates_IssuerFilter_KeepsCertificatesWhoseIssuerContainsIt()
+        {
+            var keys = NewKeys();
+            var issued = AddToStore(StoreName.My, MakeCert("CN=Issued Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, null), keys.Private);
+            var other = AddToStore(StoreName.My, MakeCert("CN=Other Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, null, null, null), keys.Private);
+
+            var certs = DigitalCertificate.GetCertificates(false, "esign test ca", true);
+
+            Assert.True(Lists(certs, issued));
+            Assert.False(Lists(certs, other));
+        }
+
+        [Fact]
+        public void GetCertificates_LeavesOutCertificatesWithoutKey_AndLocalKeysUnlessShowLocal()
+        {
+            var keys = NewKeys();
+            var local = AddToStore(StoreName.My, MakeCert("CN=Local Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, null, null, null), keys.Private);
+            var keyless = AddToStore(StoreName.My, MakeCert("CN=Keyless", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, null, null, null), null);
+
+            Assert.False(Lists(DigitalCertificate.GetCertificates(false, null, false), local));
+            Assert.False(Lists(DigitalCertificate.GetCertificates(false, null, true), keyless));
+        }
+
+        [Fact]
+        public void Verify_ExpiredCertificate_IsExpired()
+        {
+            var keys = NewKeys();
+            var cert = new X509Certificate2(MakeCert("CN=Expired Signer", DateTime.UtcNow.AddDays(-20), DateTime.UtcNow.AddDays(-10), keys, CaCert, CaKeys.Private, null).GetEncoded());
+
+            Assert.Equal(CertificateStatus.Expired, DigitalCertificate.VerifyDigitalCertificate(cert, VerificationType.CRL));
+        }
+
+        [Fact]
+        public void Verify_Crl_ValidAndRevokedCertificates()
+        {
+            var keys = NewKeys();
+            var good = MakeCert("CN=Good Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "ca.crl");
+            var revoked = MakeCert("CN=Revoked Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "ca.crl");
+            var crl = Crl(revoked);
+            _handler = req => req.Url.AbsolutePath == "/ca.crl" ? crl : null;
+
+            Assert.Equal(CertificateStatus.Valid, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(good.GetEncoded()), VerificationType.CRL));
+            Assert.Equal(CertificateStatus.RevokedByCRL, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(revoked.GetEncoded()), VerificationType.CRL));
+        }
+
+        [Fact]
+        public void Verify_CrlNotReachable_CannotConnectToServer()
+        {
+            var keys = NewKeys();
+            var cert = MakeCert("CN=Good Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "missing.crl");
+
+            Assert.Equal(CertificateStatus.CannotConnectToServer, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.CRL));
+        }
+
+        [Fact]
+        public void Verify_Ocsp_RevokedAnswerSignedByIssuer_IsRevokedByOcsp()
+        {
+            AddToStore(StoreName.CertificateAuthority, CaCert, null);
+            var keys = NewKeys();
+            var cert = MakeCert("CN=Ocsp Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "ca.crl", _baseUrl + "ocsp");
+            _handler = req => req.Url.AbsolutePath == "/ocsp" ? OcspAnswer(req, new RevokedStatus(DateTime.UtcNow.AddHours(-1), CrlReason.KeyCompromise), CaKeys) : null;
+
+            Assert.Equal(CertificateStatus.RevokedByOCSP, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.OCSP));
+        }
+
+        [Fact]
+        public void Verify_Ocsp_AnswerNotSignedByIssuer_FallsBackToCrl()
+        {
+            AddToStore(StoreName.CertificateAuthority, CaCert, null);
+            var keys = NewKeys();
+            var cert = MakeCert("CN=Ocsp Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "ca.crl", _baseUrl + "ocsp");
+            var stranger = NewKeys();
+            _handler = req => req.Url.AbsolutePath == "/ocsp" ? OcspAnswer(req, Org.BouncyCastle.Ocsp.CertificateStatus.Good, stranger) : Crl(cert);
+
+            Assert.Equal(CertificateStatus.RevokedByCRL, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.OCSP));
+        }
+
+        [Fact]
+        public void CertificateHelper_ReadsNamesFromSubjectAndIssuer()
+        {
+            var keys = NewKeys();
+            var cert = new X509Certificate2(MakeCert("E=signer@example.com, OU=Sales, O=Acme", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, null).GetEncoded());
+
+            Assert.Equal("signer@example.com", CertificateHelper.GetUserName(cert));
+            Assert.Equal("Sales, Acme", CertificateHelper.GetOrgnization(cert));
+            Assert.Equal("signer@example.com", CertificateHelper.GetEmail(cert));
+            Assert.Equal("Test Org", CertificateHelper.GetIssuer(cert));
+        }
+    }
+}
