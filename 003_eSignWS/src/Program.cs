@@ -16,6 +16,8 @@ using eSign.Server.Extensions;
 using eSign.Server.Infrastructures;
 using eSign.Components.Properties;
 using System.Threading.Tasks;
+using LogLevel = Fleck.LogLevel;
+using ClientInfo = eSign.Server.Abstraction.ClientInfo;
 
 namespace eSign.WS
 {
@@ -209,12 +211,13 @@ namespace eSign.WS
                             binLen = 0;
                             readLen = 0;
                         }
+                        ProducerConsumerStream msgStream = binStream;
 
                         handler.ProcessMessage(message, binStream).ContinueWith(t =>
                         {
-                            if (binStream != null) {
+                            if (binStream == msgStream) {
                                 lock (objLockBinstream) {
-                                    if (binStream != null) {
+                                    if (binStream == msgStream) {
                                         binStream.Dispose();
                                         binStream = null;
                                     }
@@ -300,7 +303,6 @@ namespace eSign.WS
                     {
                         binStream.Writer.Flush();
                         binStream.Writer.Close();
-                        binStream.Dispose();
 
                         binStream = null;
                     }

@@ -17,6 +17,7 @@ namespace eSign.Core
         private const bool DEF_USETIMESTAMP = true;
         private const HashAlgorithm DEF_TSHA = HashAlgorithm.SHA1;
         private const string DEF_STASERVER = "http://ca.gov.vn/tsa";
+        private const string DEF_UPDATE_URL = "https://update.example/updates/esign/v2/update/";
         private const bool DEF_CONVDOCX = true;
 
         public const string CK_AUTO_UPDATE_ENABLED = "auto-update-enabled";
@@ -50,6 +51,8 @@ namespace eSign.Core
         public const string CK_MSO_TOOL = "conversion-mso-tool";
 
         public const string CK_LAST_USED_CERT = "last-used-cert";
+
+        public const string CK_UPDATE_URL = "update-url";
 
         /// <summary>
         /// Holds the parsed settings file. It is set by the static constructor through Reload and
@@ -392,6 +395,27 @@ namespace eSign.Core
             set
             {
                 s_conf[CK_LAST_USED_CERT] = value;
+            }
+        }
+
+        /// <summary>
+        /// The update feed: a URL or a local folder holding RELEASES and the packages. An empty
+        /// stored value reads as the default feed, as TSAServer does.
+        /// </summary>
+        public static string UpdateUrl
+        {
+            get
+            {
+                var v = s_conf[CK_UPDATE_URL];
+                if (string.IsNullOrEmpty(v))
+                {
+                    v = DEF_UPDATE_URL;
+                }
+                return v;
+            }
+            set
+            {
+                s_conf[CK_UPDATE_URL] = value;
             }
         }
 

@@ -12,8 +12,6 @@ namespace eSign.Update
 {
     public static class Updater
     {
-        private const string UPDATE_URL = "https://update.example/updates/esign/v2/update/";
-
         private static UpdateManager s_updateMgr;
 
         /// <summary>
@@ -100,7 +98,8 @@ namespace eSign.Update
             try
             {
                 var downloader = new GardaTixUpdateDownloader();
-                return new UpdateManager(UPDATE_URL, null, null, downloader);
+                // The feed comes from settings.ini (update-url); its default is the product's update URL.
+                return new UpdateManager(Settings.UpdateUrl, null, null, downloader);
             }
             catch
             {

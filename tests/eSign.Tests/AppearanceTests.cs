@@ -127,65 +127,55 @@ namespace eSign.Tests
             {
                 Assert.True(locater.TryFindLocation(pos, 150, 50, out var place));
 
-                // Last page, bottom-right corner of the page.
+                // Last page, bottom-right corner of the page, the main rule's 5 point margin kept.
                 Assert.Equal(2, place.Page);
                 Assert.Equal(Alignment.Far, place.HAlignment);
                 Assert.Equal(Alignment.Far, place.VAlignment);
                 Assert.Equal(0f, place.X, 2);
-                Assert.Equal(0f, place.Y, 2);
+                Assert.Equal(5f, place.Y, 2);
             }
         }
 
         [Fact]
         public void Saved_user_appearance_reads_back_through_provider()
         {
-            // Helper.GetSignatureDir follows LocalApplicationData, which Mono takes from
-            // XDG_DATA_HOME; the provider reads the folder once, when its stores open.
-            string old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dir);
-            try
-            {
-                var store = SignatureAppearanceStore.OpenStore(Helper.GetSignatureDir(), false);
-                var sgn = PlainAppearance();
-                sgn.Id = "sgn1";
-                sgn.Label = "Mẫu của tôi";
-                sgn.RenderingMode = SignatureRenderingMode.DescriptionAtRight;
-                sgn.Image = PngImage(40, 20);
-                sgn.FontFamily = "DejaVu Sans";
-                sgn.FontSize = 11;
-                sgn.FontStyle = Core.Signatures.FontStyle.Bold;
-                sgn.TextColor = 0x123456;
-                store.Items.Add(sgn);
-                store.DefaultSignature = "sgn1";
-                store.SignaturePlacement.SetValue(10.5f, 20.25f, 160, 60, Alignment.Far, Alignment.Near);
-                store.SignaturePlacement.Page = 2;
-                store.SignaturePlacement.PageCountDirection = PageOrder.Descending;
-                store.SaveItems();
-                store.SaveSettings();
+            // TestEnvironment points the user folders at a temp folder.
+            var store = SignatureAppearanceStore.OpenStore(Helper.GetSignatureDir(), false);
+            var sgn = PlainAppearance();
+            sgn.Id = "sgn1";
+            sgn.Label = "Mẫu của tôi";
+            sgn.RenderingMode = SignatureRenderingMode.DescriptionAtRight;
+            sgn.Image = PngImage(40, 20);
+            sgn.FontFamily = "DejaVu Sans";
+            sgn.FontSize = 11;
+            sgn.FontStyle = Core.Signatures.FontStyle.Bold;
+            sgn.TextColor = 0x123456;
+            store.Items.Add(sgn);
+            store.DefaultSignature = "sgn1";
+            store.SignaturePlacement.SetValue(10.5f, 20.25f, 160, 60, Alignment.Far, Alignment.Near);
+            store.SignaturePlacement.Page = 2;
+            store.SignaturePlacement.PageCountDirection = PageOrder.Descending;
+            store.SaveItems();
+            store.SaveSettings();
 
-                var provider = new SignatureAppearanceProvider();
-                var read = provider.GetById("sgn1");
+            var provider = new SignatureAppearanceProvider();
+            var read = provider.GetById("sgn1");
 
-                Assert.Equal("sgn1", provider.DefaultId);
-                Assert.Equal("sgn1", provider.GetDefault().Id);
-                Assert.Equal("Mẫu của tôi", read.Label);
-                Assert.Equal(SignatureRenderingMode.DescriptionAtRight, read.RenderingMode);
-                Assert.Equal(new[] { SignatureFieldType.Name, SignatureFieldType.Time }, read.Fields.Select(x => x.Type));
-                Assert.Equal("dd/MM/yyyy HH:mm", read.Fields[1].Format);
-                Assert.Equal(new Size(40, 20), read.Image.Size);
-                Assert.Equal("DejaVu Sans", read.FontFamily);
-                Assert.Equal(11f, read.FontSize);
-                Assert.Equal(Core.Signatures.FontStyle.Bold, read.FontStyle);
-                Assert.Equal(0x123456, read.TextColor & 0xFFFFFF);
+            Assert.Equal("sgn1", provider.DefaultId);
+            Assert.Equal("sgn1", provider.GetDefault().Id);
+            Assert.Equal("Mẫu của tôi", read.Label);
+            Assert.Equal(SignatureRenderingMode.DescriptionAtRight, read.RenderingMode);
+            Assert.Equal(new[] { SignatureFieldType.Name, SignatureFieldType.Time }, read.Fields.Select(x => x.Type).ToArray());
+            Assert.Equal("dd/MM/yyyy HH:mm", read.Fields[1].Format);
+            Assert.Equal(new Size(40, 20), read.Image.Size);
+            Assert.Equal("DejaVu Sans", read.FontFamily);
+            Assert.Equal(11f, read.FontSize);
+            Assert.Equal(Core.Signatures.FontStyle.Bold, read.FontStyle);
+            Assert.Equal(0x123456, read.TextColor & 0xFFFFFF);
 
-                var place = provider.Placement;
-                Assert.Equal(new object[] { 2, PageOrder.Descending, 10.5f, 20.25f, 160f, 60f, Alignment.Far, Alignment.Near },
-                    new object[] { place.Page, place.PageCountDirection, place.X, place.Y, place.Width, place.Height, place.HAlignment, place.VAlignment });
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", old);
-            }
+            var place = provider.Placement;
+            Assert.Equal(new object[] { 2, PageOrder.Descending, 10.5f, 20.25f, 160f, 60f, Alignment.Far, Alignment.Near },
+                new object[] { place.Page, place.PageCountDirection, place.X, place.Y, place.Width, place.Height, place.HAlignment, place.VAlignment });
         }
 
         [Fact]

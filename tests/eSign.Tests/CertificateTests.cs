@@ -241,27 +241,27 @@ namespace eSign.Tests
             _handler = req => req.Url.AbsolutePath == "/ca.crl" ? crl : null;
 
             Assert.Equal(CertificateStatus.Valid, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(good.GetEncoded()), VerificationType.CRL));
-            Assert.Equal(CertificateStatus.RevokedByCRL, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(revoked.GetEncoded()), VerificationType.CRL));
+            Assert.Equal(CertificateStatus.Revoked, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(revoked.GetEncoded()), VerificationType.CRL));
         }
 
         [Fact]
-        public void Verify_CrlNotReachable_CannotConnectToServer()
+        public void Verify_CrlNotReachable_Unknown()
         {
             var keys = NewKeys();
             var cert = MakeCert("CN=Good Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "missing.crl");
 
-            Assert.Equal(CertificateStatus.CannotConnectToServer, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.CRL));
+            Assert.Equal(CertificateStatus.Unknown, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.CRL));
         }
 
         [Fact]
-        public void Verify_Ocsp_RevokedAnswerSignedByIssuer_IsRevokedByOcsp()
+        public void Verify_Ocsp_RevokedAnswerSignedByIssuer_IsRevoked()
         {
             AddToStore(StoreName.CertificateAuthority, CaCert, null);
             var keys = NewKeys();
             var cert = MakeCert("CN=Ocsp Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "ca.crl", _baseUrl + "ocsp");
             _handler = req => req.Url.AbsolutePath == "/ocsp" ? OcspAnswer(req, new RevokedStatus(DateTime.UtcNow.AddHours(-1), CrlReason.KeyCompromise), CaKeys) : null;
 
-            Assert.Equal(CertificateStatus.RevokedByOCSP, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.OCSP));
+            Assert.Equal(CertificateStatus.Revoked, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.OCSP));
         }
 
         [Fact]
@@ -273,7 +273,7 @@ namespace eSign.Tests
             var stranger = NewKeys();
             _handler = req => req.Url.AbsolutePath == "/ocsp" ? OcspAnswer(req, Org.BouncyCastle.Ocsp.CertificateStatus.Good, stranger) : Crl(cert);
 
-            Assert.Equal(CertificateStatus.RevokedByCRL, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.OCSP));
+            Assert.Equal(CertificateStatus.Revoked, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.OCSP));
         }
 
         [Fact]

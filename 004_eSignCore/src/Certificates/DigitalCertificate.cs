@@ -91,14 +91,14 @@ namespace eSign.Core.Certificates
 				case VerificationType.OCSP:
 					bool? ocspRevoked = manager.IsRevokedByOCSP();
 					if (ocspRevoked.HasValue)
-						return ocspRevoked.Value ? CertificateStatus.RevokedByOCSP : CertificateStatus.Valid;
+						return ocspRevoked.Value ? CertificateStatus.Revoked : CertificateStatus.Valid;
 					goto case VerificationType.CRL;
 
 				case VerificationType.CRL:
 					bool? crlRevoked = manager.IsRevokedByCRL();
 					if (!crlRevoked.HasValue)
-						return CertificateStatus.CannotConnectToServer;
-					return crlRevoked.Value ? CertificateStatus.RevokedByCRL : CertificateStatus.Valid;
+						return CertificateStatus.Unknown;
+					return crlRevoked.Value ? CertificateStatus.Revoked : CertificateStatus.Valid;
 
 				default:
 					return CertificateStatus.Unknown;

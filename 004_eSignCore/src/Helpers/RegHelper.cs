@@ -44,7 +44,9 @@ namespace eSign.Core.Helpers
                 {
                     return defaultValue;
                 }
-                return (T)appkey.GetValue(name);
+                // The registry keeps a long (and a bool) as text, so the stored value is converted
+                // back to T rather than cast.
+                return (T)System.Convert.ChangeType(appkey.GetValue(name), typeof(T));
             }
             catch
             {

@@ -47,7 +47,7 @@ namespace eSign.Core.Migrations
             var v1Dir = MigrationUtils.GetV1SignatureDir();
             if (Directory.Exists(v1Dir))
             {
-                var store = SignatureAppearanceStore.OpenStore(Helper.GetSignatureDir(), true);
+                var store = SignatureAppearanceStore.OpenStore(Helper.GetSignatureDir(), false);
                 foreach (var file in Directory.GetFiles(v1Dir, "*.sgn"))
                 {
                     var v1 = SignatureV1.FromFile(file);

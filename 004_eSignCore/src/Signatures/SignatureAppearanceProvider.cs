@@ -48,18 +48,18 @@ namespace eSign.Core.Signatures
         }
 
         /// <summary>
-        /// Unlike Items, this assumes both stores opened; a null store here throws.
+        /// Like Items, a store that did not open (no folder yet) is skipped.
         /// </summary>
         public Signature GetById(string id)
         {
             InitStores();
-            return _userStore.GetById(id) ?? _builtInStore.GetById(id);
+            return _userStore?.GetById(id) ?? _builtInStore?.GetById(id);
         }
 
         public Signature GetDefault()
         {
             InitStores();
-            return _userStore.GetDefaultOrFirst() ?? _builtInStore.GetDefaultOrFirst();
+            return _userStore?.GetDefaultOrFirst() ?? _builtInStore?.GetDefaultOrFirst();
         }
 
         /// <summary>

@@ -231,8 +231,8 @@ namespace eSign.Components.Vms
         /// </summary>
         public void OnCertChange(X509Certificate2 cert)
         {
-            iTextSharp.text.pdf.security.CertificateInfo.X509Name subjectFields 
-                = iTextSharp.text.pdf.security.CertificateInfo.GetSubjectFields(
+            iTextSharp.text.pdf.PdfPkcs7.X509Name subjectFields 
+                = iTextSharp.text.pdf.PdfPkcs7.GetSubjectFields(
                 DotNetUtilities.FromX509Certificate(cert));
 
 

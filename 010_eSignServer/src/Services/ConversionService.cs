@@ -47,8 +47,7 @@ namespace eSign.Server.Services
 
         public bool CanConvertToPdf(string fileId)
         {
-            var inf = _storage.GetInfo(fileId);
-            return FileHelpers.IsOfficeType(inf.Type);
+            return FileHelpers.IsOfficeType(GetFileType(fileId));
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System.Windows;
-using AlraLia.ViewModels;
+using eSign.Components.Vms;
 
-namespace AlraLia
+namespace eSign.Components
 {
     /// <summary>
     /// Interaction logic for SignatureManagerWindow.xaml
@@ -9,7 +9,15 @@ namespace AlraLia
     public partial class SignatureManagerWindow : Window
     {
         SignaturesVM vm;
-        
+
+        /// <summary>
+        /// Edits the user's own appearance folder.
+        /// </summary>
+        public SignatureManagerWindow()
+            : this(Core.Helper.GetSignatureDir())
+        {
+        }
+
         public SignatureManagerWindow(string sgnFolder)
         {
             InitializeComponent();

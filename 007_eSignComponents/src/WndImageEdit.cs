@@ -1,11 +1,11 @@
-using LibESign;
+using eSign.Core.Signatures;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
-namespace AlraLia {
+namespace eSign.Components {
     /// <summary>
     /// Interaction logic for WndImageEdit.xaml
     /// </summary>
@@ -55,11 +55,11 @@ namespace AlraLia {
         public float EditWidth {
             get {
                 float unit = UnitPerInch(SizeUnit);
-                return LibESign.Dpis.Convert(_signature.ImageWidth, 72, unit);
+                return Dpis.Convert(_signature.ImageWidth, 72, unit);
             }
             set {
                 float unit = UnitPerInch(SizeUnit);
-                float wdValue = LibESign.Dpis.Convert(value, unit, 72);
+                float wdValue = Dpis.Convert(value, unit, 72);
                 // The ratio is taken from the old size before either field is overwritten, so the
                 // aspect ratio holds: 144×72 pt set to 288 wide becomes 288×144.
                 float htValue = wdValue * (_signature.ImageHeight / _signature.ImageWidth);
@@ -73,11 +73,11 @@ namespace AlraLia {
         public float EditHeight {
             get {
                 float unit = UnitPerInch(SizeUnit);
-                return LibESign.Dpis.Convert(_signature.ImageHeight, 72, unit);
+                return Dpis.Convert(_signature.ImageHeight, 72, unit);
             }
             set {
                 float unit = UnitPerInch(SizeUnit);
-                float htValue = LibESign.Dpis.Convert(value, unit, 72);
+                float htValue = Dpis.Convert(value, unit, 72);
                 float wdValue = htValue * (_signature.ImageWidth / _signature.ImageHeight);
                 _signature.ImageWidth = wdValue;
                 _signature.ImageHeight = htValue;
@@ -98,12 +98,12 @@ namespace AlraLia {
         /// </summary>
         public double PrevImgWidth {
             get {
-                return LibESign.Dpis.Convert(_signature.ImageWidth, 72, 96);
+                return Dpis.Convert(_signature.ImageWidth, 72, 96);
             }
         }
         public double PrevImgHeight {
             get {
-                return LibESign.Dpis.Convert(_signature.ImageHeight, 72, 96);
+                return Dpis.Convert(_signature.ImageHeight, 72, 96);
             }
         }
         public int Dpi {
@@ -132,7 +132,7 @@ namespace AlraLia {
                 SizeUnit = value.Value;
                 // Writing the width back in the new unit round-trips to the same size in points,
                 // but runs the setter so both edit boxes are raised again in the new unit.
-                EditWidth = LibESign.Dpis.Convert(_signature.ImageWidth, 72, unit);
+                EditWidth = Dpis.Convert(_signature.ImageWidth, 72, unit);
             }
         }
         /// <summary>
@@ -182,8 +182,8 @@ namespace AlraLia {
         private void btn100_Click(object sender, RoutedEventArgs e) {
             // Resets to the bitmap's own pixel size taken at 96 per inch, e.g. 192 px becomes 144
             // pt.
-            _signature.ImageWidth = LibESign.Dpis.Convert(_signature.Image.Width, 96, 72);
-            _signature.ImageHeight = LibESign.Dpis.Convert(_signature.Image.Height, 96, 72);
+            _signature.ImageWidth = Dpis.Convert(_signature.Image.Width, 96, 72);
+            _signature.ImageHeight = Dpis.Convert(_signature.Image.Height, 96, 72);
             this.Dpi = 96;
             NotifyImgWidthChanged();
             NotifyImgHeightChanged();

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace AlraLia
+namespace eSign.Components
 {
     /// <summary>
     ///  ImageSizeUnit

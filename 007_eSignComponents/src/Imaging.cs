@@ -1,4 +1,4 @@
-namespace AlraLia
+namespace eSign.Components
 {
     class Imaging
     {

@@ -1,0 +1,246 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32.SafeHandles;
+using Xunit;
+
+namespace eSign.Tests
+{
+    [CollectionDefinition("stdio", DisableParallelization = true)]
+    public class StdioCollection { }
+
+    /// <summary>
+    /// Framed requests go through eSign.Stdio.Program.Run, which opens the process's standard input
+    /// and output itself; while it runs, file descriptors 0 and 1 are swapped for pipes (Linux/Mono).
+    /// </summary>
+    [Collection("stdio")]
+    public class StdioTests
+    {
+        [Fact]
+        public void Default_HostInfoAndLicense()
+        {
+            var r = Exchange(
+                new { action = "getHostInfo" },
+                new { controller = "", action = "setLicense", data = new[] { "" } },
+                new { action = "setLicense", data = new[] { "not a token!" } });
+
+            Assert.True((bool)r[0]["success"]);
+            Assert.Equal("2.0", (string)r[0]["data"]["protocolVersion"]);
+            Assert.True((bool)r[1]["success"]);
+            AssertError(r[2], "Format");
+        }
+
+        [Fact]
+        public void File_PingEchoesLongVietnameseText_AndUnknownIds()
+        {
+            var text = string.Concat(Enumerable.Repeat("Chữ ký số tiếng Việt: ắằẳẵặ ", 3000));
+            Assert.True(Encoding.UTF8.GetByteCount(text) > 64 * 1024);
+
+            var r = Exchange(
+                new { controller = "file", action = "ping", data = new[] { text } },
+                new { controller = "file", action = "getInfo", data = new[] { "none" } },
+                new { controller = "file", action = "getSHA1", data = new[] { "none" } },
+                new { controller = "file", action = "delete", data = new[] { "none" } });
+
+            Assert.EndsWith(": " + text, (string)r[0]["data"]);
+            Assert.True((bool)r[1]["success"]);
+            Assert.Null(r[1]["data"]);
+            Assert.False((bool)r[2]["success"]);
+            Assert.True((bool)r[3]["success"]);
+        }
+
+        [Fact]
+        public void Conversion_ChecksOnUnknownFile_AnswerFileNotFound()
+        {
+            var actions = new[] { "isPDF", "isXml", "isOfficeDocument", "isLegacyOfficeDocument", "isOOXMLOfficeDocument", "canConvertToPdf" };
+
+            var r = Exchange(actions.Select(a => (object)new { controller = "conversion", action = a, data = new[] { "none" } }).ToArray());
+
+            Assert.All(r, x => AssertError(x, "FileNotFound"));
+        }
+
+        [Fact]
+        public void ClientSettings_NotAppliedWithoutOrigin()
+        {
+            var r = Exchange(new { controller = "clientsettings", action = "isSettingsApplied", data = new[] { "1.0" } });
+
+            Assert.True((bool)r[0]["success"]);
+            Assert.False((bool)r[0]["data"]);
+        }
+
+        [Fact]
+        public void Certs_And_Signature_UseStoreCertificate()
+        {
+            using (var cert = new StoreCertificate())
+            {
+                var hash = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("văn bản"));
+                var r = Exchange(
+                    new { controller = "certs", action = "getCertificates", data = new object[] { "user", "", true } },
+                    new { controller = "certs", action = "getHashAlgorithmOid", data = new[] { cert.Thumbprint } },
+                    new { controller = "signature", action = "signHash", data = new[] { Convert.ToBase64String(hash), cert.Thumbprint } },
+                    new { controller = "signature", action = "signHash", data = new[] { "not base64!", cert.Thumbprint } },
+                    new { controller = "signature", action = "signMessage", data = new object[] { "none", new { certThumbprint = cert.Thumbprint } } });
+
+                Assert.Contains(r[0]["data"], x => (string)x["thumbprint"] == cert.Thumbprint);
+                Assert.Equal("2.16.840.1.101.3.4.2.1", (string)r[1]["data"]);
+                var signature = Convert.FromBase64String((string)r[2]["data"]["signature"]);
+                Assert.True(cert.Public.GetRSAPublicKey().VerifyHash(hash, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+                AssertError(r[3], "Format");
+                AssertError(r[4], "FileNotFound");
+            }
+        }
+
+        [Fact]
+        public void UnknownControllerOrAction_AndBadRequest_AnswerErrors()
+        {
+            var r = Exchange(
+                new { controller = "nosuch", action = "ping" },
+                new { controller = "file", action = "nosuch" },
+                "[1, 2]");
+
+            AssertError(r[0], "BadRequest", "Unknown controller");
+            AssertError(r[1], "BadRequest", "Unknown action");
+            AssertError(r[2], "BadRequest");
+        }
+
+        static void AssertError(JToken reply, string type, string message = null)
+        {
+            Assert.False((bool)reply["success"]);
+            Assert.Equal(type, (string)reply["error"]["type"]);
+            if (message != null)
+                Assert.Equal(message, (string)reply["error"]["message"]);
+        }
+
+        /// <summary>
+        /// Writes each request (a string as it is, anything else as JSON) with its 4-byte length,
+        /// runs the stdio loop until the input ends and returns the framed replies in order.
+        /// </summary>
+        static List<JObject> Exchange(params object[] requests)
+        {
+            var input = new MemoryStream();
+            foreach (var req in requests)
+            {
+                var body = Encoding.UTF8.GetBytes(req as string ?? JsonConvert.SerializeObject(req));
+                input.Write(BitConverter.GetBytes(body.Length), 0, 4);
+                input.Write(body, 0, body.Length);
+            }
+
+            int[] inPipe = new int[2], outPipe = new int[2];
+            Assert.Equal(0, pipe(inPipe));
+            Assert.Equal(0, pipe(outPipe));
+            int savedIn = dup(0), savedOut = dup(1);
+            dup2(inPipe[0], 0);
+            close(inPipe[0]);
+            dup2(outPipe[1], 1);
+            close(outPipe[1]);
+
+            // The pipes hold less than one long request, so writing and reading run beside the loop.
+            var writer = new Thread(() =>
+            {
+                using (var w = new FileStream(new SafeFileHandle((IntPtr)inPipe[1], true), FileAccess.Write))
+                    w.Write(input.ToArray(), 0, (int)input.Length);
+            });
+            var output = new MemoryStream();
+            var reader = new Thread(() =>
+            {
+                using (var r = new FileStream(new SafeFileHandle((IntPtr)outPipe[0], true), FileAccess.Read))
+                    r.CopyTo(output);
+            });
+            writer.Start();
+            reader.Start();
+            try
+            {
+                eSign.Stdio.Program.Run("stdio", new string[0]);
+            }
+            finally
+            {
+                dup2(savedIn, 0);
+                dup2(savedOut, 1);
+                close(savedIn);
+                close(savedOut);
+                writer.Join();
+                reader.Join();
+            }
+
+            var replies = new List<JObject>();
+            var bytes = output.ToArray();
+            for (int pos = 0; pos < bytes.Length;)
+            {
+                var len = BitConverter.ToInt32(bytes, pos);
+                replies.Add(JObject.Parse(Encoding.UTF8.GetString(bytes, pos + 4, len)));
+                pos += 4 + len;
+            }
+            Assert.Equal(requests.Length, replies.Count);
+            return replies;
+        }
+
+        [DllImport("libc")] static extern int pipe(int[] fds);
+        [DllImport("libc")] static extern int dup(int fd);
+        [DllImport("libc")] static extern int dup2(int fd, int fd2);
+        [DllImport("libc")] static extern int close(int fd);
+
+        /// <summary>
+        /// A self-signed SHA-256/RSA certificate in the CurrentUser My store with its key where
+        /// Mono's store looks for it (a key container named by the hex SHA-256 of the to-be-signed
+        /// part); removed again on Dispose.
+        /// </summary>
+        sealed class StoreCertificate : IDisposable
+        {
+            readonly RSACryptoServiceProvider _key;
+            public readonly X509Certificate2 Public;
+            public string Thumbprint => Public.Thumbprint;
+
+            public StoreCertificate()
+            {
+                var random = new SecureRandom();
+                var gen = new RsaKeyPairGenerator();
+                gen.Init(new KeyGenerationParameters(random, 1024));
+                var keys = gen.GenerateKeyPair();
+                var name = new X509Name("CN=eSign Stdio Test " + Guid.NewGuid().ToString("N"));
+                var certGen = new X509V3CertificateGenerator();
+                certGen.SetSerialNumber(BigInteger.One);
+                certGen.SetIssuerDN(name);
+                certGen.SetSubjectDN(name);
+                certGen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+                certGen.SetNotAfter(DateTime.UtcNow.AddDays(1));
+                certGen.SetPublicKey(keys.Public);
+                var cert = certGen.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private, random));
+
+                var container = BitConverter.ToString(SHA256.Create().ComputeHash(cert.GetTbsCertificate())).Replace("-", "");
+                _key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container }) { PersistKeyInCsp = true };
+                _key.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)keys.Private));
+                Public = new X509Certificate2(cert.GetEncoded());
+                var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(Public);
+                store.Close();
+            }
+
+            public void Dispose()
+            {
+                var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(Public);
+                store.Close();
+                _key.PersistKeyInCsp = false;
+                _key.Clear();
+            }
+        }
+    }
+}
