@@ -17,7 +17,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
-using Microsoft.Win32.SafeHandles;
 using Xunit;
 
 namespace eSign.Tests
@@ -91,7 +90,7 @@ namespace eSign.Tests
             {
                 var hash = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("văn bản"));
                 var r = Exchange(
-                    new { controller = "certs", action = "getCertificates", data = new object[] { "user", "", true } },
+                    new { controller = "certs", action = "getCertificates", data = new object[] { "device", "", true } },
                     new { controller = "certs", action = "getHashAlgorithmOid", data = new[] { cert.Thumbprint } },
                     new { controller = "signature", action = "signHash", data = new[] { Convert.ToBase64String(hash), cert.Thumbprint } },
                     new { controller = "signature", action = "signHash", data = new[] { "not base64!", cert.Thumbprint } },
@@ -151,16 +150,28 @@ namespace eSign.Tests
             close(outPipe[1]);
 
             // The pipes hold less than one long request, so writing and reading run beside the loop.
+            // Mono's FileStream refuses raw descriptors, so the test's pipe ends use read and write.
             var writer = new Thread(() =>
             {
-                using (var w = new FileStream(new SafeFileHandle((IntPtr)inPipe[1], true), FileAccess.Write))
-                    w.Write(input.ToArray(), 0, (int)input.Length);
+                var data = input.ToArray();
+                for (int pos = 0; pos < data.Length;)
+                {
+                    var part = data.Skip(pos).Take(4096).ToArray();
+                    var n = (int)write(inPipe[1], part, (IntPtr)part.Length);
+                    if (n <= 0)
+                        break;
+                    pos += n;
+                }
+                close(inPipe[1]);
             });
             var output = new MemoryStream();
             var reader = new Thread(() =>
             {
-                using (var r = new FileStream(new SafeFileHandle((IntPtr)outPipe[0], true), FileAccess.Read))
-                    r.CopyTo(output);
+                var buffer = new byte[4096];
+                int n;
+                while ((n = (int)read(outPipe[0], buffer, (IntPtr)buffer.Length)) > 0)
+                    output.Write(buffer, 0, n);
+                close(outPipe[0]);
             });
             writer.Start();
             reader.Start();
@@ -194,6 +205,8 @@ namespace eSign.Tests
         [DllImport("libc")] static extern int dup(int fd);
         [DllImport("libc")] static extern int dup2(int fd, int fd2);
         [DllImport("libc")] static extern int close(int fd);
+        [DllImport("libc")] static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+        [DllImport("libc")] static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
 
         /// <summary>
         /// A self-signed SHA-256/RSA certificate in the CurrentUser My store with its key where
@@ -223,8 +236,10 @@ namespace eSign.Tests
                 var cert = certGen.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private, random));
 
                 var container = BitConverter.ToString(SHA256.Create().ComputeHash(cert.GetTbsCertificate())).Replace("-", "");
-                _key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container }) { PersistKeyInCsp = true };
+                _key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
                 _key.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)keys.Private));
+                // Set after the import: Mono saves the key the provider holds at that moment.
+                _key.PersistKeyInCsp = true;
                 Public = new X509Certificate2(cert.GetEncoded());
                 var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 store.Open(OpenFlags.ReadWrite);

@@ -138,23 +138,8 @@ namespace eSign.Core.Signatures
                 // The column runs from the measured text top down to the box bottom, so a line
                 // the PDF font sets wider than System.Drawing measured is not dropped.
                 column.SetSimpleColumn(new Phrase(text, font), rectTxt.Left, 0, width, height - rectTxt.Top,
-                    fontSize, GetTextAlign());
+                    fontSize, SignatureRenderer.PdfTextAlign(Signature, SignatureOptions));
                 column.Go();
-            }
-        }
-
-        private int GetTextAlign()
-        {
-            switch (SignatureOptions?.TextAlign ?? Signature?.TextAlign ?? TextAlign.Left)
-            {
-                case TextAlign.Center:
-                    return Element.ALIGN_CENTER;
-                case TextAlign.Right:
-                    return Element.ALIGN_RIGHT;
-                case TextAlign.Justify:
-                    return Element.ALIGN_JUSTIFIED;
-                default:
-                    return Element.ALIGN_LEFT;
             }
         }
     }

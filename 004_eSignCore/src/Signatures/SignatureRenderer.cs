@@ -594,7 +594,7 @@ namespace eSign.Core.Signatures
             return new SizeF(copy.FilledWidth, height);
         }
 
-        private static int PdfTextAlign(Signature signature, SignatureOptions options)
+        internal static int PdfTextAlign(Signature signature, SignatureOptions options)
         {
             TextAlign textAlign = options?.TextAlign ?? signature?.TextAlign ?? TextAlign.Left;
             switch (textAlign)

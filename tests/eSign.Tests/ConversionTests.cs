@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.IO.Packaging;
+using System.Text;
+using System.Threading.Tasks;
+using eSign.Conversion;
+using eSign.Core;
+using eSign.Core.Pdf;
+using eSign.Server.Abstraction;
+using eSign.Server.Extensions;
+using eSign.Server.Infrastructures;
+using eSign.Server.Services;
+using Xunit;
+
+namespace eSign.Tests
+{
+    public class ConversionTests
+    {
+        const string Sentence = "The quick brown fox signs here.";
+
+        /// <summary>
+        /// LibreOffice, run through tools/unoconv.py by the python.bin on PATH, turns a stored
+        /// .docx into a new stored PDF holding its text; an .xml file is not convertible.
+        /// </summary>
+        [Fact]
+        public async Task DocxConvertsToNewStoredPdfWithItsText()
+        {
+            Settings.ConversionTool = ConversionTooling.OpenOffice;
+            using (var services = new ServiceContainerBuilder().RegisterDefault().Build())
+            {
+                var storage = services.Resolve<IStorageService>();
+                var conversion = services.Resolve<ConversionService>();
+                var docx = await storage.PushFile("letter.docx", null, Docx(Sentence));
+                var xml = await storage.PushFile("data.xml", null, new MemoryStream(Encoding.UTF8.GetBytes("<a/>")));
+
+                Assert.True(conversion.CanConvertToPdf(docx.Id));
+                Assert.False(conversion.CanConvertToPdf(xml.Id));
+                var pdfId = await conversion.ConvertToPdf(docx.Id);
+
+                Assert.NotEqual(docx.Id, pdfId);
+                using (var finder = new PdfTextFinder(storage.ResolveFileLocation(pdfId)))
+                {
+                    Assert.NotNull(finder.FindText(Sentence));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A minimal OOXML word document: one paragraph holding the text.
+        /// </summary>
+        static Stream Docx(string text)
+        {
+            var stream = new MemoryStream();
+            using (var package = Package.Open(stream, FileMode.Create, FileAccess.ReadWrite))
+            {
+                var part = package.CreatePart(new Uri("/word/document.xml", UriKind.Relative),
+                    "application/vnd.openxmlformats-officedocument.wordprocessingml.document.main+xml");
+                using (var writer = new StreamWriter(part.GetStream()))
+                {
+                    writer.Write("<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\">"
+                        + "<w:body><w:p><w:r><w:t>" + text + "</w:t></w:r></w:p></w:body></w:document>");
+                }
+                package.CreateRelationship(part.Uri, TargetMode.Internal,
+                    "http://schemas.openxmlformats.org/officeDocument/2006/relationships/officeDocument");
+            }
+            return new MemoryStream(stream.ToArray());
+        }
+    }
+}

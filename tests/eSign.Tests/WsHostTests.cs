@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using WebSocketSharp;
+using Xunit;
+
+namespace eSign.Tests
+{
+    /// <summary>
+    /// Runs the built eSign.exe in "ws" mode under mono (needs DISPLAY for the tray, e.g. run the
+    /// tests under xvfb-run -a), with its own settings.ini, for the whole class.
+    /// </summary>
+    public class WsHostFixture : IDisposable
+    {
+        public const string Url = "ws://127.0.0.1:21521";
+        public readonly string DataHome = Path.Combine(TestEnvironment.Root, "ws-data");
+        public readonly Process Host;
+
+        public WsHostFixture()
+        {
+            Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "the ws host's tray needs DISPLAY: run the tests under xvfb-run -a");
+            var settingsDir = Path.Combine(DataHome, "DaldaZa", "eSign", "v2");
+            Directory.CreateDirectory(settingsDir);
+            File.WriteAllText(Path.Combine(settingsDir, "settings.ini"), "ws-integration-enabled:True\nauto-update-enabled:False\n");
+
+            Host = StartWs();
+            var deadline = DateTime.Now.AddSeconds(60);
+            while (true)
+            {
+                Assert.False(Host.HasExited, "eSign.exe ws ended before it served");
+                using (var client = new WebSocket(Url))
+                {
+                    client.Connect();
+                    if (client.ReadyState == WebSocketState.Open)
+                        break;
+                }
+                Assert.True(DateTime.Now < deadline, "eSign.exe ws did not listen on " + Url);
+                Thread.Sleep(500);
+            }
+        }
+
+        public Process StartWs()
+        {
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "eSign.exe") + "\" ws --no-alert")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            psi.EnvironmentVariables["XDG_DATA_HOME"] = DataHome;
+            return Process.Start(psi);
+        }
+
+        public void Dispose()
+        {
+            if (!Host.HasExited)
+                Host.Kill();
+            Host.WaitForExit();
+        }
+    }
+
+    public class WsHostTests : IClassFixture<WsHostFixture>, IDisposable
+    {
+        private readonly WsHostFixture host;
+        private readonly WebSocket client = new WebSocket(WsHostFixture.Url) { Origin = "http://localhost" };
+        private readonly BlockingCollection<MessageEventArgs> received = new BlockingCollection<MessageEventArgs>();
+
+        public WsHostTests(WsHostFixture host)
+        {
+            this.host = host;
+            client.OnMessage += (s, e) => received.Add(e);
+            client.Connect();
+        }
+
+        public void Dispose()
+        {
+            client.Close();
+        }
+
+        private void Request(string controller, string action, params object[] data)
+        {
+            client.Send(new JObject { ["controller"] = controller, ["action"] = action, ["data"] = JArray.FromObject(data) }.ToString());
+        }
+
+        private MessageEventArgs Next()
+        {
+            Assert.True(received.TryTake(out var e, 30000), "no answer from the ws host");
+            return e;
+        }
+
+        private JToken Answer()
+        {
+            var e = Next();
+            Assert.True(e.IsText);
+            var answer = JObject.Parse(e.Data);
+            Assert.True((bool)answer["success"], e.Data);
+            return answer["data"];
+        }
+
+        private void SendPush(byte[] content)
+        {
+            Request("file", "push", new { name = "upload.bin", type = "application/octet-stream" });
+            client.Send(BitConverter.GetBytes((uint)content.Length));
+            for (int offset = 0; offset < content.Length; offset += 16384)
+                client.Send(content.Skip(offset).Take(16384).ToArray());
+        }
+
+        private static string Sha1(byte[] content)
+        {
+            using (var sha1 = SHA1.Create())
+                return string.Concat(sha1.ComputeHash(content).Select(b => b.ToString("X2")));
+        }
+
+        private static byte[] Content(int seed)
+        {
+            var content = new byte[200 * 1024];
+            new Random(seed).NextBytes(content);
+            return content;
+        }
+
+        [Fact]
+        public void PushedFileHashesAndPullsBackWhole()
+        {
+            var content = Content(1);
+            SendPush(content);
+            var id = (string)Answer();
+
+            Request("file", "getSHA1", id);
+            Assert.Equal(Sha1(content), (string)Answer());
+
+            Request("file", "pull", id);
+            Assert.Equal(id, (string)Answer()["id"]);
+            var length = BitConverter.ToUInt32(Next().RawData, 0);
+            var pulled = new MemoryStream();
+            while (pulled.Length < length)
+            {
+                var e = Next();
+                Assert.True(e.IsBinary);
+                pulled.Write(e.RawData, 0, e.RawData.Length);
+            }
+            Assert.Equal(content, pulled.ToArray());
+        }
+
+        // The answer to an earlier request must not end the binary stream of the push behind it.
+        [Fact]
+        public void PushRightBehindAnotherRequestArrivesWhole()
+        {
+            var content = Content(2);
+            Request("file", "ping", "hi");
+            SendPush(content);
+            var id = new[] { (string)Answer(), (string)Answer() }.Single(a => !a.StartsWith("Pong"));
+
+            Request("file", "getSHA1", id);
+            Assert.Equal(Sha1(content), (string)Answer());
+        }
+
+        [Fact]
+        public void BadRequestAnswersAnErrorAndTheConnectionGoesOn()
+        {
+            client.Send("not json");
+            Assert.False((bool)JObject.Parse(Next().Data)["success"]);
+
+            Request("file", "ping", "still there");
+            Assert.EndsWith("still there", (string)Answer());
+        }
+
+        [Fact]
+        public void SecondHostExitsAtOnce()
+        {
+            using (var second = host.StartWs())
+                Assert.True(second.WaitForExit(30000), "a second eSign.exe ws kept running");
+            Assert.False(host.Host.HasExited);
+        }
+    }
+}
