@@ -94,7 +94,8 @@ namespace eSign.Tests
                     new { controller = "certs", action = "getHashAlgorithmOid", data = new[] { cert.Thumbprint } },
                     new { controller = "signature", action = "signHash", data = new[] { Convert.ToBase64String(hash), cert.Thumbprint } },
                     new { controller = "signature", action = "signHash", data = new[] { "not base64!", cert.Thumbprint } },
-                    new { controller = "signature", action = "signMessage", data = new object[] { "none", new { certThumbprint = cert.Thumbprint } } });
+                    new { controller = "signature", action = "signMessage", data = new object[] { "none", new { certThumbprint = cert.Thumbprint } } },
+                    new { controller = "certs", action = "getHashAlgorithmOid", data = new[] { "00112233445566778899AABBCCDDEEFF00112233" } });
 
                 Assert.Contains(r[0]["data"], x => (string)x["thumbprint"] == cert.Thumbprint);
                 Assert.Equal("2.16.840.1.101.3.4.2.1", (string)r[1]["data"]);
@@ -102,6 +103,7 @@ namespace eSign.Tests
                 Assert.True(cert.Public.GetRSAPublicKey().VerifyHash(hash, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
                 AssertError(r[3], "Format");
                 AssertError(r[4], "FileNotFound");
+                Assert.False((bool)r[5]["success"]);
             }
         }
 
