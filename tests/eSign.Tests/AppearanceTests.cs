@@ -31,9 +31,9 @@ namespace eSign.Tests
         /// Two A4 pages; the anchor line is drawn in Helvetica 12 on page 2 with its baseline at
         /// (100, 700) in PDF space, i.e. 142 points below the top edge.
         /// </summary>
-        string MakePdf()
+        internal static string MakePdf(string dir)
         {
-            string path = Path.Combine(_dir, "doc.pdf");
+            string path = Path.Combine(dir, "doc.pdf");
             using (var fs = new FileStream(path, FileMode.Create))
             {
                 var doc = new Document(PageSize.A4);
@@ -52,7 +52,7 @@ namespace eSign.Tests
             return path;
         }
 
-        static Signature PlainAppearance()
+        internal static Signature PlainAppearance()
         {
             return new Signature
             {
@@ -66,7 +66,7 @@ namespace eSign.Tests
             };
         }
 
-        static SignatureAutoPosition FindTextPosition(string text)
+        internal static SignatureAutoPosition FindTextPosition(string text)
         {
             return new SignatureAutoPosition
             {
@@ -84,7 +84,7 @@ namespace eSign.Tests
             var data = new SignatureData { SignedBy = "Nguyễn Văn A" };
             var size = SignatureRenderer.MeasureSignature(PlainAppearance(), data, null, 300f, 200f);
 
-            using (var locater = PdfSignatureLocater.FromFile(MakePdf()))
+            using (var locater = PdfSignatureLocater.FromFile(MakePdf(_dir)))
             {
                 Assert.True(locater.TryFindLocation(FindTextPosition("party a"), size.Width, size.Height, out var place));
 
@@ -102,7 +102,7 @@ namespace eSign.Tests
         [Fact]
         public void Locater_reports_text_not_found_and_FindLocation_keeps_only_the_size()
         {
-            using (var locater = PdfSignatureLocater.FromFile(MakePdf()))
+            using (var locater = PdfSignatureLocater.FromFile(MakePdf(_dir)))
             {
                 Assert.False(locater.TryFindLocation(FindTextPosition("Party B"), 150, 50, out var place));
                 Assert.Null(place);
@@ -123,7 +123,7 @@ namespace eSign.Tests
                 new AutoPositionFallback { Method = SignaturePositionMethod.Page, Page = 1, PageOrder = PageOrder.Descending, PositionX = SignatureRelativePosition.End, PositionY = SignatureRelativePosition.End },
             };
 
-            using (var locater = PdfSignatureLocater.FromFile(MakePdf()))
+            using (var locater = PdfSignatureLocater.FromFile(MakePdf(_dir)))
             {
                 Assert.True(locater.TryFindLocation(pos, 150, 50, out var place));
 

@@ -28,7 +28,7 @@ namespace eSign.Tests
     public class SignerTests : IDisposable
     {
         const string SignatureTimeStampTokenOid = "1.2.840.113549.1.9.16.2.14";
-        static readonly X509Certificate2 Cert = CreateCertificate();
+        internal static readonly X509Certificate2 Cert = CreateCertificate();
         readonly string _dir = Path.Combine(Path.GetTempPath(), "esign-signer-" + Guid.NewGuid().ToString("N"));
 
         public SignerTests()

@@ -102,12 +102,12 @@ namespace eSign.Tests
             return answer["data"];
         }
 
-        private void SendPush(byte[] content)
+        private void SendPush(byte[] content, int frameSize = 16384)
         {
             Request("file", "push", new { name = "upload.bin", type = "application/octet-stream" });
             client.Send(BitConverter.GetBytes((uint)content.Length));
-            for (int offset = 0; offset < content.Length; offset += 16384)
-                client.Send(content.Skip(offset).Take(16384).ToArray());
+            for (int offset = 0; offset < content.Length; offset += frameSize)
+                client.Send(content.Skip(offset).Take(frameSize).ToArray());
         }
 
         private static string Sha1(byte[] content)
@@ -146,17 +146,20 @@ namespace eSign.Tests
             Assert.Equal(content, pulled.ToArray());
         }
 
-        // The answer to an earlier request must not end the binary stream of the push behind it.
+        // A push answered while the next one is being sent must not end that one's binary stream.
         [Fact]
-        public void PushRightBehindAnotherRequestArrivesWhole()
+        public void PushesSentBackToBackArriveWhole()
         {
             var content = Content(2);
-            Request("file", "ping", "hi");
-            SendPush(content);
-            var id = new[] { (string)Answer(), (string)Answer() }.Single(a => !a.StartsWith("Pong"));
+            for (int i = 0; i < 4; i++)
+                SendPush(content, content.Length);
+            var ids = Enumerable.Range(0, 4).Select(i => (string)Answer()).ToList();
 
-            Request("file", "getSHA1", id);
-            Assert.Equal(Sha1(content), (string)Answer());
+            foreach (var id in ids)
+            {
+                Request("file", "getSHA1", id);
+                Assert.Equal(Sha1(content), (string)Answer());
+            }
         }
 
         [Fact]
@@ -173,7 +176,10 @@ namespace eSign.Tests
         public void SecondHostExitsAtOnce()
         {
             using (var second = host.StartWs())
+            {
                 Assert.True(second.WaitForExit(30000), "a second eSign.exe ws kept running");
+                Assert.Equal(0, second.ExitCode);
+            }
             Assert.False(host.Host.HasExited);
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -13,8 +14,11 @@ namespace eSign.Components.Controls
         public SettingItem()
         {
             // The template comes from the theme style keyed by this type; the control has no
-            // visuals without it.
+            // visuals without it. Themes/Generic.xaml is loaded here rather than through an
+            // assembly ThemeInfo attribute, which Mono cannot read without PresentationFramework
+            // (it would break the resources the WS host and the updater load from this assembly).
             this.DefaultStyleKey = typeof(SettingItem);
+            Style = (Style)new ResourceDictionary { Source = new Uri("/eSign.Components;component/Themes/Generic.xaml", UriKind.Relative) }[typeof(SettingItem)];
         }
 
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(SettingItem));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -8,6 +9,9 @@ using System.Threading.Tasks;
 using System.Windows.Markup;
 using eSign.Core;
 using static eSign.Core.Log;
+
+// The tests run GUIProgram.Start with a program of their own and call the jobs' signing steps.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("eSign.Tests")]
 
 namespace eSign.Server.GUIs
 {
@@ -83,6 +87,12 @@ namespace eSign.Server.GUIs
 
         protected void SetResult(object res)
         {
+            // BulkSignProgram's per-file errors cross the domain boundary too, so each one that
+            // cannot is wrapped as in SetException; null entries (signed files) stay null.
+            if (res is List<Exception> errors)
+            {
+                res = errors.ConvertAll(x => x == null || IsSerializable(x) ? x : new DelegateException(x));
+            }
             FireEvent("Success", res);
         }
 
@@ -120,6 +130,11 @@ namespace eSign.Server.GUIs
             if (serialable && obj is XamlParseException)
             {
                 return false;
+            }
+            // A non-serializable inner exception would fail the whole event as well.
+            if (serialable && obj is Exception { InnerException: not null } ex)
+            {
+                return IsSerializable(ex.InnerException);
             }
             return serialable;
         }
