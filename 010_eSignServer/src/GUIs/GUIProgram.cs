@@ -10,7 +10,7 @@ using System.Windows.Markup;
 using eSign.Core;
 using static eSign.Core.Log;
 
-// The tests run GUIProgram.Start with a program of their own and call the jobs' signing steps.
+// The tests build the jobs' programs and DTOs to run their signing steps without a window.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("eSign.Tests")]
 
 namespace eSign.Server.GUIs
