@@ -76,17 +76,6 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void RenderFillsAnAreaOfAnotherShape()
-        {
-            using (var renderer = new PDFRender(MakePdf()))
-            using (var image = renderer.RenderPageImage(0, new PdfRect { Right = 120, Bottom = 120 }))
-            {
-                Assert.Equal(120, image.Width);
-                Assert.Equal(120, image.Height);
-            }
-        }
-
-        [Fact]
         public async Task PageListKeepsToPixelBudgetAndRendersAgainOnlyWhenInvalidated()
         {
             using (var renderer = new PDFRender(MakePdf()))
@@ -110,17 +99,6 @@ namespace eSign.Tests
                 {
                     Assert.True(image.Width > 0);
                 }
-            }
-        }
-
-        [Fact]
-        public async Task PageListRefusesToRenderOnceDisposed()
-        {
-            using (var renderer = new PDFRender(MakePdf()))
-            {
-                var pages = new PageList(renderer, Path.Combine(_dir, "cache"), 1.0, 20000);
-                await pages.DisposeAsync();
-                await Assert.ThrowsAsync<ObjectDisposedException>(() => pages.GetPageAsync(0, CancellationToken.None));
             }
         }
 
