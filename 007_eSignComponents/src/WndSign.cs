@@ -425,9 +425,8 @@ namespace eSign.Components
                     var cert = certEnum.Current;
                     if (cert.Thumbprint == lastUsedCert)
                     {
-                        // The field is written directly rather than through SelectedCertificate.
-                        // No OnCertChange or change notification runs for the preselected
-                        // certificate.
+                        // The field is written directly rather than through SelectedCertificate;
+                        // the tasks do not exist yet, so OnCertChange runs for it at the end.
                         _selectedCert = cert;
                         break;
                     }
@@ -490,7 +489,7 @@ namespace eSign.Components
                         {
                             // A descending page number counts from the last page and is turned
                             // into an ascending index. If that fails, the page value stays as it
-                            // was, but the direction is still set to Asc below.
+                            // was, but the direction is still set to Ascending below.
                             sgnPlt.Page = sgnPlt.GetActualPageIndex(GetPdfReader().NumberOfPages);
                         }
                         catch
@@ -549,6 +548,10 @@ namespace eSign.Components
                     : ((defaultSignatureIndex >= Tasks.Count) ? Tasks[Tasks.Count - 1] : Tasks[defaultSignatureIndex]);
             }
             AllowAddTask = false;
+
+            // Fills each task's signer details from the preselected certificate before any
+            // signature box is measured with them.
+            if (_selectedCert != null) OnCertChange();
         }
 
         private void OnCertChange()

@@ -44,12 +44,22 @@ namespace iTextSharp.text.pdf.parser
 
         public LineSegment GetAscentLine()
         {
-            return LineAt(gs.Font.Font.GetFontDescriptor(BaseFont.ASCENT, gs.FontSize));
+            return LineAt(FontMetric(BaseFont.ASCENT, BaseFont.BBOXURY));
         }
 
         public LineSegment GetDescentLine()
         {
-            return LineAt(gs.Font.Font.GetFontDescriptor(BaseFont.DESCENT, gs.FontSize));
+            return LineAt(FontMetric(BaseFont.DESCENT, BaseFont.BBOXLLY));
+        }
+
+        /// <summary>
+        /// The font descriptor's value, or the font's bounding box edge where the descriptor gives
+        /// zero (as LibreOffice writes /Ascent 0 /Descent 0).
+        /// </summary>
+        private float FontMetric(int key, int boxKey)
+        {
+            float value = gs.Font.Font.GetFontDescriptor(key, gs.FontSize);
+            return value != 0 ? value : gs.Font.Font.GetFontDescriptor(boxKey, gs.FontSize);
         }
 
         /// <summary>Width of a space in user space, with the current char and word spacing.</summary>

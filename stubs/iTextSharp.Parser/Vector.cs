@@ -12,7 +12,6 @@ namespace iTextSharp.text.pdf.parser
     {
         public const int I1 = 0;
         public const int I2 = 1;
-        public const int I3 = 2;
 
         private readonly float[] _vals;
 
@@ -42,11 +41,6 @@ namespace iTextSharp.text.pdf.parser
         internal float Length
         {
             get { return (float)Math.Sqrt(_vals[0] * _vals[0] + _vals[1] * _vals[1] + _vals[2] * _vals[2]); }
-        }
-
-        public override string ToString()
-        {
-            return _vals[0] + "," + _vals[1] + "," + _vals[2];
         }
     }
 

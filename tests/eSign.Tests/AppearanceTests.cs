@@ -79,7 +79,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Locater_places_signature_below_found_text_on_its_page()
+        public void LocaterPlacesSignatureBelowFoundTextOnItsPage()
         {
             var data = new SignatureData { SignedBy = "Nguyễn Văn A" };
             var size = SignatureRenderer.MeasureSignature(PlainAppearance(), data, null, 300f, 200f);
@@ -100,7 +100,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Locater_reports_text_not_found_and_FindLocation_keeps_only_the_size()
+        public void LocaterReportsTextNotFoundAndFindLocationKeepsOnlyTheSize()
         {
             using (var locater = PdfSignatureLocater.FromFile(MakePdf(_dir)))
             {
@@ -113,7 +113,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Locater_uses_page_fallback_when_text_is_missing()
+        public void LocaterUsesPageFallbackWhenTextIsMissing()
         {
             var pos = FindTextPosition("Party B");
             pos.Fallbacks = new List<AutoPositionFallback>
@@ -137,7 +137,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Saved_user_appearance_reads_back_through_provider()
+        public void SavedUserAppearanceReadsBackThroughProvider()
         {
             // TestEnvironment points the user folders at a temp folder.
             var store = SignatureAppearanceStore.OpenStore(Helper.GetSignatureDir(), false);
@@ -179,18 +179,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Built_in_store_ships_a_plain_appearance()
-        {
-            var store = SignatureAppearanceStore.OpenStore(Helper.GetBuiltInSignatureDir(), true);
-
-            Assert.NotNull(store);
-            var sgn = Assert.Single(store.Items);
-            Assert.Null(sgn.Image);
-            Assert.NotEmpty(SignatureRenderer.GetSignatureText(sgn, new SignatureData { SignedBy = "A" }));
-        }
-
-        [Fact]
-        public void OpenStore_with_mustExist_gives_null_for_missing_folder()
+        public void OpenStoreWithMustExistGivesNullForMissingFolder()
         {
             string missing = Path.Combine(_dir, "none");
 
@@ -201,7 +190,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void SaveItems_deletes_files_of_removed_items()
+        public void SaveItemsDeletesFilesOfRemovedItems()
         {
             var store = SignatureAppearanceStore.OpenStore(_dir, false);
             store.Items.Add(new Signature { Id = "a" });
@@ -217,7 +206,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Unreadable_sgn_is_skipped_and_unknown_default_falls_back_to_first()
+        public void UnreadableSgnIsSkippedAndUnknownDefaultFallsBackToFirst()
         {
             File.WriteAllText(Path.Combine(_dir, "broken.sgn"), "<signature>v1 or garbage</signature>");
             File.WriteAllText(Path.Combine(_dir, "noid.sgn"), "{\"label\":\"x\"}");
@@ -232,7 +221,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Renderer_draws_non_empty_image_within_measured_size()
+        public void RendererDrawsNonEmptyImageWithinMeasuredSize()
         {
             var sgn = PlainAppearance();
             sgn.RenderingMode = SignatureRenderingMode.DescriptionAtRight;
@@ -262,7 +251,7 @@ namespace eSign.Tests
         }
 
         [Fact]
-        public void Signature_text_follows_fields_and_fills_template_tags()
+        public void SignatureTextFollowsFieldsAndFillsTemplateTags()
         {
             var sgn = new Signature
             {

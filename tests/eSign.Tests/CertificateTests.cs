@@ -2,25 +2,21 @@ using eSign.Core.Certificates;
 using eSign.Core.Helpers;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Ocsp;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Xunit;
 using BcCertificate = Org.BouncyCastle.X509.X509Certificate;
 using CertificateStatus = eSign.Core.Certificates.CertificateStatus;
+using static eSign.Tests.TestCertificates;
 
 namespace eSign.Tests
 {
@@ -30,12 +26,11 @@ namespace eSign.Tests
     /// </summary>
     public class CertificateTests : IDisposable
     {
-        static readonly SecureRandom Random = new SecureRandom();
+        static readonly SecureRandom Random = TestCertificates.Random;
         static readonly AsymmetricCipherKeyPair CaKeys = NewKeys();
-        static readonly BcCertificate CaCert = MakeCert("CN=eSign Test CA, O=Test Org", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(30), CaKeys, null, null, null);
+        static readonly BcCertificate CaCert = MakeCert("CN=eSign Test CA, O=Test Org", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(30), CaKeys);
 
-        readonly List<(StoreName, X509Certificate2)> _added = new List<(StoreName, X509Certificate2)>();
-        readonly List<RSACryptoServiceProvider> _keys = new List<RSACryptoServiceProvider>();
+        readonly TestStore _store = new TestStore();
         readonly HttpListener _server = new HttpListener();
         readonly string _baseUrl;
         Func<HttpListenerRequest, byte[]> _handler = req => null;
@@ -54,18 +49,7 @@ namespace eSign.Tests
 
         public void Dispose()
         {
-            foreach (var (name, cert) in _added)
-            {
-                var store = new X509Store(name, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.ReadWrite);
-                store.Remove(cert);
-                store.Close();
-            }
-            foreach (var rsa in _keys)
-            {
-                rsa.PersistKeyInCsp = false;
-                rsa.Clear();
-            }
+            _store.Dispose();
             _server.Close();
         }
 
@@ -85,65 +69,6 @@ namespace eSign.Tests
                 }
             }
             catch (Exception) { }
-        }
-
-        static AsymmetricCipherKeyPair NewKeys()
-        {
-            var gen = new RsaKeyPairGenerator();
-            gen.Init(new KeyGenerationParameters(Random, 1024));
-            return gen.GenerateKeyPair();
-        }
-
-        /// <summary>
-        /// Self-signed when issuerCert is null; crlUrl and ocspUrl add a CRL distribution point and an
-        /// OCSP responder address.
-        /// </summary>
-        static BcCertificate MakeCert(string subject, DateTime notBefore, DateTime notAfter, AsymmetricCipherKeyPair keys,
-            BcCertificate issuerCert, AsymmetricKeyParameter issuerKey, string crlUrl, string ocspUrl = null)
-        {
-            var gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(new BigInteger(64, Random).Add(BigInteger.One));
-            gen.SetSubjectDN(new X509Name(subject));
-            gen.SetIssuerDN(issuerCert?.SubjectDN ?? new X509Name(subject));
-            gen.SetNotBefore(notBefore);
-            gen.SetNotAfter(notAfter);
-            gen.SetPublicKey(keys.Public);
-            if (issuerCert == null)
-                gen.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
-            if (crlUrl != null)
-            {
-                var name = new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, crlUrl));
-                gen.AddExtension(X509Extensions.CrlDistributionPoints, false,
-                    new CrlDistPoint(new[] { new DistributionPoint(new DistributionPointName(name), null, null) }));
-            }
-            if (ocspUrl != null)
-                gen.AddExtension(X509Extensions.AuthorityInfoAccess, false,
-                    new AuthorityInformationAccess(new AccessDescription(AccessDescription.IdADOcsp,
-                        new GeneralName(GeneralName.UniformResourceIdentifier, ocspUrl))));
-            return gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", issuerKey ?? keys.Private, Random));
-        }
-
-        /// <summary>
-        /// Mono's store gives a certificate its private key from the key container named by the hex
-        /// SHA-256 (the certificate's signature hash) of its to-be-signed part.
-        /// </summary>
-        X509Certificate2 AddToStore(StoreName storeName, BcCertificate cert, AsymmetricKeyParameter privateKey)
-        {
-            if (privateKey != null)
-            {
-                var container = BitConverter.ToString(SHA256.Create().ComputeHash(cert.GetTbsCertificate())).Replace("-", "");
-                var rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
-                rsa.PersistKeyInCsp = true;
-                rsa.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)privateKey));
-                _keys.Add(rsa);
-            }
-            var cert2 = new X509Certificate2(cert.GetEncoded());
-            var store = new X509Store(storeName, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(cert2);
-            store.Close();
-            _added.Add((storeName, cert2));
-            return cert2;
         }
 
         static bool Lists(X509Certificate2Collection certs, X509Certificate2 cert)
@@ -184,8 +109,8 @@ namespace eSign.Tests
         public void GetCertificates_ValidOnly_ListsTheValidSigningCertificateOnly()
         {
             var keys = NewKeys();
-            var valid = AddToStore(StoreName.My, MakeCert("CN=Valid Signer, O=Test Org", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, null), keys.Private);
-            var expired = AddToStore(StoreName.My, MakeCert("CN=Expired Signer", DateTime.UtcNow.AddDays(-20), DateTime.UtcNow.AddDays(-10), keys, null, null, null), keys.Private);
+            var valid = _store.Add(StoreName.My, MakeCert("CN=Valid Signer, O=Test Org", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private), keys.Private);
+            var expired = _store.Add(StoreName.My, MakeCert("CN=Expired Signer", DateTime.UtcNow.AddDays(-20), DateTime.UtcNow.AddDays(-10), keys), keys.Private);
 
             var certs = DigitalCertificate.GetCertificates(true, null, true);
 
@@ -202,8 +127,8 @@ namespace eSign.Tests
         public void GetCertificates_IssuerFilter_KeepsCertificatesWhoseIssuerContainsIt()
         {
             var keys = NewKeys();
-            var issued = AddToStore(StoreName.My, MakeCert("CN=Issued Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, null), keys.Private);
-            var other = AddToStore(StoreName.My, MakeCert("CN=Other Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, null, null, null), keys.Private);
+            var issued = _store.Add(StoreName.My, MakeCert("CN=Issued Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private), keys.Private);
+            var other = _store.Add(StoreName.My, MakeCert("CN=Other Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys), keys.Private);
 
             var certs = DigitalCertificate.GetCertificates(false, "esign test ca", true);
 
@@ -215,8 +140,8 @@ namespace eSign.Tests
         public void GetCertificates_LeavesOutCertificatesWithoutKey_AndLocalKeysUnlessShowLocal()
         {
             var keys = NewKeys();
-            var local = AddToStore(StoreName.My, MakeCert("CN=Local Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, null, null, null), keys.Private);
-            var keyless = AddToStore(StoreName.My, MakeCert("CN=Keyless", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, null, null, null), null);
+            var local = _store.Add(StoreName.My, MakeCert("CN=Local Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys), keys.Private);
+            var keyless = _store.Add(StoreName.My, MakeCert("CN=Keyless", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys), null);
 
             Assert.False(Lists(DigitalCertificate.GetCertificates(false, null, false), local));
             Assert.False(Lists(DigitalCertificate.GetCertificates(false, null, true), keyless));
@@ -226,7 +151,7 @@ namespace eSign.Tests
         public void Verify_ExpiredCertificate_IsExpired()
         {
             var keys = NewKeys();
-            var cert = new X509Certificate2(MakeCert("CN=Expired Signer", DateTime.UtcNow.AddDays(-20), DateTime.UtcNow.AddDays(-10), keys, CaCert, CaKeys.Private, null).GetEncoded());
+            var cert = new X509Certificate2(MakeCert("CN=Expired Signer", DateTime.UtcNow.AddDays(-20), DateTime.UtcNow.AddDays(-10), keys, CaCert, CaKeys.Private).GetEncoded());
 
             Assert.Equal(CertificateStatus.Expired, DigitalCertificate.VerifyDigitalCertificate(cert, VerificationType.CRL));
         }
@@ -256,7 +181,7 @@ namespace eSign.Tests
         [Fact]
         public void Verify_Ocsp_RevokedAnswerSignedByIssuer_IsRevoked()
         {
-            AddToStore(StoreName.CertificateAuthority, CaCert, null);
+            _store.Add(StoreName.CertificateAuthority, CaCert, null);
             var keys = NewKeys();
             var cert = MakeCert("CN=Ocsp Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "ca.crl", _baseUrl + "ocsp");
             _handler = req => req.Url.AbsolutePath == "/ocsp" ? OcspAnswer(req, new RevokedStatus(DateTime.UtcNow.AddHours(-1), CrlReason.KeyCompromise), CaKeys) : null;
@@ -267,7 +192,7 @@ namespace eSign.Tests
         [Fact]
         public void Verify_Ocsp_AnswerNotSignedByIssuer_FallsBackToCrl()
         {
-            AddToStore(StoreName.CertificateAuthority, CaCert, null);
+            _store.Add(StoreName.CertificateAuthority, CaCert, null);
             var keys = NewKeys();
             var cert = MakeCert("CN=Ocsp Signer", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, _baseUrl + "ca.crl", _baseUrl + "ocsp");
             var stranger = NewKeys();
@@ -280,7 +205,7 @@ namespace eSign.Tests
         public void CertificateHelper_ReadsNamesFromSubjectAndIssuer()
         {
             var keys = NewKeys();
-            var cert = new X509Certificate2(MakeCert("E=signer@example.com, OU=Sales, O=Acme", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private, null).GetEncoded());
+            var cert = new X509Certificate2(MakeCert("E=signer@example.com, OU=Sales, O=Acme", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(10), keys, CaCert, CaKeys.Private).GetEncoded());
 
             Assert.Equal("signer@example.com", CertificateHelper.GetUserName(cert));
             Assert.Equal("Sales, Acme", CertificateHelper.GetOrgnization(cert));

@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Packaging;
 using System.Text;
 using System.Threading.Tasks;
 using eSign.Conversion;
 using eSign.Core;
+using eSign.Core.Conversion;
 using eSign.Core.Pdf;
+using eSign.Core.Signatures;
 using eSign.Server.Abstraction;
 using eSign.Server.Extensions;
 using eSign.Server.Infrastructures;
@@ -42,6 +45,45 @@ namespace eSign.Tests
                 {
                     Assert.NotNull(finder.FindText(Sentence));
                 }
+            }
+        }
+
+        /// <summary>
+        /// LibreOffice writes /Ascent 0 /Descent 0 in its font descriptors; the found phrase still
+        /// has its font's height, so boxes placed after it and before it (no margin) leave its line
+        /// between them.
+        /// </summary>
+        [Fact]
+        public void SignatureBoxesOnLibreOfficePdfClearThePhraseLine()
+        {
+            Settings.ConversionTool = ConversionTooling.OpenOffice;
+            var dir = Path.Combine(TestEnvironment.Root, "convert-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string docx = Path.Combine(dir, "letter.docx"), pdf = Path.Combine(dir, "letter.pdf");
+            using (var file = File.Create(docx))
+                Docx(Sentence).CopyTo(file);
+            Converter.Convert(docx, pdf);
+
+            using (var locater = PdfSignatureLocater.FromFile(pdf))
+            {
+                SignaturePlacement Place(SignatureRelativePosition x, SignatureRelativePosition y)
+                {
+                    var pos = new SignatureAutoPosition
+                    {
+                        Method = SignaturePositionMethod.FindText,
+                        Patterns = new List<TextFindingPattern> { new TextFindingPattern { Pattern = "brown fox" } },
+                        PositionX = x,
+                        PositionY = y,
+                    };
+                    Assert.True(locater.TryFindLocation(pos, 100, 40, out var place));
+                    return place;
+                }
+
+                var start = Place(SignatureRelativePosition.Start, SignatureRelativePosition.After);
+                var center = Place(SignatureRelativePosition.Center, SignatureRelativePosition.Before);
+                var end = Place(SignatureRelativePosition.End, SignatureRelativePosition.After);
+                Assert.Equal(start.Y, end.Y);
+                Assert.InRange(start.Y - (center.Y + 40), 10f, 20f);
             }
         }
 

@@ -1,5 +1,6 @@
 using eSign.Core;
 using eSign.Core.Pdf;
+using eSign.Components.Vms;
 using eSign.Core.Signatures;
 using eSign.Server.Dtos;
 using eSign.Server.Signatures;
@@ -9,6 +10,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using Xunit;
 using PdfAnnotation = eSign.Core.Pdf.PdfAnnotation;
 
@@ -16,29 +18,31 @@ namespace eSign.Tests
 {
     /// <summary>
     /// The server's GUI jobs without their windows: the note writer and the PDF signing steps of
-    /// SignWithNativeUIProgram and BulkSignProgram.
+    /// SignWithNativeUIProgram and BulkSignProgram, given the task their window would give.
     /// </summary>
     public class GuiJobsTests : IDisposable
     {
         const string Anchor = "Representative of Party A";
         readonly string _dir = Path.Combine(Path.GetTempPath(), "esign-guijobs-" + Guid.NewGuid().ToString("N"));
-        readonly bool _insertTimestamp = Settings.InsertTimestamp;
+        readonly bool _insertTimestamp = Settings.InsertTimestamp, _checkCertificate = Settings.CheckCertificate;
 
         public GuiJobsTests()
         {
             Directory.CreateDirectory(_dir);
-            // No TSA runs here.
+            // No TSA runs here, and the self-signed certificate cannot be checked.
             Settings.InsertTimestamp = false;
+            Settings.CheckCertificate = false;
         }
 
         public void Dispose()
         {
             Settings.InsertTimestamp = _insertTimestamp;
+            Settings.CheckCertificate = _checkCertificate;
             Directory.Delete(_dir, true);
         }
 
         [Fact]
-        public void AddAnnotation_writes_note_text_inside_its_box()
+        public void AddAnnotationWritesNoteTextInsideItsBox()
         {
             string pdf = AppearanceTests.MakePdf(_dir);
 
@@ -60,10 +64,15 @@ namespace eSign.Tests
             }
         }
 
+        /// <summary>
+        /// SignPdf's first step gives each option its appearance and auto-found placement, which
+        /// WndSign hands on unchanged to ExecPdfSignTask. ExecPdfSignTask itself cannot run under
+        /// Mono: its VerifyCertAndAsk needs PresentationFramework (MessageBox).
+        /// </summary>
         [Fact]
-        public void SignWithNativeUI_pdf_task_signs_preset_below_found_text()
+        public void SignWithNativeUIOptionsPlacePresetBelowFoundText()
         {
-            string input = AppearanceTests.MakePdf(_dir), output = Path.Combine(_dir, "signed.pdf");
+            string input = AppearanceTests.MakePdf(_dir);
             var dto = new SignatureDto
             {
                 Name = "Bên A",
@@ -71,65 +80,71 @@ namespace eSign.Tests
                 Appearance = new SignatureAppearanceDto { Fields = AppearanceTests.PlainAppearance().Fields },
                 AutoPosition = AppearanceTests.FindTextPosition(Anchor),
             };
-            var program = new SignWithNativeUIProgram("https://a.test", input, output, new SignOptionsDto());
+            var program = new SignWithNativeUIProgram("https://a.test", input, Path.Combine(_dir, "signed.pdf"), new SignOptionsDto());
 
-            // SignPdf's first step gives each option its appearance and auto-found placement;
-            // WndSign hands a Preset option's both on unchanged to ExecPdfSignTask.
             var option = ((List<SignatureOptions>)Invoke(program, "GetSignatureOptions", new List<SignatureDto> { dto }, new SignatureData(), 0))[0];
-            Assert.True(SignAsPdfTask(option, option.Appearance, option.Placement, input, output));
+
+            Assert.NotEmpty(option.Appearance.Fields);
+            using (var finder = new PdfTextFinder(input))
+            {
+                var text = finder.FindText(Anchor);
+                var rect = text.GetDeviceCordinalRect();
+                Assert.Equal(text.Page, option.Placement.Page);
+                Assert.Equal(rect.Left, option.Placement.X, 0.5);
+                Assert.Equal(rect.Bottom + 5, option.Placement.Y, 0.5);
+            }
+        }
+
+        [Fact]
+        public void BulkSignPdfTaskSignsUserAppearanceBelowFoundText()
+        {
+            string input = AppearanceTests.MakePdf(_dir), output = Path.Combine(_dir, "signed.pdf");
+            var (program, task, position) = BulkSign(input, output);
+
+            Assert.True((bool)Invoke(program, "SignPdf", task, SignerTests.Cert, input, output, position));
 
             AssertSignedBelowAnchor(output);
         }
 
+        /// <summary>
+        /// A signed PDF gets notes as SignWithNativeUIProgram.SignPdf writes them once its window
+        /// closes, then a second signature; the first stays valid.
+        /// </summary>
         [Fact]
-        public void BulkSign_pdf_task_signs_user_appearance_below_found_text()
+        public void CounterSigningAfterNotesKeepsTheEarlierSignature()
         {
-            string input = AppearanceTests.MakePdf(_dir), output = Path.Combine(_dir, "signed.pdf");
+            string input = AppearanceTests.MakePdf(_dir), signed = Path.Combine(_dir, "signed.pdf"), output = Path.Combine(_dir, "countersigned.pdf");
+            var (program, task, position) = BulkSign(input, signed);
+            Assert.True((bool)Invoke(program, "SignPdf", task, SignerTests.Cert, input, signed, position));
+
+            PdfUtils.AddAnnotation(signed, new[] { new PdfAnnotation { Page = 1, Text = "Đã xem xét", Left = 85, Top = 300, Width = 453, Height = 28, FontSize = 14 } });
+            Assert.True((bool)Invoke(program, "SignPdf", task, SignerTests.Cert, signed, output, position));
+
+            var fields = new PdfReader(output).AcroFields;
+            Assert.Equal(2, fields.GetSignatureNames().Count);
+            Assert.All(fields.GetSignatureNames(), name => Assert.True(fields.VerifySignature(name).Verify(), name));
+        }
+
+        /// <summary>
+        /// BulkSignProgram with its option for a user-chosen appearance, and the task WndSign's
+        /// GetTasks hands on for it. SignTaskOptionsVM's constructor builds a WPF preview, which
+        /// Mono cannot load, so the task's fields are set directly.
+        /// </summary>
+        static (BulkSignProgram, SignTaskOptionsVM, SignatureAutoPosition) BulkSign(string input, string output)
+        {
             var dto = new SignatureDto { Selection = SignatureSelectionDto.User, AutoPosition = AppearanceTests.FindTextPosition(Anchor) };
             var program = new BulkSignProgram("https://a.test", new List<string> { input }, new List<string> { output }, dto);
-
-            // Sign's option, then SignPdf's placement of the user's chosen appearance in this file.
-            var option = (SignatureOptions)Invoke(program, "GetSignatureOptions", dto);
-            var appearance = AppearanceTests.PlainAppearance();
-            var placement = (SignaturePlacement)Invoke(program, "GetOptsLocation", input, dto.AutoPosition, appearance, option, new SignatureData());
-            Assert.True(SignAsPdfTask(option, appearance, placement, input, output));
-
-            AssertSignedBelowAnchor(output);
+            var task = (SignTaskOptionsVM)FormatterServices.GetUninitializedObject(typeof(SignTaskOptionsVM));
+            void Set(string field, object value) => typeof(SignTaskOptionsVM).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(task, value);
+            Set("_signatureOptions", Invoke(program, "GetSignatureOptions", dto));
+            Set("_signatureApprarance", new SignatureAppearanceVM(AppearanceTests.PlainAppearance()));
+            Set("_signatureData", new SignatureData { SignedBy = "eSign Signer Test" });
+            return (program, task, dto.AutoPosition);
         }
 
         static object Invoke(object program, string method, params object[] args)
         {
             return program.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(program, args);
-        }
-
-        /// <summary>
-        /// The signer ExecPdfSignTask and BulkSignProgram.SignPdf build from their task, with the
-        /// same Core calls in the same order: both take a SignTaskOptionsVM, which Mono cannot
-        /// build (it loads the WPF preview).
-        /// </summary>
-        static bool SignAsPdfTask(SignatureOptions options, Signature appearance, SignaturePlacement placement, string input, string output)
-        {
-            var signer = new PDFSigner
-            {
-                AppName = "Daldaza eSign 2.0",
-                SignatureOptions = options,
-                CryptoStandard = Settings.SignatureStandard,
-                UseTimeStamp = Settings.InsertTimestamp,
-                TSAServer = Settings.TSAServer,
-                TSAUserName = Settings.TSAUser,
-                TSAPassword = Settings.TSAPassword,
-                TimestampingHashAlgorithm = Settings.TimestampingHashAlgorithm,
-                Signature = appearance,
-                SignaturePlacement = placement,
-                SignData = new SignatureData { SignedBy = "eSign Signer Test" }
-            };
-            // VerifyCertAndAsk comes here; Mono cannot compile it (it may show a message box).
-            signer.Certificate = SignerTests.Cert;
-            signer.InputFile = input;
-            signer.OutputFile = output;
-            bool signed = false;
-            SignatureHelpers.TrySign(() => { signed = signer.Sign(); }, Log.Logger);
-            return signed;
         }
 
         /// <summary>

@@ -1,15 +1,7 @@
 using eSign.Core.Signatures;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Pkcs;
-using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Tsp;
-using Org.BouncyCastle.X509;
 using System;
 using System.Drawing;
 using System.IO;
@@ -28,7 +20,7 @@ namespace eSign.Tests
     public class SignerTests : IDisposable
     {
         const string SignatureTimeStampTokenOid = "1.2.840.113549.1.9.16.2.14";
-        internal static readonly X509Certificate2 Cert = CreateCertificate();
+        internal static readonly X509Certificate2 Cert = TestCertificates.WithPrivateKey("CN=eSign Signer Test");
         readonly string _dir = Path.Combine(Path.GetTempPath(), "esign-signer-" + Guid.NewGuid().ToString("N"));
 
         public SignerTests()
@@ -231,35 +223,6 @@ namespace eSign.Tests
                 document.Close();
             }
             return file;
-        }
-
-        /// <summary>
-        /// Self-signed RSA certificate with its private key, through PKCS#12 since Mono has no
-        /// CertificateRequest.
-        /// </summary>
-        static X509Certificate2 CreateCertificate()
-        {
-            var random = new SecureRandom();
-            var keyGen = new RsaKeyPairGenerator();
-            keyGen.Init(new KeyGenerationParameters(random, 2048));
-            var keys = keyGen.GenerateKeyPair();
-            var name = new X509Name("CN=eSign Signer Test");
-            var certGen = new X509V3CertificateGenerator();
-            certGen.SetSerialNumber(BigInteger.One);
-            certGen.SetIssuerDN(name);
-            certGen.SetSubjectDN(name);
-            certGen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            certGen.SetNotAfter(DateTime.UtcNow.AddDays(1));
-            certGen.SetPublicKey(keys.Public);
-            var cert = certGen.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private, random));
-
-            var store = new Pkcs12StoreBuilder().Build();
-            store.SetKeyEntry("key", new AsymmetricKeyEntry(keys.Private), new[] { new X509CertificateEntry(cert) });
-            using (var pfx = new MemoryStream())
-            {
-                store.Save(pfx, "pw".ToCharArray(), random);
-                return new X509Certificate2(pfx.ToArray(), "pw", X509KeyStorageFlags.Exportable);
-            }
         }
     }
 }

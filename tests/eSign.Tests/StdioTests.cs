@@ -1,13 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -86,8 +78,9 @@ namespace eSign.Tests
         [Fact]
         public void Certs_And_Signature_UseStoreCertificate()
         {
-            using (var cert = new StoreCertificate())
+            using (var store = new TestStore())
             {
+                var cert = store.AddSigner("CN=eSign Stdio Test " + Guid.NewGuid().ToString("N"));
                 var hash = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("văn bản"));
                 var r = Exchange(
                     new { controller = "certs", action = "getCertificates", data = new object[] { "device", "", true } },
@@ -100,7 +93,7 @@ namespace eSign.Tests
                 Assert.Contains(r[0]["data"], x => (string)x["thumbprint"] == cert.Thumbprint);
                 Assert.Equal("2.16.840.1.101.3.4.2.1", (string)r[1]["data"]);
                 var signature = Convert.FromBase64String((string)r[2]["data"]["signature"]);
-                Assert.True(cert.Public.GetRSAPublicKey().VerifyHash(hash, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+                Assert.True(cert.GetRSAPublicKey().VerifyHash(hash, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
                 AssertError(r[3], "Format");
                 AssertError(r[4], "FileNotFound");
                 Assert.False((bool)r[5]["success"]);
@@ -209,55 +202,5 @@ namespace eSign.Tests
         [DllImport("libc")] static extern int close(int fd);
         [DllImport("libc")] static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
         [DllImport("libc")] static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
-
-        /// <summary>
-        /// A self-signed SHA-256/RSA certificate in the CurrentUser My store with its key where
-        /// Mono's store looks for it (a key container named by the hex SHA-256 of the to-be-signed
-        /// part); removed again on Dispose.
-        /// </summary>
-        sealed class StoreCertificate : IDisposable
-        {
-            readonly RSACryptoServiceProvider _key;
-            public readonly X509Certificate2 Public;
-            public string Thumbprint => Public.Thumbprint;
-
-            public StoreCertificate()
-            {
-                var random = new SecureRandom();
-                var gen = new RsaKeyPairGenerator();
-                gen.Init(new KeyGenerationParameters(random, 1024));
-                var keys = gen.GenerateKeyPair();
-                var name = new X509Name("CN=eSign Stdio Test " + Guid.NewGuid().ToString("N"));
-                var certGen = new X509V3CertificateGenerator();
-                certGen.SetSerialNumber(BigInteger.One);
-                certGen.SetIssuerDN(name);
-                certGen.SetSubjectDN(name);
-                certGen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-                certGen.SetNotAfter(DateTime.UtcNow.AddDays(1));
-                certGen.SetPublicKey(keys.Public);
-                var cert = certGen.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private, random));
-
-                var container = BitConverter.ToString(SHA256.Create().ComputeHash(cert.GetTbsCertificate())).Replace("-", "");
-                _key = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = container });
-                _key.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)keys.Private));
-                // Set after the import: Mono saves the key the provider holds at that moment.
-                _key.PersistKeyInCsp = true;
-                Public = new X509Certificate2(cert.GetEncoded());
-                var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.ReadWrite);
-                store.Add(Public);
-                store.Close();
-            }
-
-            public void Dispose()
-            {
-                var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.ReadWrite);
-                store.Remove(Public);
-                store.Close();
-                _key.PersistKeyInCsp = false;
-                _key.Clear();
-            }
-        }
     }
 }

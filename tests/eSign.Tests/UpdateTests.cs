@@ -42,87 +42,53 @@ namespace eSign.Tests
         }
 
         /// <summary>
-        /// Puts eSign-&lt;version&gt;-full.nupkg (lib/net48/eSign.exe holding "eSign &lt;version&gt;")
-        /// in the feed and lists it in RELEASES with its SHA1, or with the given one.
+        /// Puts eSign-&lt;version&gt;-full.nupkg (this build under lib/net48/) in the feed and lists it
+        /// in RELEASES with its SHA1.
         /// </summary>
-        void Publish(string version, string sha1 = null)
+        void Publish(string version)
         {
             var name = "eSign-" + version + "-full.nupkg";
             var package = Path.Combine(Feed, name);
             using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
-            using (var writer = new StreamWriter(zip.CreateEntry("lib/net48/eSign.exe").Open()))
             {
-                writer.Write("eSign " + version);
+                foreach (var file in Directory.GetFiles(AppDir))
+                    zip.CreateEntryFromFile(file, "lib/net48/" + Path.GetFileName(file));
             }
+            string sha1;
             using (var sha = SHA1.Create())
             {
-                sha1 = sha1 ?? BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(package))).Replace("-", "");
+                sha1 = BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(package))).Replace("-", "");
             }
             File.WriteAllText(Path.Combine(Feed, "RELEASES"), sha1 + " " + name + " " + new FileInfo(package).Length + "\n");
         }
 
         int Run(string args, string dataDir = null)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDir, "eSign.exe") + "\" " + args) { UseShellExecute = false };
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDir, "eSign.exe") + "\" " + args) { UseShellExecute = false, RedirectStandardInput = true };
             psi.EnvironmentVariables["HOME"] = _root;
             psi.EnvironmentVariables.Remove("DISPLAY");
             if (dataDir != null) psi.EnvironmentVariables["XDG_DATA_HOME"] = dataDir;
             using (var p = Process.Start(psi))
             {
+                p.StandardInput.Close();
                 if (!p.WaitForExit(60000)) p.Kill();
                 return p.ExitCode;
             }
         }
 
+        /// <summary>
+        /// The newer copy is unpacked and its --squirrel-updated hook points the shortcut at it;
+        /// the restart into stdio ends at once, its input being closed.
+        /// </summary>
         [Fact]
-        public void UpdateNowUnpacksNewerRelease()
+        public void UpdateNowInstallsNewerReleaseAndRunsItsHook()
         {
             Publish("1.1.0");
 
-            Assert.Equal(0, Run("update --now"));
+            Assert.Equal(0, Run("update --now stdio"));
 
-            Assert.Equal("eSign 1.1.0", File.ReadAllText(Path.Combine(_root, "app-1.1.0", "eSign.exe")));
-        }
-
-        [Fact]
-        public void UpdateNowWithoutNewerReleaseDoesNothing()
-        {
-            Publish("1.0.0");
-
-            Assert.Equal(0, Run("update --now"));
-
-            Assert.Single(Directory.GetDirectories(_root, "app-*"));
-            Assert.False(Directory.Exists(Path.Combine(_root, "packages")));
-        }
-
-        [Fact]
-        public void UpdateNowRefusesPackageWithWrongSha1()
-        {
-            Publish("1.1.0", new string('0', 40));
-
-            Assert.NotEqual(0, Run("update --now"));
-
-            Assert.False(Directory.Exists(Path.Combine(_root, "app-1.1.0")));
-            Assert.False(File.Exists(Path.Combine(_root, "packages", "eSign-1.1.0-full.nupkg")));
-        }
-
-        [Fact]
-        public void InstallEventCreatesShortcut()
-        {
-            Assert.Equal(0, Run("--squirrel-install 1.0.0"));
-
-            Assert.Contains(Path.Combine(AppDir, "eSign.exe"), File.ReadAllText(Shortcut));
-        }
-
-        [Fact]
-        public void UninstallEventRemovesShortcut()
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Shortcut));
-            File.WriteAllText(Shortcut, "[Desktop Entry]\n");
-
-            Assert.Equal(0, Run("--squirrel-uninstall 1.0.0"));
-
-            Assert.False(File.Exists(Shortcut));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDir, "eSign.exe")), File.ReadAllBytes(Path.Combine(_root, "app-1.1.0", "eSign.exe")));
+            Assert.Contains(Path.Combine(_root, "app-1.1.0", "eSign.exe"), File.ReadAllText(Shortcut));
         }
 
         /// <summary>

@@ -4,6 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
+using eSign.Core.Signatures;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Tsp;
+using TimeStampAuthority;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp;
@@ -20,13 +25,16 @@ namespace eSign.Tests
         public const string Url = "ws://127.0.0.1:21521";
         public readonly string DataHome = Path.Combine(TestEnvironment.Root, "ws-data");
         public readonly Process Host;
+        public readonly TsaServer Tsa = new TsaServer(0);
 
         public WsHostFixture()
         {
             Assert.False(string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")), "the ws host's tray needs DISPLAY: run the tests under xvfb-run -a");
             var settingsDir = Path.Combine(DataHome, "DaldaZa", "eSign", "v2");
             Directory.CreateDirectory(settingsDir);
-            File.WriteAllText(Path.Combine(settingsDir, "settings.ini"), "ws-integration-enabled:True\nauto-update-enabled:False\n");
+            Tsa.Start();
+            File.WriteAllText(Path.Combine(settingsDir, "settings.ini"), "ws-integration-enabled:True\nauto-update-enabled:False\n"
+                + "tsa-server:" + Tsa.Url + "\ntimestamping-hash-algorithm:1\n");
 
             Host = StartWs();
             var deadline = DateTime.Now.AddSeconds(60);
@@ -61,6 +69,7 @@ namespace eSign.Tests
             if (!Host.HasExited)
                 Host.Kill();
             Host.WaitForExit();
+            Tsa.Dispose();
         }
     }
 
@@ -133,6 +142,11 @@ namespace eSign.Tests
             Request("file", "getSHA1", id);
             Assert.Equal(Sha1(content), (string)Answer());
 
+            Assert.Equal(content, Pull(id));
+        }
+
+        private byte[] Pull(string id)
+        {
             Request("file", "pull", id);
             Assert.Equal(id, (string)Answer()["id"]);
             var length = BitConverter.ToUInt32(Next().RawData, 0);
@@ -143,7 +157,34 @@ namespace eSign.Tests
                 Assert.True(e.IsBinary);
                 pulled.Write(e.RawData, 0, e.RawData.Length);
             }
-            Assert.Equal(content, pulled.ToArray());
+            return pulled.ToArray();
+        }
+
+        /// <summary>
+        /// With a trusted signing time the TSA's token covers the signature value, hashed as
+        /// settings.ini's timestamping-hash-algorithm (1, SHA-256) says.
+        /// </summary>
+        [Fact]
+        public void SignMessageTimestampsWithTheHashFromSettings()
+        {
+            using (var store = new TestStore())
+            {
+                var cert = store.AddSigner("CN=eSign Ws Test " + Guid.NewGuid().ToString("N"));
+                var content = Content(3);
+                SendPush(content);
+                var id = (string)Answer();
+
+                Request("signature", "signMessage", id, new { certThumbprint = cert.Thumbprint, signingTime = SigningTimeType.Trusted });
+                var cms = new SignedCms(new ContentInfo(content), true);
+                cms.Decode(Pull((string)Answer()["fileId"]));
+                cms.CheckSignature(true);
+
+                var signer = cms.SignerInfos[0];
+                var token = new TimeStampToken(new CmsSignedData(signer.UnsignedAttributes[0].Values[0].RawData));
+                token.Validate(host.Tsa.Certificate);
+                using (var sha256 = SHA256.Create())
+                    Assert.Equal(sha256.ComputeHash(signer.GetSignature()), token.TimeStampInfo.GetMessageImprintDigest());
+            }
         }
 
         // A push answered while the next one is being sent must not end that one's binary stream.

@@ -12,6 +12,7 @@ namespace eSign.UI.Models
         private string _path;
         private string _signedPath;
         private DocumentSignedState _signedState;
+        private string _statusText;
         /// <summary>
         /// Unknown also means "not computed yet". Files with an unrecognised extension are
         /// therefore checked again on every read, always with the same result.
@@ -59,9 +60,21 @@ namespace eSign.UI.Models
         }
 
         /// <summary>
-        /// Unlike SignedState and SignedPath, changes here raise no PropertyChanged.
+        /// The signing result shown beside the file; like SignedState, a change raises
+        /// PropertyChanged.
         /// </summary>
-        public string StatusText { get; set; }
+        public string StatusText
+        {
+            get => _statusText;
+            set
+            {
+                if (_statusText != value)
+                {
+                    _statusText = value;
+                    FirePropChanged(nameof(StatusText));
+                }
+            }
+        }
 
         /// <summary>
         /// The path of the document

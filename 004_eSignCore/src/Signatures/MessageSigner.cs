@@ -124,7 +124,7 @@ namespace eSign.Core.Signatures
             }
             catch (WebException ex)
             {
-                if (ex.StackTrace.Contains("TsaClientBouncyCastle.GetTsaResponse"))
+                if (ex.StackTrace.Contains("TSAClientBouncyCastle.GetTSAResponse"))
                 {
                     throw new TimeStampRequestException("Error request TSA server", ex);
                 }
@@ -188,13 +188,12 @@ namespace eSign.Core.Signatures
         private byte[] RequestTimestamp(byte[] data)
         {
             // 4096 is the size estimate passed to the timestamp client.
-            var tsa = new iTextSharp.text.pdf.TsaClientBouncyCastle(TSAServer, TSAUserName, TSAPassword, 4096);
+            var tsa = new TSAClientBouncyCastle(TSAServer, TSAUserName, TSAPassword, 4096,
+                DigestUtils.GetTSPHashAlgorithm(TimestampingHashAlgorithm));
 
-            // The client always requests a SHA-1 imprint, so the digest is SHA-1 whatever
-            // TimestampingHashAlgorithm holds.
-            var hash = DigestUtils.ComputeDigest(data, HashAlgorithm.SHA1);
+            var hash = DigestUtils.ComputeDigest(data, TimestampingHashAlgorithm);
 
-            return ((iTextSharp.text.pdf.ITsaClient)tsa).GetTimeStampToken(null, hash);
+            return tsa.GetTimeStampToken(hash);
         }
 
         private byte[] GetInputData()

@@ -1,3 +1,4 @@
+using eSign.Core.Helpers;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.security;
@@ -52,6 +53,16 @@ namespace eSign.Core.Signatures
             {
                 throw new InvalidCertificateException("Certificate does not have a private key.");
             }
+
+            // A caller that gives no SignData gets the signer's details from the certificate, as
+            // the signing window fills them when a certificate is chosen.
+            SignData ??= new SignatureData
+            {
+                SignedTime = DateTime.Now,
+                SignedBy = CertificateHelper.GetUserName(Certificate),
+                Email = CertificateHelper.GetEmail(Certificate),
+                Orgnization = CertificateHelper.GetOrgnization(Certificate)
+            };
 
             try
             {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using eSign.Core.Pdf;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -12,15 +13,19 @@ namespace eSign.Core.Signatures
         /// <summary>
         /// Writes the text notes into the page content of the PDF at path, in place: each note's
         /// box (points from the page's top-left corner) is filled when Fill has alpha, then its
-        /// text is set in it with the note's font size, colour, style and alignment.
+        /// text is set in it with the note's font size, colour, style and alignment. The notes go
+        /// in as an incremental update, so earlier signatures stay valid; with no notes the file is
+        /// left untouched.
         /// </summary>
         public static void AddAnnotation(string path, IEnumerable<PdfAnnotation> annotations)
         {
+            if (!annotations.Any()) return;
+
             var input = File.ReadAllBytes(path);
             using (var output = new MemoryStream())
             {
                 var reader = new PdfReader(input);
-                var stamper = new PdfStamper(reader, output);
+                var stamper = new PdfStamper(reader, output, '\0', true);
                 var baseFont = PdfFontFactory.CreateEmbeddedFont(null);
                 foreach (var a in annotations)
                 {

@@ -55,8 +55,8 @@ namespace eSign.Components.Vms
             }
             set
             {
-                // A position set by hand replaces any alignment, so the alignment is cleared to
-                // None before being adjusted to the page width.
+                // A position set by hand replaces any alignment, so the alignment is set to
+                // Near before being adjusted to the page width.
                 _placement.X = value;
                 if (_placement.HAlignment != Alignment.Near)
                 {
@@ -97,7 +97,7 @@ namespace eSign.Components.Vms
                 {
                     _placement.Width = value;
                     // While aligned, X is first resolved to its current absolute value. This way,
-                    // switching the alignment to None does not move the box when its width
+                    // switching the alignment to Near does not move the box when its width
                     // changes.
                     if (_placement.HAlignment != Alignment.Near)
                     {

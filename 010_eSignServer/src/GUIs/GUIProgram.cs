@@ -10,9 +10,6 @@ using System.Windows.Markup;
 using eSign.Core;
 using static eSign.Core.Log;
 
-// The tests build the jobs' programs and DTOs to run their signing steps without a window.
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("eSign.Tests")]
-
 namespace eSign.Server.GUIs
 {
     /// <summary>

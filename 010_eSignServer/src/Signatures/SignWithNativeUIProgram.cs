@@ -293,7 +293,7 @@ namespace eSign.Server.Signatures
 
         /// <summary>
         /// Turns the client's signature list into window options. With no list there is one
-        /// automatic entry at index 0; otherwise the first entry marked IsDefault gives the default
+        /// User entry at index 0; otherwise the first entry marked IsDefault gives the default
         /// index, and -1 means none is marked.
         /// </summary>
         private List<SignatureOptions> GetSignatureOptions(List<SignatureDto>? sgns, SignatureData data, out int defaultIndex)
@@ -332,7 +332,7 @@ namespace eSign.Server.Signatures
                     var apm = x.Appearance;
 
                     // Preset entries build their appearance entirely from the DTO and render it as
-                    // SVG; alignment values missing from the DTO fall back to enum defaults and
+                    // Description; alignment values missing from the DTO fall back to enum defaults and
                     // wrapping falls back to true.
                     if (x.Selection == SignatureSelectionDto.Preset)
                     {

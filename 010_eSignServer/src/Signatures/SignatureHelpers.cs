@@ -183,7 +183,7 @@ namespace eSign.Server.Signatures
         /// <returns></returns>
         public static Core.Signatures.SignatureSelection SignatureSelectionFromDto(eSign.Server.Dtos.SignatureSelectionDto selection)
         {
-            // Named and any unknown value both map to UserSpecified.
+            // Named and any unknown value both map to User.
             switch (selection)
             {
                 case eSign.Server.Dtos.SignatureSelectionDto.None:

@@ -98,7 +98,8 @@ namespace Squirrel
 
         /// <summary>
         /// Unpacks the lib\&lt;framework&gt;\ files of the newest downloaded package into
-        /// root\app-&lt;version&gt;\ and returns that folder; null when there is nothing to apply.
+        /// root\app-&lt;version&gt;\, runs the new copy's --squirrel-updated hook and returns that
+        /// folder; null when there is nothing to apply.
         /// </summary>
         public Task<string> ApplyReleases(UpdateInfo updateInfo, Action<int> progress = null)
         {
@@ -132,6 +133,7 @@ namespace Squirrel
                     }
                 }
 
+                RunUpdatedHook(Path.Combine(appDir, Path.GetFileName(ThisExe())), release.Version);
                 return appDir;
             });
         }
@@ -201,6 +203,29 @@ namespace Squirrel
             psi.CreateNoWindow = true;
 
             return Task.FromResult(Process.Start(psi));
+        }
+
+        /// <summary>
+        /// Runs the new copy's exe with --squirrel-updated &lt;version&gt; and waits for it to end; a
+        /// hook that fails is written to the error output and does not stop the update.
+        /// </summary>
+        private static void RunUpdatedHook(string exe, Version version)
+        {
+            var args = "--squirrel-updated " + version;
+            try
+            {
+                var psi = IsMono ? new ProcessStartInfo("mono", "\"" + exe + "\" " + args) : new ProcessStartInfo(exe, args);
+                psi.UseShellExecute = false;
+                using (var process = Process.Start(psi))
+                {
+                    process.WaitForExit();
+                    if (process.ExitCode != 0) Console.Error.WriteLine("Squirrel: " + exe + " " + args + " exited with " + process.ExitCode);
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("Squirrel: " + exe + " " + args + " failed: " + ex.Message);
+            }
         }
 
         private bool IsRemote
