@@ -4,7 +4,6 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Ocsp;
-using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using System;
 using System.IO;
@@ -26,7 +25,6 @@ namespace eSign.Tests
     /// </summary>
     public class CertificateTests : IDisposable
     {
-        static readonly SecureRandom Random = TestCertificates.Random;
         static readonly AsymmetricCipherKeyPair CaKeys = NewKeys();
         static readonly BcCertificate CaCert = MakeCert("CN=eSign Test CA, O=Test Org", DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(30), CaKeys);
 
@@ -84,7 +82,7 @@ namespace eSign.Tests
             gen.SetNextUpdate(DateTime.UtcNow.AddDays(1));
             foreach (var cert in revoked)
                 gen.AddCrlEntry(cert.SerialNumber, DateTime.UtcNow.AddHours(-1), CrlReason.KeyCompromise);
-            return gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", CaKeys.Private, Random)).GetEncoded();
+            return gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", CaKeys.Private, TestCertificates.Random)).GetEncoded();
         }
 
         /// <summary>
@@ -101,7 +99,7 @@ namespace eSign.Tests
             var gen = new BasicOcspRespGenerator(signerKey.Public);
             foreach (var req in new OcspReq(data).GetRequestList())
                 gen.AddResponse(req.GetCertID(), status, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddDays(1), null);
-            var basic = gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", signerKey.Private, Random), null, DateTime.UtcNow);
+            var basic = gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", signerKey.Private, TestCertificates.Random), null, DateTime.UtcNow);
             return new OCSPRespGenerator().Generate(OCSPRespGenerator.Successful, basic).GetEncoded();
         }
 

@@ -1,12 +1,10 @@
 using eSign.Core.Signatures;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using Org.BouncyCastle.Tsp;
 using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -19,7 +17,6 @@ namespace eSign.Tests
 {
     public class SignerTests : IDisposable
     {
-        const string SignatureTimeStampTokenOid = "1.2.840.113549.1.9.16.2.14";
         internal static readonly X509Certificate2 Cert = TestCertificates.WithPrivateKey("CN=eSign Signer Test");
         readonly string _dir = Path.Combine(Path.GetTempPath(), "esign-signer-" + Guid.NewGuid().ToString("N"));
 
@@ -156,48 +153,6 @@ namespace eSign.Tests
             cms.Decode(File.ReadAllBytes(output));
             cms.CheckSignature(true);
             Assert.Equal(Oids.SHA256, cms.SignerInfos[0].DigestAlgorithm.Value);
-        }
-
-        [Fact]
-        public void MessageSigner_AttachedPemWithTsa_HoldsTimestampToken()
-        {
-            var data = Encoding.UTF8.GetBytes("message body");
-            var input = Path.Combine(_dir, "msg.txt");
-            var output = Path.Combine(_dir, "msg.p7m");
-            File.WriteAllBytes(input, data);
-
-            using (var tsa = new TsaServer(0))
-            {
-                tsa.Start();
-                var signer = new MessageSigner(false)
-                {
-                    Certificate = Cert,
-                    InputFile = input,
-                    OutputFile = output,
-                    SigningTimeType = SigningTimeType.Trusted,
-                    TSAServer = tsa.Url,
-                    Format = CryptoMessageFormat.PEM
-                };
-                Assert.True(signer.Sign());
-
-                var pem = File.ReadAllText(output);
-                Assert.StartsWith("-----BEGIN CMS-----", pem);
-                var der = Convert.FromBase64String(pem.Replace("-----BEGIN CMS-----", "").Replace("-----END CMS-----", ""));
-                var cms = new SignedCms();
-                cms.Decode(der);
-                cms.CheckSignature(true);
-                Assert.Equal(data, cms.ContentInfo.Content);
-
-                var signerInfo = cms.SignerInfos[0];
-                var attribute = signerInfo.UnsignedAttributes.Cast<CryptographicAttributeObject>()
-                    .Single(a => a.Oid.Value == SignatureTimeStampTokenOid);
-                var token = new TimeStampToken(new Org.BouncyCastle.Cms.CmsSignedData(attribute.Values[0].RawData));
-                token.Validate(tsa.Certificate);
-                using (var sha1 = SHA1.Create())
-                {
-                    Assert.Equal(sha1.ComputeHash(signerInfo.GetSignature()), token.TimeStampInfo.GetMessageImprintDigest());
-                }
-            }
         }
 
         (AcroFields fields, string name) ReadSignature(string file)

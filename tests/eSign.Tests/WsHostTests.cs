@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
+using System.Text;
 using eSign.Core.Signatures;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Tsp;
@@ -161,8 +162,9 @@ namespace eSign.Tests
         }
 
         /// <summary>
-        /// With a trusted signing time the TSA's token covers the signature value, hashed as
-        /// settings.ini's timestamping-hash-algorithm (1, SHA-256) says.
+        /// An attached PEM message with a trusted signing time: the TSA's token
+        /// (id-aa-signatureTimeStampToken) covers the signature value, hashed as settings.ini's
+        /// timestamping-hash-algorithm (1, SHA-256) says.
         /// </summary>
         [Fact]
         public void SignMessageTimestampsWithTheHashFromSettings()
@@ -174,13 +176,17 @@ namespace eSign.Tests
                 SendPush(content);
                 var id = (string)Answer();
 
-                Request("signature", "signMessage", id, new { certThumbprint = cert.Thumbprint, signingTime = SigningTimeType.Trusted });
-                var cms = new SignedCms(new ContentInfo(content), true);
-                cms.Decode(Pull((string)Answer()["fileId"]));
+                Request("signature", "signMessage", id, new { certThumbprint = cert.Thumbprint, detached = false, signingTime = SigningTimeType.Trusted, format = CryptoMessageFormat.PEM });
+                var pem = Encoding.ASCII.GetString(Pull((string)Answer()["fileId"]));
+                Assert.StartsWith("-----BEGIN CMS-----", pem);
+                var cms = new SignedCms();
+                cms.Decode(Convert.FromBase64String(pem.Replace("-----BEGIN CMS-----", "").Replace("-----END CMS-----", "")));
                 cms.CheckSignature(true);
+                Assert.Equal(content, cms.ContentInfo.Content);
 
                 var signer = cms.SignerInfos[0];
-                var token = new TimeStampToken(new CmsSignedData(signer.UnsignedAttributes[0].Values[0].RawData));
+                var attribute = signer.UnsignedAttributes.Cast<CryptographicAttributeObject>().Single(a => a.Oid.Value == "1.2.840.113549.1.9.16.2.14");
+                var token = new TimeStampToken(new CmsSignedData(attribute.Values[0].RawData));
                 token.Validate(host.Tsa.Certificate);
                 using (var sha256 = SHA256.Create())
                     Assert.Equal(sha256.ComputeHash(signer.GetSignature()), token.TimeStampInfo.GetMessageImprintDigest());
