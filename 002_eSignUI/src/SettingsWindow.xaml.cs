@@ -84,6 +84,8 @@ namespace eSign.UI
 
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)
         {
+            // The edits are discarded: the closing handler does not save them.
+            _closed = true;
             Close();
         }
 
@@ -102,7 +104,14 @@ namespace eSign.UI
 
         private void ButtonOk_Click(object sender, RoutedEventArgs e)
         {
-            ((ViewModels.SettingsVM)DataContext).Save();
+            try
+            {
+                ((ViewModels.SettingsVM)DataContext).Save();
+            }
+            catch
+            {
+                // Close below runs the closing handler, which saves again and offers a retry.
+            }
 
             try
             {
@@ -116,7 +125,7 @@ namespace eSign.UI
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // Set only after a successful save, so a later close does not save again.
+            // Set after a successful save, so a later close does not save again, or by Cancel.
             if (_closed)
                 return;
 

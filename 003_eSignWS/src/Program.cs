@@ -199,6 +199,8 @@ namespace eSign.WS
 
             socket.OnMessage = async (message) =>
             {
+                ProducerConsumerStream msgStream = null;
+                Task processing;
                 try
                 {
                     lock (objLockHnd)
@@ -211,9 +213,9 @@ namespace eSign.WS
                             binLen = 0;
                             readLen = 0;
                         }
-                        ProducerConsumerStream msgStream = binStream;
+                        msgStream = binStream;
 
-                        handler.ProcessMessage(message, binStream).ContinueWith(t =>
+                        processing = handler.ProcessMessage(message, binStream).ContinueWith(t =>
                         {
                             if (binStream == msgStream) {
                                 lock (objLockBinstream) {
@@ -259,14 +261,16 @@ namespace eSign.WS
                             }
                         });
                     }
+                    // A fault of the reply's continuation reaches the catch below as well.
+                    await processing;
                 }
                 catch (Exception ex)
                 {
-                    if (binStream != null)
+                    if (binStream != null && binStream == msgStream)
                     {
                         lock (objLockBinstream)
                         {
-                            if (binStream != null)
+                            if (binStream != null && binStream == msgStream)
                             {
                                 binStream.Dispose();
                                 binStream = null;

@@ -115,6 +115,7 @@ namespace eSign.Components
             set
             {
                 _selectedStep = value;
+                UpdateSignCommandState();
                 NotifyPropertyChange(nameof(SelectedTask));
             }
         }
@@ -488,15 +489,15 @@ namespace eSign.Components
                         try
                         {
                             // A descending page number counts from the last page and is turned
-                            // into an ascending index. If that fails, the page value stays as it
-                            // was, but the direction is still set to Ascending below.
+                            // into an ascending index. If that fails, the page and the descending
+                            // direction stay as they were.
                             sgnPlt.Page = sgnPlt.GetActualPageIndex(GetPdfReader().NumberOfPages);
+                            sgnPlt.PageCountDirection = PageOrder.Ascending;
                         }
                         catch
                         {
                             //ignore
                         }
-                        sgnPlt.PageCountDirection = PageOrder.Ascending;
                     }
                     try
                     {

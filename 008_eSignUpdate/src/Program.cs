@@ -192,7 +192,7 @@ namespace eSign.Update
         }
 
         /// <summary>
-        /// Any failure while checking or applying is swallowed and reported as "no update".
+        /// Any failure while checking or applying is logged and reported as "no update".
         /// </summary>
         private static async Task<string> CheckForUpdate()
         {
@@ -203,8 +203,9 @@ namespace eSign.Update
                     return await Updater.CheckAndUpdate(updateMgr);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error(ex, "Update check failed");
             }
 
             return null;

@@ -145,7 +145,8 @@ namespace eSign.Tests
             sgn.Id = "sgn1";
             sgn.Label = "Mẫu của tôi";
             sgn.RenderingMode = SignatureRenderingMode.DescriptionAtRight;
-            sgn.Image = PngImage(40, 20);
+            // Drawn in memory, as the image editor makes it.
+            sgn.Image = new Bitmap(40, 20);
             sgn.FontFamily = "DejaVu Sans";
             sgn.FontSize = 11;
             sgn.FontStyle = Core.Signatures.FontStyle.Bold;
@@ -247,6 +248,68 @@ namespace eSign.Tests
                         }
                 Assert.True(inside);
                 Assert.False(outside);
+            }
+
+            // An image as wide as the bound leaves the caption no room: it wraps word by word
+            // instead of running on in one line.
+            var oneLine = SignatureRenderer.MeasureSignature(PlainAppearance(), data, null, 0f, 0f);
+            sgn.Image = PngImage(600, 30);
+            SignatureRenderer.MeasureSignature(sgn, data, null, 300f, 200f, out _, out RectangleF caption);
+            Assert.True(caption.Width < oneLine.Width / 2);
+        }
+
+        /// <summary>
+        /// A line drawn in two runs, "Signed by" and ": Nguyen" with three trailing spaces: trimming
+        /// the spaces cuts inside the last run. Found twice on one finder, the second from its cache.
+        /// </summary>
+        [Fact]
+        public void FoundWordKeepsItsWidthWhenTrailingSpacesOfItsLineAreTrimmed()
+        {
+            var font = BaseFont.CreateFont(BaseFont.HELVETICA, BaseFont.WINANSI, false);
+            string path = Path.Combine(_dir, "runs.pdf");
+            using (var fs = new FileStream(path, FileMode.Create))
+            {
+                var doc = new Document(PageSize.A4);
+                var writer = PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                var cb = writer.DirectContent;
+                cb.BeginText();
+                cb.SetFontAndSize(font, 12);
+                cb.SetTextMatrix(100, 700);
+                cb.ShowText("Signed by");
+                cb.ShowText(": Nguyen   ");
+                cb.EndText();
+                doc.Close();
+            }
+
+            using (var finder = new eSign.Core.Pdf.PdfTextFinder(path))
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    var found = finder.FindText("Signed", start: 0, length: 6, maxTrailingSpace: 0);
+                    Assert.Equal(font.GetWidthPoint("Signed", 12), found.Rect.Right - found.Rect.Left, 1);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The older version's templates keep numbers with a dot, read the same under the Vietnamese
+        /// culture, where the dot groups thousands.
+        /// </summary>
+        [Fact]
+        public void V1TemplateFontSizeReadsTheSameUnderVietnameseCulture()
+        {
+            string path = Path.Combine(_dir, "old.sgn");
+            File.WriteAllText(path, "<signature><label value=\"Cũ\"/><font family=\"Arial\" size=\"10.5\"/></signature>");
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("vi-VN");
+            try
+            {
+                Assert.Equal(10.5f, eSign.Core.Migrations.SignatureV1.FromFile(path).FontSize);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
             }
         }
 

@@ -185,6 +185,8 @@ namespace eSign.Tests
             _handler = req => req.Url.AbsolutePath == "/ocsp" ? OcspAnswer(req, new RevokedStatus(DateTime.UtcNow.AddHours(-1), CrlReason.KeyCompromise), CaKeys) : null;
 
             Assert.Equal(CertificateStatus.Revoked, DigitalCertificate.VerifyDigitalCertificate(new X509Certificate2(cert.GetEncoded()), VerificationType.OCSP));
+            // Without the CRL fallback, a failed OCSP check is no pass either.
+            Assert.False(new eSign.Core.Signatures.CertificateManager(new X509Certificate2(cert.GetEncoded())).Validate(false));
         }
 
         [Fact]

@@ -88,6 +88,25 @@ namespace eSign.Tests
         }
 
         /// <summary>
+        /// The program may be installed in a folder whose path holds spaces.
+        /// </summary>
+        [Fact]
+        public void ConverterRunsItsScriptFromAFolderWithSpaces()
+        {
+            var dir = Path.Combine(TestEnvironment.Root, "Program Files " + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string script = Path.Combine(dir, "unoconv.py"), docx = Path.Combine(dir, "letter.docx"), pdf = Path.Combine(dir, "letter.pdf");
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Converter).Assembly.Location), "tools", "unoconv.py"), script);
+            using (var file = File.Create(docx))
+                Docx(Sentence).CopyTo(file);
+
+            new OpenOfficeConverter(new OpenOfficeConverterOptions { UnoconvPath = script, Timeout = 180000 }).Convert(docx, pdf);
+
+            using (var finder = new PdfTextFinder(pdf))
+                Assert.NotNull(finder.FindText(Sentence));
+        }
+
+        /// <summary>
         /// A minimal OOXML word document: one paragraph holding the text.
         /// </summary>
         static Stream Docx(string text)

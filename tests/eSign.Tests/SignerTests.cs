@@ -143,11 +143,21 @@ namespace eSign.Tests
             {
                 Certificate = Cert,
                 InputFile = input,
-                OutputFile = output,
+                // A bare file name goes to the current folder.
+                OutputFile = "msg.p7s",
                 SigningTimeType = SigningTimeType.Local,
                 Format = CryptoMessageFormat.DER
             };
-            Assert.True(signer.Sign());
+            var cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = _dir;
+            try
+            {
+                Assert.True(signer.Sign());
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
 
             var cms = new SignedCms(new System.Security.Cryptography.Pkcs.ContentInfo(data), true);
             cms.Decode(File.ReadAllBytes(output));

@@ -289,9 +289,10 @@ namespace eSign.UI.ViewModels
 			{
 				try
 				{
-					// Searches subfolders too, so one folder pick adds the whole tree; an error on
-					// one extension drops only that extension's pass.
-					var files = Directory.GetFiles(path, ext, SearchOption.AllDirectories);
+					// Searches this folder only; its subfolders are added below, each on its own, so
+					// an unreadable one drops only itself. An error on one extension drops only
+					// that extension's pass.
+					var files = Directory.GetFiles(path, ext, SearchOption.TopDirectoryOnly);
 
 					for (int i = 0; i < files.Length; i++)
 					{
@@ -311,6 +312,15 @@ namespace eSign.UI.ViewModels
 				catch
 				{
 				}
+			}
+
+			try
+			{
+				foreach (var dir in Directory.GetDirectories(path))
+					AddFolder(dir, false);
+			}
+			catch
+			{
 			}
 
 			try

@@ -40,9 +40,7 @@ namespace eSign.Core.Conversion
             {
                 // Python path
                 var pythonPath = Path.Combine(officePath, GetPythonBinName());
-                // The script path is not quoted, so a script location containing spaces splits
-                // into several arguments.
-                var unoArgs = $"{GetUnoPath()} -f pdf -o \"{outPath}\" \"{path}\"";
+                var unoArgs = $"\"{GetUnoPath()}\" -f pdf -o \"{outPath}\" \"{path}\"";
                 
                 Log.Logger.Debug($"Starting process: unoconv {unoArgs}");
 

@@ -266,9 +266,7 @@ namespace eSign.Core.Migrations
                             {
                                 s.FontFamily = el.GetAttribute("family");
                             }
-                            // Parsed with the current culture, unlike width and height, which go
-                            // through Helper.TryParseDataFloat.
-                            if (float.TryParse(el.GetAttribute("size"), out float size))
+                            if (Helper.TryParseDataFloat(el.GetAttribute("size"), out float size))
                             {
                                 s.FontSize = size;
                             }

@@ -353,6 +353,8 @@ namespace eSign.Core.Pdf
 
             TextBound child;
             float deltaWidth;
+            // The line may sit in the finder's cache, so its children are changed only in a copy.
+            var children = _children == null ? null : new List<TextBound>(_children);
 
             int numChar = 0;
 
@@ -378,7 +380,7 @@ namespace eSign.Core.Pdf
             {
                 if (numChar > 0)
                 {
-                    child = _children[0];
+                    child = children[0];
 
                     var pad = new string(padChar, numChar);
                     deltaWidth = child._font.GetWidthPoint(pad, child._fontSize);
@@ -386,10 +388,8 @@ namespace eSign.Core.Pdf
                     var newRect = new RealCordRect(child.Rect.Left - deltaWidth, child.Rect.Top, child.Rect.Right, child.Rect.Bottom);
                     var newChildText = pad + child.Text;
 
-                    // The shared _children list is changed in place. The returned bound keeps the
-                    // same list, so this bound's children change as well.
-                    _children.RemoveAt(0);
-                    _children.Insert(0, new TextBound(newRect, newChildText, child._font, child._fontSize));
+                    children.RemoveAt(0);
+                    children.Insert(0, new TextBound(newRect, newChildText, child._font, child._fontSize));
                 }
                 else
                 {
@@ -398,9 +398,9 @@ namespace eSign.Core.Pdf
                     deltaWidth = 0f;
                     child = null;
                     int index = 0;
-                    for (; index < _children.Count; index++)
+                    for (; index < children.Count; index++)
                     {
-                        child = _children[index];
+                        child = children[index];
                         childRight = childLeft + child.Text.Length;
                         // Walks whole children until the one that holds the last removed
                         // character. delta is then the removed width within it.
@@ -418,13 +418,13 @@ namespace eSign.Core.Pdf
                     }
                     deltaWidth = -deltaWidth;
 
-                    _children.RemoveRange(0, index + 1);
+                    children.RemoveRange(0, index + 1);
                     if (childLeft < child.Text.Length)
                     {
                         var rightText = child.Text.Substring(childLeft);
                         var rightRect = new RealCordRect(child.Rect.Left + delta, child.Rect.Top, child.Rect.Right, child.Rect.Bottom);
 
-                        _children.Insert(0, new TextBound(rightRect, rightText, child._font, child._fontSize));
+                        children.Insert(0, new TextBound(rightRect, rightText, child._font, child._fontSize));
                     }
                 }
             }
@@ -433,7 +433,7 @@ namespace eSign.Core.Pdf
             // shrinks it. Subtracting it from Left moves the edge to match.
             return new TextBound(new RealCordRect(Rect.Left - deltaWidth, Rect.Top, Rect.Right, Rect.Bottom), newText, this._font, this._fontSize)
             {
-                _children = this._children,
+                _children = children,
             };
         }
 
@@ -443,6 +443,8 @@ namespace eSign.Core.Pdf
 
             TextBound child;
             float deltaWidth;
+            // The line may sit in the finder's cache, so its children are changed only in a copy.
+            var children = _children == null ? null : new List<TextBound>(_children);
 
             int numChar = 0;
 
@@ -467,7 +469,7 @@ namespace eSign.Core.Pdf
             {
                 if (numChar > 0)
                 {
-                    child = _children[_children.Count - 1];
+                    child = children[children.Count - 1];
 
                     var pad = new string(padChar, numChar);
                     deltaWidth = child._font.GetWidthPoint(pad, child._fontSize);
@@ -475,8 +477,8 @@ namespace eSign.Core.Pdf
                     var newRect = new RealCordRect(child.Rect.Left, child.Rect.Top, child.Rect.Right + deltaWidth, child.Rect.Bottom);
                     var newChildText = child.Text + pad;
 
-                    _children.RemoveAt(_children.Count - 1);
-                    _children.Add(new TextBound(newRect, newChildText, child._font, child._fontSize));
+                    children.RemoveAt(children.Count - 1);
+                    children.Add(new TextBound(newRect, newChildText, child._font, child._fontSize));
                 }
                 else
                 {
@@ -484,10 +486,10 @@ namespace eSign.Core.Pdf
                     float delta = 0f;
                     deltaWidth = 0f;
                     child = null;
-                    int index = _children.Count - 1;
+                    int index = children.Count - 1;
                     for (; index >= 0; index--)
                     {
-                        child = _children[index];
+                        child = children[index];
                         childRight = childLeft + child.Text.Length;
                         if (childRight >= genRemoval)
                         {
@@ -505,22 +507,21 @@ namespace eSign.Core.Pdf
 
                     // Removes the children from index through the end, then puts back the kept
                     // left part of the partly trimmed child.
-                    _children.RemoveRange(index, _children.Count - index);
+                    children.RemoveRange(index, children.Count - index);
                     if (childLeft < child.Text.Length)
                     {
-                        var newChildText = child.Text.Substring(0, childLeft);
+                        var newChildText = child.Text.Substring(0, child.Text.Length - childLeft);
                         var rightRect = new RealCordRect(child.Rect.Left, child.Rect.Top, child.Rect.Right - delta, child.Rect.Bottom);
 
-                        _children.Add(new TextBound(rightRect, newChildText, child._font, child._fontSize));
+                        children.Add(new TextBound(rightRect, newChildText, child._font, child._fontSize));
                     }
                 }
             }
 
-            // Only the right edge moves. The children list is shared with this bound, as in
-            // PadLeft.
+            // Only the right edge moves.
             return new TextBound(new RealCordRect(Rect.Left, Rect.Top, Rect.Right + deltaWidth, Rect.Bottom), newText, this._font, this._fontSize)
             {
-                _children = this._children,
+                _children = children,
             };
         }
     }

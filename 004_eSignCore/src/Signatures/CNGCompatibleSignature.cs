@@ -3,6 +3,8 @@ using System;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using eSign.Core.Helpers;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Math;
 namespace eSign.Core.Signatures
 {
     public class CNGCompatibleSignature : IExternalSignature
@@ -81,7 +83,10 @@ namespace eSign.Core.Signatures
                 if (ecdsa == null)
                     throw new CryptographicException("Private key is not ECDSA.");
 
-                return ecdsa.SignData(message, hashAlg);
+                // SignData gives r and s side by side; CMS carries them as a DER SEQUENCE of two INTEGERs.
+                byte[] rs = ecdsa.SignData(message, hashAlg);
+                int half = rs.Length / 2;
+                return new DerSequence(new DerInteger(new BigInteger(1, rs, 0, half)), new DerInteger(new BigInteger(1, rs, half, half))).GetDerEncoded();
             }
             else
             {

@@ -99,8 +99,7 @@ namespace eSign.Core.Signatures
         {
             if (!CheckValidityCert(_cert)) return false;
             if (CheckCertOCSP(_cert)) return true;
-            if (CLRCheck && !CheckCertCRL(_cert)) return false;
-            return true;
+            return CLRCheck && CheckCertCRL(_cert);
         }
 
         public bool Validate()

@@ -22,7 +22,7 @@ namespace eSign.Core.Signatures
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                img.Save(ms, img.RawFormat);
+                img.Save(ms, img.RawFormat.Guid == ImageFormat.MemoryBmp.Guid ? ImageFormat.Png : img.RawFormat);
                 return Convert.ToBase64String(ms.ToArray());
             }
         }

@@ -221,7 +221,7 @@ namespace eSign.Core.Signatures
 		private void SetOutput(byte[] data)
         {
             var folderName = Path.GetDirectoryName(OutputFile);
-            if (!Directory.Exists(folderName))
+            if (!string.IsNullOrEmpty(folderName) && !Directory.Exists(folderName))
             {
                 Directory.CreateDirectory(folderName);
             }

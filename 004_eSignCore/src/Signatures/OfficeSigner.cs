@@ -19,7 +19,7 @@ namespace eSign.Core.Signatures
             // The output folder is created first, because File.Create below fails when it is
             // missing.
             var folderName = Path.GetDirectoryName(OutputFile);
-            if (!Directory.Exists(folderName))
+            if (!string.IsNullOrEmpty(folderName) && !Directory.Exists(folderName))
             {
                 Directory.CreateDirectory(folderName);
             }

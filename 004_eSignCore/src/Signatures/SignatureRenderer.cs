@@ -545,9 +545,9 @@ namespace eSign.Core.Signatures
             else if (mode == SignatureRenderingMode.DescriptionAtRight)
             {
                 // For DescriptionAtRight, the text gets what is left of the bound after the image
-                // and its gap.
+                // and its gap, at least 1: MeasureString takes a width of 0 as unlimited.
                 float totalImgWidth = Math.Max(imgWidth + (imgWidth > 0 ? space : 0), 0);
-                boundWidth -= totalImgWidth;
+                boundWidth = Math.Max(boundWidth - totalImgWidth, 1);
             }
             if (g is null)
             {

@@ -23,7 +23,7 @@ namespace AlraLia
 		/// <summary>
 		/// param to get update xml file
 		/// </summary>
-		private const string _upgragePath = "http://updates.example/download/esign/v1.1/update/nextver.xml";
+		private const string _upgragePath = "https://updates.example/download/esign/v1.1/update/nextver.xml";
 		
         /// <summary>
 		/// local ip address
@@ -324,6 +324,7 @@ namespace AlraLia
 				}
 				catch
 				{
+					e.Cancel = true;
 					ss.Close();
 				}
 			}

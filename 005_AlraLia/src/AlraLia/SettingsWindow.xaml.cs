@@ -7,20 +7,12 @@ using AlraLia.ViewModels;
 namespace AlraLia
 {
     /// <summary>
-    /// The sections map to tab indexes in SettingSection, and they depend on the tab order in the
-    /// XAML.
-    /// </summary>
-    public enum SettingsSection
-    {
-        Common, SignatureManagement, SignaturePlacement
-    }
-
-    /// <summary>
     /// Interaction logic for SettingsWindow.xaml
     /// </summary>
     public partial class SettingsWindow : Window
     {
         private SettingsSection _section;
+        private bool _cancelled;
 
         public SettingsWindow(string signStoreFolder)
         {
@@ -62,7 +54,7 @@ namespace AlraLia
             set
             {
                 _section = value;
-                // Common has no case, so the current tab selection is left as it is.
+                // General has no case, so the current tab selection is left as it is.
                 switch (value)
                 {
                     case SettingsSection.SignatureManagement:
@@ -79,6 +71,8 @@ namespace AlraLia
 
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)
         {
+            // The edits are discarded: the closing handler does not save them.
+            _cancelled = true;
             Close();
         }
 
@@ -100,10 +94,13 @@ namespace AlraLia
         }
 
         /// <summary>
-        /// Every close path saves, including the window's own close button.
+        /// Every close path but Cancel saves, including the window's own close button. A window
+        /// without a view model has nothing to save.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (_cancelled || DataContext == null)
+                return;
             ((SettingsVM)DataContext).Save();
         }
         

@@ -240,6 +240,9 @@ namespace LibESign
                         }
                         if (crl != null)
                         {
+                            // Danh sách CRL phải được ký bởi chứng chỉ cấp phát, nếu không Verify ném lỗi
+                            X509Certificate2 issuerCert = (X509Certificate2)GetChain()[1];
+                            crl.Verify(cp.ReadCertificate(issuerCert.RawData).GetPublicKey());
                             result = !crl.IsRevoked(cert);
                         }
                         flg = true;

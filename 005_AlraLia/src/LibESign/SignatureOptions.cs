@@ -10,7 +10,7 @@ namespace LibESign
         /// <summary>
         /// Null means no style is set, and each flag getter then returns null.
         /// </summary>
-        private FontStyle? _fontStyle = FontStyle.Regular;
+        private FontStyle? _fontStyle = LibESign.FontStyle.Regular;
         public FontStyle? FontStyle
         {
             get

@@ -230,10 +230,11 @@ namespace LibESign
                 if (signature.ShowOrganization)
                 {
                     // A non-empty custom organization overrides the one from data. Unlike the
-                    // other fields, the organization line is added even when empty and is only
-                    // removed later by the whitespace filter.
+                    // other fields, the organization tags are registered even when empty, but
+                    // its line is not.
                     var orgnization = string.IsNullOrEmpty(signature.CustomOrganization) ? data == null ? null : data.Orgnization : signature.CustomOrganization;
-                    fields["organization"] = string.IsNullOrEmpty(signature.OrganizationCaption) ? orgnization : signature.OrganizationCaption + " " + orgnization;
+                    if (!string.IsNullOrEmpty(orgnization))
+                        fields["organization"] = string.IsNullOrEmpty(signature.OrganizationCaption) ? orgnization : signature.OrganizationCaption + " " + orgnization;
                     templateKeys.Add("organization");
                     templateValues.Add(orgnization);
 
@@ -307,7 +308,15 @@ namespace LibESign
                 {
                     templateValues.Add(string.Empty);
                 }
-                fields["other"] = string.Format(tmpl, templateValues.ToArray());
+                // A malformed template, such as a lone brace, shows the text as it was given.
+                try
+                {
+                    fields["other"] = string.Format(tmpl, templateValues.ToArray());
+                }
+                catch (FormatException)
+                {
+                    fields["other"] = data.AdditionalInfo;
+                }
             }
             var empties = fields.Where((pair) => string.IsNullOrWhiteSpace(pair.Value)).Select((pair) => pair.Key).ToList();
             foreach (var key in empties)

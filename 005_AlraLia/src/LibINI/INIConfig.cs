@@ -291,7 +291,7 @@ namespace LibINI
         /// <summary>
         /// Groups with no values are skipped entirely. A group with a null or empty name gets no
         /// header line. Disposing the writer also closes the caller's stream, and write errors are
-        /// swallowed.
+        /// passed on to the caller.
         /// </summary>
         public void Save(Stream stream)
         {
@@ -318,6 +318,7 @@ namespace LibINI
             }
             catch
             {
+                throw;
             }
         }
 

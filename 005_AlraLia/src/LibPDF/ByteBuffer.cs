@@ -60,11 +60,12 @@ namespace LibPDF {
         //get space for contents reallocate if needed
         private byte[] Reallocate(int _setto, bool copy)
         {
-            // Rounds the request up to a whole multiple of the current capacity: with capacity 512
-            // and a request of 700, _pages is 2 and newsize is 1024.
-            int _pages = (_setto + _capacity-1) / _capacity;
+            // Rounds the request up to a whole multiple of the current capacity (512 when it is
+            // 0): with capacity 512 and a request of 700, _pages is 2 and newsize is 1024.
+            int _page = _capacity > 0 ? _capacity : 512;
+            int _pages = (_setto + _page-1) / _page;
 
-            int newsize = _pages * _capacity;
+            int newsize = _pages * _page;
 
             byte[] newContent = new byte[newsize];
 
@@ -164,10 +165,10 @@ namespace LibPDF {
             for (int j = start; j < len; j++)
             {
 
-                Data[Length + j] = other.Data[j];
+                Data[Length + j - start] = other.Data[j];
             }
 
-            Length += len;
+            Length += len - start;
         }
 
         internal void AppendBytes(ByteBuffer other, int start, int count)
@@ -237,10 +238,7 @@ namespace LibPDF {
 
             Array.Copy(other.Data, 0, Data, offset, other.Length);
 
-            if (atend)
-            {
-                Length += len;
-            }
+            Length += len;
 
         }
 

@@ -178,7 +178,7 @@ namespace LibPDF
         }
 
 
-        private static readonly int[] _bitLengthOrder = new int[19];
+        private static readonly int[] _bitLengthOrder = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
 
         #endregion
     }

@@ -120,9 +120,9 @@ namespace LibPDF
 
 		/// <summary>
 		/// Starts the installed PDF reader hidden, with the /h and /t switches, to print the file
-		/// at path. It waits startDelaySeconds, then polls every 400 ms until the reader responds
-		/// or timeoutSeconds pass, and then always kills the reader. Wrap path in quotes so a path
-		/// containing spaces stays one argument.
+		/// at path. It waits startDelaySeconds, then polls every 400 ms until the reader exits or
+		/// timeoutSeconds pass, and then kills the reader if it still runs. Wrap path in quotes so a
+		/// path containing spaces stays one argument.
 		/// </summary>
 		internal void PrintPdf(string path, int startDelaySeconds, int timeoutSeconds)
 		{
@@ -155,17 +155,18 @@ namespace LibPDF
 					startSeconds = DateTime.Now.Minute * 60 + DateTime.Now.Second;
 				}
 				Thread.Sleep(400);
-				// Responding being true ends the wait early. The loop does not check whether
-				// printing has finished.
-				if (process.Responding)
+				// The reader exiting ends the wait early; otherwise it runs until the timeout, so
+				// the print job has time to be sent.
+				if (process.HasExited)
 				{
 					break;
 				}
 			}
 
-			// Kill runs on both exit paths, so the reader never stays open after this call. It
-			// throws if the process has already exited.
-			process.Kill();
+			// Kill runs on both exit paths when the reader is still running, so the reader never
+			// stays open after this call.
+			if (!process.HasExited)
+				process.Kill();
 		}
 
 		internal void PrintPdf(string path)

@@ -48,7 +48,7 @@ namespace LibWS
 		#region shake hand
 		private WebSocketHeader ShakeHand()
 		{
-			StreamReader reader = new StreamReader(_stream);
+			MemoryStream headerBytes = new MemoryStream();
 
 			WebSocketHeader header = new WebSocketHeader();
 			header.Header = string.Format("GET ws://{0}:{1}/ HTTP/1.1", _ip, _portNumber);
@@ -65,6 +65,24 @@ namespace LibWS
 
 			byte[] sendBytes = Encoding.UTF8.GetBytes(header.ToString() + Environment.NewLine);
 			_stream.Write(sendBytes, 0, sendBytes.Length);
+
+			// The reply is read byte by byte up to its empty line, so no byte of the frame that
+			// follows is taken from _stream.
+			int b, lineLen = 0;
+			while ((b = _stream.ReadByte()) >= 0)
+			{
+				headerBytes.WriteByte((byte)b);
+				if (b == '\n')
+				{
+					if (lineLen == 0)
+						break;
+					lineLen = 0;
+				}
+				else if (b != '\r')
+					lineLen++;
+			}
+			headerBytes.Position = 0;
+			StreamReader reader = new StreamReader(headerBytes);
 
 			WebSocketHeader retHeader = WebSocketHeader.Parse(reader);
 
@@ -120,7 +138,9 @@ namespace LibWS
 					byte[] mask = new byte[4];
 					_stream.Read(mask, 0, 4);
 					tmp = new byte[myPayloadLength];
-					_stream.Read(tmp, 0, (int)myPayloadLength);
+					for (int read = 0, n; read < tmp.Length; read += n)
+						if ((n = _stream.Read(tmp, read, tmp.Length - read)) <= 0)
+							throw new EndOfStreamException();
 
 					dataBytes = new byte[myPayloadLength];
 					for (int i = 0; i < tmp.Length; ++i)
@@ -129,7 +149,9 @@ namespace LibWS
 				else
 				{
 					dataBytes = new byte[myPayloadLength];
-					_stream.Read(dataBytes, 0, (int)myPayloadLength);
+					for (int read = 0, n; read < dataBytes.Length; read += n)
+						if ((n = _stream.Read(dataBytes, read, dataBytes.Length - read)) <= 0)
+							throw new EndOfStreamException();
 				}
 				strBld.Append(Encoding.UTF8.GetString(dataBytes));
 			} while (finFlg == 0);

@@ -160,6 +160,8 @@ namespace LibWS
                     {
 						dataBytes = new byte[_bufferSize];
 						count = ntwkStream.Read(dataBytes, 0, (int)Math.Min(_bufferSize, myPayloadLength - readLen));
+						if (count <= 0 && readLen < myPayloadLength)
+							throw new EndOfStreamException();
 						for (uint i = 0; i < count; ++i)
 						{
 							dataBytes[i] = (byte)(dataBytes[i] ^ bytes[(readLen + i) % 4]);
@@ -192,10 +194,10 @@ namespace LibWS
 						switch (_lastClearCtrlFrmOpcode)
 						{
 							case Opcodes.CLOSE_CONNECTION:
+								fin = true;
 								if (myPayloadLength >= 2)
 								{
 									isOK = true;
-									fin = true;
 									ushort receiveScode = (ushort)((dataBytes[0] << 8) | dataBytes[1]);
 									string receiveSText = Encoding.UTF8.GetString(dataBytes, 2, (int)myPayloadLength - 2);
 
@@ -254,7 +256,7 @@ namespace LibWS
 		public void Send(byte[] data, byte opcode)
 		{
 			int headerLen = 2;
-			UInt16 len = 0;
+			ulong len = 0;
 			byte finFlg = 1;
 
 			byte firstByte = (byte)((finFlg << 7) | opcode);
@@ -263,25 +265,31 @@ namespace LibWS
 
 			if (data.Length <= 0x7D)
 				lenByte = (byte)data.Length;
-			else
+			else if (data.Length <= UInt16.MaxValue)
 			{
 				lenByte = 0x7E;
 				len = (UInt16)data.Length;
 				headerLen += 2;
 			}
+			else
+			{
+				lenByte = 0x7F;
+				len = (ulong)data.Length;
+				headerLen += 8;
+			}
 
 			int sendLen = data.Length + 2;
 
 			if (len > 0)
-				sendLen += 2;
+				sendLen += headerLen - 2;
 
 			byte[] sendBytes = new byte[sendLen];
 			sendBytes[0] = firstByte;
 			sendBytes[1] = lenByte;
 			if (len > 0)
 			{
-				sendBytes[2] = (byte)(len >> 8);
-				sendBytes[3] = (byte)(len & 0xFF);
+				for (int i = 2; i < headerLen; ++i)
+					sendBytes[i] = (byte)(len >> (8 * (headerLen - 1 - i)));
 			}
 
 			for (int i = 0; i < data.Length; ++i)
@@ -396,6 +404,9 @@ namespace LibWS
 					ProcessRequest(reqHeader);
 				}
 				catch (SocketException)
+				{
+				}
+				catch (IOException)
 				{
 				}
 				finally

@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -30,6 +31,10 @@ namespace eSign.Components.Behaviors
                 typeof(DataTemplate),
                 typeof(GridItems),
                 new PropertyMetadata(null, OnItemsSourcePropertyChanged));
+
+        // Undoes the grid's current collection subscription, so a new source or template replaces it.
+        private static readonly DependencyProperty UnsubscribeProperty =
+            DependencyProperty.RegisterAttached("Unsubscribe", typeof(Action), typeof(GridItems));
         
         public static IEnumerable GetItemsSource(DependencyObject d)
         {
@@ -57,6 +62,8 @@ namespace eSign.Components.Behaviors
             // Also, register for collection changed notifications to re-render templates accordingly.  
 
             if (!(d is Grid grid)) return;
+            (grid.GetValue(UnsubscribeProperty) as Action)?.Invoke();
+            grid.ClearValue(UnsubscribeProperty);
             var itemsSource = GetItemsSource(d);
             if (itemsSource == null) return;
             var itemTemplate = GetItemTemplate(d);
@@ -65,7 +72,9 @@ namespace eSign.Components.Behaviors
             // Only notifying collections are re-rendered on change. Other sequences render once.
             if (itemsSource is INotifyCollectionChanged observableCollection)
             {
-                observableCollection.CollectionChanged += (sender, e1) => RenderItems(grid, itemsSource, itemTemplate);
+                NotifyCollectionChangedEventHandler handler = (sender, e1) => RenderItems(grid, itemsSource, itemTemplate);
+                observableCollection.CollectionChanged += handler;
+                grid.SetValue(UnsubscribeProperty, (Action)(() => observableCollection.CollectionChanged -= handler));
             }
 
             RenderItems(grid, itemsSource, itemTemplate);

@@ -125,7 +125,7 @@ namespace eSign.Components.Behaviors
         /// </summary>
         static void AnimateToHozOffset(ScrollViewer scrollViewer, double offset)
         {
-            DoubleAnimation animation = new DoubleAnimation(offset, new Duration(TimeSpan.FromMilliseconds(400)));
+            DoubleAnimation animation = new DoubleAnimation(scrollViewer.HorizontalOffset, offset, new Duration(TimeSpan.FromMilliseconds(400)));
             animation.EasingFunction = new QuadraticEase() { EasingMode = EasingMode.EaseOut };
             scrollViewer.BeginAnimation(ScrollOffsetProperty, animation);
         }

@@ -166,15 +166,15 @@ namespace eSign.Components.Controls
                         annotationControl._adnEdit.UpdateVisual();
                     }
 
-                    // update adorn layer
-                    adornLayer.Add(annotationControl._adnEdit);
+                    // update adorn layer; without one above the control nothing is shown
+                    adornLayer?.Add(annotationControl._adnEdit);
                 }
 
                 // remove
                 else
                 {
                     // get list adorners
-                    Adorner[] currentAdorners = adornLayer.GetAdorners(annotationControl);
+                    Adorner[] currentAdorners = adornLayer?.GetAdorners(annotationControl);
 
                     // remove adorn edit
                     if (currentAdorners != null)

@@ -25,7 +25,7 @@ namespace eSign.Components.Controls
             factory.SetValue(Border.BackgroundProperty, Brushes.Transparent);
             // A bare Thumb raises DragDelta with offsets relative to where the drag started;
             // moving the annotation is left to subscribers.
-            _thumb = new Thumb();
+            _thumb = new Thumb { Template = new ControlTemplate(typeof(Thumb)) { VisualTree = factory } };
             _collection.Add(_thumb);
         }
 

@@ -336,9 +336,9 @@ namespace eSign.Components.Controls
         private void SetPagesVm(List<PageInfo> pages)
         {
             // Tính chiều rộng lớn nhất của các trang
+            float maxWidth = 0f;
             if (pages != null && pages.Count > 0)
             {
-                float maxWidth = 0f;
                 foreach (PageInfo page in pages)
                 {
                     if (page.Width > maxWidth)
@@ -346,10 +346,9 @@ namespace eSign.Components.Controls
                         maxWidth = page.Width;
                     }
                 }
-
-                this._maxWidth = maxWidth;
             }
 
+            this._maxWidth = maxWidth;
             itemsControl.ItemsSource = pages;
         }
 

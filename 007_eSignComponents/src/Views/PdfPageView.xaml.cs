@@ -133,13 +133,13 @@ namespace eSign.Components.Views
             if (CursorMode != CursorMode.Signature) return;
 
             var vm = (PdfPageVM)DataContext;
+            // The anchor is taken in image coordinates, for a click as well as a drag-select.
+            var p = Mouse.GetPosition(img);
+            _sdx = p.X;
+            _sdy = p.Y;
             if (vm != null && vm.Document.DragSelect)
             {
-                // The anchor is taken in image coordinates. The selection starts as a zero-size
-                // box at the press point.
-                var p = Mouse.GetPosition(img);
-                _sdx = p.X;
-                _sdy = p.Y;
+                // The selection starts as a zero-size box at the press point.
                 SelectionX = p.X;
                 SelectionY = p.Y;
                 SelectionWidth = 0;
@@ -220,8 +220,8 @@ namespace eSign.Components.Views
             }
             else
             {
-                x = SelectionX + e.HorizontalChange;
-                y = SelectionY + e.VerticalChange;
+                x = _sdx + e.HorizontalChange;
+                y = _sdy + e.VerticalChange;
                 w = 0;
                 h = 0;
                 clicked = true;

@@ -197,10 +197,10 @@ namespace eSign.Components.Vms
             {
                 return;
             }
-            _renderer.CountPage();
+            var pageCount = _renderer.CountPage();
             // The signature page is resolved to a zero-based index, or -1 when there is no
             // signature. The factory uses this to know which page carries the signature.
-            var pageIndex = Signature == null ? -1 : Signature.GetActualPage(Pages.Count);
+            var pageIndex = Signature == null ? -1 : Signature.GetActualPage(pageCount);
             _pageFactory = new PageVmFactory(_renderer, this, pageIndex, Signature);
             // Replacing the page list raises a change notification, so the view rebuilds its pages
             // for the new document.

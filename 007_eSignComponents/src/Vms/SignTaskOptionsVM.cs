@@ -50,7 +50,7 @@ namespace eSign.Components.Vms
                 {
                     _signatureApprarance = value;
                     // Clearing the appearance caches a null preview; changing it updates the
-                    // existing preview in place rather than rebuilding it.
+                    // existing preview in place, or marks a missing one for rebuilding.
                     if (value == null)
                     {
                         _signatureVm = null;
@@ -59,6 +59,10 @@ namespace eSign.Components.Vms
                     else if (_signatureVm != null)
                     {
                         _signatureVm.Signature = value.Signature;
+                    }
+                    else
+                    {
+                        _signatureCreated = false;
                     }
                     NotifyPropertyChanged("SignatureAppearance");
                     NotifyPropertyChanged("SignatureVm");
@@ -177,11 +181,12 @@ namespace eSign.Components.Vms
         {
             get
             {
-                // Rebuilding can still yield null when no appearance is chosen, and the flag stays
-                // false so it retries on every read.
+                // Rebuilding can still yield null when no appearance is chosen; that null is
+                // cached too, until an appearance is set.
                 if (!_signatureCreated)
                 {
                     _signatureVm = CreateSignatureVM();
+                    _signatureCreated = true;
                 }
                 return _signatureVm;
             }

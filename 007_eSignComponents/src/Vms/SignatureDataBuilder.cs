@@ -15,12 +15,13 @@ namespace eSign.Components.Vms
     {
         public SignatureDataBuilder()
         {
-            // The signing time starts as the construction time. Until SignedTime is set,
-            // SignatureData holds this value and not the dependency property default.
+            // The signing time starts as the construction time, in both SignatureData and the
+            // dependency property, rather than the property's registration-time default.
             SignatureData = new SignatureData()
             {
                 SignedTime = DateTime.Now
             };
+            SignedTime = SignatureData.SignedTime;
         }
         /// <summary>
         /// Two-way by default, so bindings from input controls write back without setting a mode.
@@ -56,8 +57,8 @@ DependencyProperty.Register(nameof(Email), typeof(string), typeof(SignatureDataB
         new PropertyChangedCallback(EmailChanged)));
 
         /// <summary>
-        /// This default is evaluated once, when the type registers the property. It is shared by
-        /// every instance and can be older than the time set in the constructor.
+        /// This default is evaluated once, when the type registers the property, so the
+        /// constructor replaces it with the construction time.
         /// </summary>
         public static DependencyProperty SignedTimeProperty =
 DependencyProperty.Register(nameof(SignedTime), typeof(DateTime), typeof(SignatureDataBuilder),

@@ -101,8 +101,8 @@ namespace eSign.Components.Vms
                     // changes.
                     if (_placement.HAlignment != Alignment.Near)
                     {
-                        _placement.HAlignment = Alignment.Near;
                         _placement.X = _placement.GetCoordinateX(Page.PageWidth, true);
+                        _placement.HAlignment = Alignment.Near;
                     }
                     _placement.AdjustHAlignment(Page.PageWidth);
                     // The cached image is dropped because it was drawn for the old size.
@@ -126,10 +126,10 @@ namespace eSign.Components.Vms
                     _placement.Height = value;
                     if (_placement.VAlignment != Alignment.Near)
                     {
-                        _placement.VAlignment = Alignment.Near;
                         // Same as the width setter: Y is frozen at its resolved position before
                         // the vertical alignment is cleared.
                         _placement.Y = _placement.GetCoordinateY(Page.PageHeight, true);
+                        _placement.VAlignment = Alignment.Near;
                     }
                     _placement.AdjustVAlignment(Page.PageHeight);
                     _imgSource = null;
@@ -175,7 +175,8 @@ namespace eSign.Components.Vms
                 return _imgSource;
             }
             set
-            {        
+            {
+                _imgSource = value;
             }
         }
 

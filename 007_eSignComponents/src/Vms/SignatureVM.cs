@@ -79,6 +79,8 @@ namespace eSign.Components.Vms
 			set
 			{
 				_signature = value;
+				// The image drawn for the previous signature is dropped.
+				ImageSource = null;
 				NotifyPropertyChanged("ImageSource");
 			}
 		}

@@ -124,9 +124,9 @@ namespace eSign.Components.Vms
 		private void InitCommands()
 		{
 			SelectImageCommand = new Command(DoSelectImage, true);
-			EditImageCommand = new Command(DoEditImageCommand, true);
-			// Delete starts disabled because nothing is selected yet; the SelectedItem setter
-			// toggles it afterwards.
+			EditImageCommand = new Command(DoEditImageCommand, false);
+			// Edit and Delete start disabled because nothing is selected yet; the SelectedItem
+			// setter toggles them afterwards.
 			DeleteCommand = new Command(DoDeleteCommand, true)
 			{
 				CanExecute = false
@@ -295,18 +295,20 @@ namespace eSign.Components.Vms
 
 		public void Reload()
 		{
-			// Replaces the store but keeps Items unchanged, so the raised notification re-reads
-			// the same collection; the old store keeps its DefaultSignatureChanged subscription.
+			// Replaces the store and rewraps its templates, moving the DefaultSignatureChanged
+			// subscription to the new store.
+			_store.DefaultSignatureChanged -= Store_DefaultSignatureChanged;
 			_store = SignatureAppearanceStore.OpenStore(_folder, false);
-			NotifyPropertyChanged("Items");
+			_store.DefaultSignatureChanged += Store_DefaultSignatureChanged;
+			Items = new ObservableCollection<SignatureAppearanceVM>(_store.Items.Select((Signature x) => new SignatureAppearanceVM(x, false)).ToList());
 		}
 
 		public void SaveAll()
 		{
-			// The store's list is replaced wholesale, so its order and membership follow Items
-			// exactly.
+			// The store's list is replaced wholesale, so its order and membership follow the user
+			// templates in Items; read-only built-in templates are not saved.
 			_store.Items.Clear();
-			foreach (SignatureAppearanceVM item in Items)
+			foreach (SignatureAppearanceVM item in Items.Where(x => !x.IsReadOnly))
 			{
 				_store.Items.Add(item.Signature);
 			}

@@ -57,6 +57,13 @@ namespace eSign.Server.ClientSettings
 				// Cancellation is reported as canceled, not as a failure.
 				SetCanceled();
 			}
+
+			// Without this shutdown app.Run would keep the message loop alive when no window opened
+			// (no schema for the origin) and Run would never return.
+			if (sender is SignApp app)
+			{
+				app.Shutdown();
+			}
 		}
 
 		private void ClientSetting()

@@ -153,6 +153,7 @@ namespace eSign.Server.Infrastructures
             }
             catch(TargetInvocationException ex)
             {
+                binStream?.Dispose();
                 if (ex.InnerException == null)
                 {
                     throw;
@@ -161,6 +162,12 @@ namespace eSign.Server.Infrastructures
                 // Logged here, then rethrown so the caller sees the action's own exception instead
                 // of the reflection wrapper.
                 throw ex.InnerException;
+            }
+            catch
+            {
+                // Arguments that do not suit the parameters fail here, after the stream was opened.
+                binStream?.Dispose();
+                throw;
             }
 
             var task = retVal as Task;

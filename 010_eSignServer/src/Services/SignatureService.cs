@@ -100,7 +100,7 @@ namespace eSign.Server.Services
 
         /// <summary>
         /// All output files are created before the dialog opens, so a missing id throws before any
-        /// dialog is shown.
+        /// dialog is shown, and the outputs made for earlier ids are deleted.
         /// </summary>
         public async Task<List<FileSignResult>> BulkSign(string origin, List<string> fileIds, SignatureDto signature)
         {
@@ -113,6 +113,7 @@ namespace eSign.Server.Services
                 var info = _storage.GetInfo(fileId);
                 if (info == null)
                 {
+                    outFiles.ForEach(x => _storage.Delete(x.Id));
                     throw new FileNotFoundException($"File with id \"{fileId}\" does not exist in current working store");
                 }
 

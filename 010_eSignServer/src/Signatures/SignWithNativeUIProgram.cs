@@ -218,7 +218,7 @@ namespace eSign.Server.Signatures
             string? nextInput = null;
             // Example with three tasks: input goes to temp A, A to temp B, and B to the output
             // path. Each temp is deleted once the next task has read it. If tasks is empty,
-            // nothing is signed and false is returned.
+            // nothing is signed and false is returned; a task that fails ends the loop.
             for (var i = 0; i < tasks.Count; i++)
             {
                 var currentInput = i == 0 ? _inputPath : nextInput;
@@ -230,9 +230,7 @@ namespace eSign.Server.Signatures
                 }
                 finally
                 {
-                    // A failed intermediate output is deleted and nextInput is left unchanged, so
-                    // the next task gets the previous step's path, which has already been deleted
-                    // below.
+                    // A failed intermediate output is deleted.
                     if (i < tasks.Count - 1)
                     {
                         if (signed)
@@ -252,6 +250,7 @@ namespace eSign.Server.Signatures
                         try { File.Delete(currentInput); } catch { }
                     }
                 }
+                if (!signed) break;
             }
 
             // Only the last task's result is returned.

@@ -102,7 +102,12 @@ namespace AlraLia.Models
                             SetIcon(ext);
                         }
                         else
+                        {
                             Icon = null;
+                            _ext = null;
+                            DocumentType = DocumentType.Unknow;
+                            FirePropChanged("Icon");
+                        }
                     }
                     FirePropChanged("Path");
                 }

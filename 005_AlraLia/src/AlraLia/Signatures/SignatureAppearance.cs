@@ -56,7 +56,7 @@ namespace AlraLia.Signatures
                 if (_fileName != value)
                 {
                     _fileName = value;
-                    FirePropertyChanged("Name");
+                    FirePropertyChanged("FileName");
                 }
             }
         }
@@ -179,7 +179,7 @@ namespace AlraLia.Signatures
                 if (_signature.OrganizationCaption != value)
                 {
                     _signature.OrganizationCaption = value;
-                    FirePropertyChanged("OrgnizationCaption");
+                    FirePropertyChanged("OrganizationCaption");
                 }
             }
         }
@@ -672,9 +672,9 @@ namespace AlraLia.Signatures
             }
             catch (Exception ex)
             {
-                // Every failure is logged and swallowed, so Save returns normally even if nothing
-                // was written.
+                // Every failure is logged and passed on, so the caller knows nothing was written.
                 Log.Write("[Error] Error saving signature. File: " + fileName + ". Message: " + ex.Message);
+                throw;
             }
         }
 

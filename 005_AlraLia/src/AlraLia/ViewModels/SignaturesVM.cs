@@ -199,6 +199,9 @@ namespace AlraLia.ViewModels
 
         private void DoEditImageCommand()
         {
+            if (SelectedItem == null)
+                return;
+
             WndImageEdit wnd = new WndImageEdit(SelectedItem.GetSignature());
             wnd.ShowDialog();
         }
@@ -242,6 +245,7 @@ namespace AlraLia.ViewModels
         public void Reload()
         {
             _store = SignatureAppearanceStore.OpenStore(_folder);
+            _items = new ObservableCollection<SignatureAppearance>(_store.Items);
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs("Items"));
         }

@@ -31,13 +31,13 @@ namespace AlraLia.ViewModels.Converters
     public class EnumDescriptionConverter : IValueConverter
     {
         /// <summary>
-        /// Uses the member name when the field has no attributes; otherwise the first attribute is
-        /// read as a DescriptionAttribute.
+        /// Uses the member name when the field has no DescriptionAttribute; otherwise its
+        /// Description.
         /// </summary>
         private string GetEnumDescription(Enum enumObj)
         {
             FieldInfo fieldInfo = enumObj.GetType().GetField(enumObj.ToString());
-            object[] attribArray = fieldInfo.GetCustomAttributes(false);
+            object[] attribArray = fieldInfo.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (attribArray.Length == 0)
             {
                 return enumObj.ToString();

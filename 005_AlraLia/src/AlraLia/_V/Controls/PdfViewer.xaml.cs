@@ -45,6 +45,9 @@ namespace AlraLia._V.Controls
             }
             var cnt = Fz.CountPages(docPtr);
             cnt++;
+            Fz.CloseDocument(docPtr);
+            Fz.DropStream(ctx, streamPtr);
+            Fz.FreeContext(ctx);
         }
     }
 }
