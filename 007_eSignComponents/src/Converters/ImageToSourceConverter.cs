@@ -21,9 +21,9 @@ namespace eSign.Components.Converters
                     // The stream is left open on purpose: the bitmap reads from it after EndInit,
                     // so disposing it here would break loading.
                     var ms = new MemoryStream();
-                    // Saving in RawFormat keeps the source encoding; images without an encoder
-                    // throw and end up as null.
-                    img.Save(ms, img.RawFormat);
+                    // Saving in RawFormat keeps the source encoding; an image drawn in memory has no
+                    // encoder of its own and is saved as PNG.
+                    img.Save(ms, img.RawFormat.Guid == System.Drawing.Imaging.ImageFormat.MemoryBmp.Guid ? System.Drawing.Imaging.ImageFormat.Png : img.RawFormat);
                     ms.Seek(0, SeekOrigin.Begin);
 
                     var bitImg = new BitmapImage();
