@@ -37,7 +37,7 @@ namespace LibESign
                 // the low 24 bits are used as RGB and alpha is always opaque, e.g. 0x336699 gives
                 // R=0x33, G=0x66, B=0x99.
                 int color = options == null ? (signature == null ? 0 : signature.TextColor) : options.TextColor ?? (signature == null ? 0 : signature.TextColor);
-                Color textColor = Color.FromArgb((int)((color >> 16) & 0xFF), (int)((color >> 8) & 0xFF), (int)(color & 0xFF));
+                Color textColor = Color.FromArgb((color >> 16) & 0xFF, (color >> 8) & 0xFF, color & 0xFF);
                 using (Font font = GetFont(signature, options))
                 {
                     using (StringFormat stringFormat = GetStringFormat(signature, options))
@@ -178,7 +178,7 @@ namespace LibESign
                     switch (mode2)
                     {
                         case SignatureRenderingMode.DescriptionAtBottom:
-                            return new SizeF((float)Math.Max(textSize.Width, imgSize.Width), canvasHeight);
+                            return new SizeF(Math.Max(textSize.Width, imgSize.Width), canvasHeight);
                         case SignatureRenderingMode.Graphics:
                             return new SizeF(imgSize.Width, canvasHeight);
                         default:
@@ -421,18 +421,18 @@ namespace LibESign
             if (mode == SignatureRenderingMode.Description || imgWidth <= 0 || imgHeight <= 0) return new Size(0, 0);
             if (!IsValidSize(boundWidth, boundHeight)) return new SizeF(imgWidth, imgHeight);
             if (mode == SignatureRenderingMode.DescriptionAtRight) boundWidth -= space;
-            float width = (float)imgWidth, height = (float)imgHeight;
+            float width = imgWidth, height = imgHeight;
             double r = width / height;
             if (width > boundWidth)
             {
-                width = (float)boundWidth;
+                width = boundWidth;
                 // Scaled dimensions are rounded to whole units; the capped side stays fractional
                 // if the bound is.
                 height = (int)Math.Round(width * (1 / r));
             }
             if (height > boundHeight)
             {
-                height = (float)boundHeight;
+                height = boundHeight;
                 width = (int)Math.Round(height * r);
             }
             return new SizeF(width, height);

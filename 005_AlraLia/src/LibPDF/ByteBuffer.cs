@@ -525,14 +525,14 @@ namespace LibPDF {
         {
             // Returns 0 when equal and -1 otherwise; it gives no ordering and never returns a
             // positive value.
-            if ((int)other.Length != (int)Length)
+            if (other.Length != Length)
             {
                 return -1;
             }
 
             int retval = 0;
 
-            for(int j=0; j<((int)other.Length); j++)
+            for(int j=0; j<other.Length; j++)
             {
                 if (char.ToLower((char)Data[j]) != char.ToLower((char)other.Data[j]))
                 {
@@ -562,15 +562,15 @@ namespace LibPDF {
             {
                 // When growing, bytes are copied from the end backwards so that none is
                 // overwritten before it has moved.
-                for (int j = Length - 1; j >= i + (int)oldText.Length; j--)
+                for (int j = Length - 1; j >= i + oldText.Length; j--)
                 {
-                    Data[j + (int)diff] = Data[j];
+                    Data[j + diff] = Data[j];
                 }
             }
             else if (diff < 0)
             {
                 // When shrinking, bytes are copied forwards for the same reason.
-                for (int j = (int)(i + (int)oldText.Length); j < Length; j++)
+                for (int j = i + oldText.Length; j < Length; j++)
                 {
                     Data[j + diff] = Data[j];
                 }
@@ -591,7 +591,7 @@ namespace LibPDF {
         {
 
             // With the lengths equal, a match can only be at 0, so this yields 0 or -1.
-            if ((int)other.Length != Length)
+            if (other.Length != Length)
             {
                 return -1;
             }
@@ -602,7 +602,7 @@ namespace LibPDF {
 
         internal int FindWhole(string other)
         {
-            if ((int)other.Length != Length)
+            if (other.Length != Length)
             {
                 return -1;
             }
