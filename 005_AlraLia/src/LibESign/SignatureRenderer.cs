@@ -117,12 +117,12 @@ namespace LibESign
                     {
                         mode = SignatureRenderingMode.Description;
                         imgSize = new SizeF(0, 0);
-                        textSize = MeasureText(mode, text, boundWidth, imgSize.Width, font, stringFormat, 0, g);
+                        textSize = MeasureText(mode, text, boundWidth, imgSize.Width, font, stringFormat, IMG_TXT_SPACE, g);
                     }
                     else
                     {
                         mode = signature.RenderingMode;
-                        space = mode == SignatureRenderingMode.DescriptionAtBottom ? IMG_TXT_SPACE_V : 0;
+                        space = mode == SignatureRenderingMode.DescriptionAtBottom ? IMG_TXT_SPACE_V : IMG_TXT_SPACE;
                         imgSize = MeasureImage(mode, signature.ImageWidth, signature.ImageHeight, boundWidth, boundHeight, space);
                         textSize = MeasureText(mode, text, boundWidth, imgSize.Width, font, stringFormat, space, g);
                     }
@@ -150,9 +150,9 @@ namespace LibESign
                         canvasHeight = Math.Max(imgSize.Height, textSize.Height);
                         if (mode == SignatureRenderingMode.DescriptionAtRight)
                         {
-                            // The added term is always 0, so the text starts exactly at the
+                            // IMG_TXT_SPACE is 0, so the text starts exactly at the
                             // image's right edge.
-                            left = imgSize.Width + (imgSize.Width > 0 ? 0 : 0);
+                            left = imgSize.Width + (imgSize.Width > 0 ? IMG_TXT_SPACE : 0);
                             switch (vAlign)
                             {
                                 case VerticalAlign.Bottom:
