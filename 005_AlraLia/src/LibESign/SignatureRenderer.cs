@@ -5,7 +5,6 @@ using System.Text;
 using System.Linq;
 using System.Text.RegularExpressions;
 using iTextSharp.text.pdf;
-using eSign.ESignature;
 
 namespace LibESign
 {
@@ -458,25 +457,25 @@ namespace LibESign
             // then the default. A non-positive size falls back to 8.
             var fontName = options == null || options.FontFamily == null ? (signature == null ? DEF_FONT : signature.FontFamily ?? DEF_FONT) : options.FontFamily;
             float fontSize = options == null || options.FontSize == null ? (signature == null ? DEF_FONT_SIZE : signature.FontSize) : options.FontSize.Value;
-            System.Drawing.FontStyle fontStyle = ConvertFontStyle(options == null || options.FontStyle == null ? (signature == null ? eSign.ESignature.FontStyle.Regular : signature.FontStyle) : options.FontStyle.Value);
+            System.Drawing.FontStyle fontStyle = ConvertFontStyle(options == null || options.FontStyle == null ? (signature == null ? LibESign.FontStyle.Regular : signature.FontStyle) : options.FontStyle.Value);
             if (fontSize <= 0) fontSize = DEF_FONT_SIZE;
             // The size is in pixels, so text scales with the Graphics' page unit rather than with
             // DPI.
             return new Font(fontName, fontSize, fontStyle, GraphicsUnit.Pixel);
         }
 
-        private static System.Drawing.FontStyle ConvertFontStyle(eSign.ESignature.FontStyle fromStyle)
+        private static System.Drawing.FontStyle ConvertFontStyle(LibESign.FontStyle fromStyle)
         {
             System.Drawing.FontStyle fontStyle = System.Drawing.FontStyle.Regular;
-            if ((fromStyle & eSign.ESignature.FontStyle.Bold) == eSign.ESignature.FontStyle.Bold)
+            if ((fromStyle & LibESign.FontStyle.Bold) == LibESign.FontStyle.Bold)
             {
                 fontStyle |= System.Drawing.FontStyle.Bold;
             }
-            if ((fromStyle & eSign.ESignature.FontStyle.Italic) == eSign.ESignature.FontStyle.Italic)
+            if ((fromStyle & LibESign.FontStyle.Italic) == LibESign.FontStyle.Italic)
             {
                 fontStyle |= System.Drawing.FontStyle.Italic;
             }
-            if ((fromStyle & eSign.ESignature.FontStyle.Underline) == eSign.ESignature.FontStyle.Underline)
+            if ((fromStyle & LibESign.FontStyle.Underline) == LibESign.FontStyle.Underline)
             {
                 fontStyle |= System.Drawing.FontStyle.Underline;
             }
