@@ -371,16 +371,13 @@ namespace AlraLia
 
 		private static void showUiPro_ShowUI(IProtocol senser, ProtocolEventArgs e)
 		{
-			Action action = RunUIProcess;
-			action();
+			RunUIProcess();
 		}
 
 		private static void RunUIProcess()
 		{
 			if(_uiProcess != null && !_uiProcess.HasExited)
 			{
-				IntPtr handle = _uiProcess.MainWindowHandle;
-					
 				Win32Helper.FlashWindow(_uiProcess.MainWindowHandle, true);
 				Win32Helper.SendMessage(_uiProcess.MainWindowHandle, 7, 1, null);
 			}

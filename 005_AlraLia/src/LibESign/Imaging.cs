@@ -48,12 +48,9 @@ namespace LibESign
             {
                 var imgData = System.Convert.FromBase64String(data);
 
-                Image result;
                 // The stream is left open because the image reads from it for its whole lifetime.
                 var memStream = new MemoryStream(imgData);
-                result = Image.FromStream(memStream);
-
-                return result;
+                return Image.FromStream(memStream);
             }
             catch
             {

@@ -88,8 +88,7 @@ namespace LibPDF
 			{
 				this._lastError = ex;
 
-				int result = 1;
-				return result;
+				return 1;
 			}
 			this._lastError = new Exception();
 			return 3;
@@ -706,8 +705,7 @@ namespace LibPDF
 			/// </summary>
 			internal void AllPages()
 			{
-				int[] array = new int[1];
-				this.Pages = array;
+				this.Pages = new int[1];
 			}
 
 			internal void FirstPageOnly()

@@ -84,9 +84,7 @@ namespace LibWS
 			headerBytes.Position = 0;
 			StreamReader reader = new StreamReader(headerBytes);
 
-			WebSocketHeader retHeader = WebSocketHeader.Parse(reader);
-
-			return retHeader;
+			return WebSocketHeader.Parse(reader);
 		}
 		#endregion
 
