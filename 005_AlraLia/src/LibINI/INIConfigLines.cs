@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-#if TRACE
-#endif
-
 namespace LibINI
 {
     public class INIConfigGroup : INILine, IConfigEntry

@@ -429,7 +429,7 @@ namespace LibWS
 		}
 		#endregion
 
-		#region shake handshand
+		#region shake hand
 		private WebSocketHeader ShakeHand()
 		{
 			WebSocketHeader retHeader;

@@ -733,7 +733,7 @@ namespace AlraLia.ViewModels
             {
                 var dlg = new SignatureSelectorDialog(store);
                 var res = dlg.ShowDialog();
-                if (res.HasValue && res.HasValue && res.Value)
+                if (res.HasValue && res.Value)
                 {
                     sgn = dlg.Signature;
                     _cacheSgn = sgn; // keep selection

@@ -117,7 +117,7 @@ namespace AlraLia._VM
                 DisplayImageSource = BitmapSourceFromNativePointer(renderedPage.samples, renderedPage.w, renderedPage.h, 4);
                 PageWidth = renderedPage.w;
                 PageHeight = renderedPage.h;
-;            }
+            }
         }
 
         [System.Runtime.InteropServices.DllImport("Kernel32.dll", EntryPoint = "RtlMoveMemory")]
