@@ -212,7 +212,7 @@ namespace LibESign
             Org.BouncyCastle.X509.X509Crl crl = null;
             while (i < urls.Count)
             {
-                bool flg = false;
+                bool done = false;
                 string item = urls[i];
                 i++;
                 try
@@ -245,17 +245,17 @@ namespace LibESign
                             crl.Verify(cp.ReadCertificate(issuerCert.RawData).GetPublicKey());
                             result = !crl.IsRevoked(cert);
                         }
-                        flg = true;
+                        done = true;
                     }
                 }
                 catch { }
-                if (flg) break;
+                if (done) break;
             }
             return result;
         }
         private bool GetOCSPStatus(string uri, X509Certificate2 cert)
         {
-            bool ssl = true;
+            bool valid = true;
             try
             {
                 OcspClientBouncyCastle ocspClient = new OcspClientBouncyCastle();
@@ -268,13 +268,13 @@ namespace LibESign
                 List<BasicOcspResp> list = new List<BasicOcspResp>();
                 list.Add(basicResp);
                 OcspVerifier ocspVerifier = new OcspVerifier(null, list);
-                ssl = VerifyOCSP(basicResp, x509cert, issuerX509, DateTime.Now);
+                valid = VerifyOCSP(basicResp, x509cert, issuerX509, DateTime.Now);
             }
             catch
             {
                 return false;
             }
-            return ssl;
+            return valid;
         }
 
         private bool VerifyOCSP(BasicOcspResp ocspResp, Org.BouncyCastle.X509.X509Certificate signCert, Org.BouncyCastle.X509.X509Certificate issuerCert, DateTime signDate)
@@ -367,11 +367,11 @@ namespace LibESign
             X509Chain ch = new X509Chain();
             ch.Build(this._cert);
             ArrayList ar = new ArrayList();
-            var ss = ch.ChainElements.GetEnumerator();
-            while (ss.MoveNext())
+            var elements = ch.ChainElements.GetEnumerator();
+            while (elements.MoveNext())
             {
-                X509ChainElement cs = ss.Current;
-                ar.Add(cs.Certificate);
+                X509ChainElement element = elements.Current;
+                ar.Add(element.Certificate);
             }
             return ar;
         }

@@ -173,8 +173,8 @@ namespace LibESign
                     rectTxt = new RectangleF(left, hTxt, textSize.Width, textSize.Height);
                     // The returned size switches on the signature's own mode, which for a null
                     // signature matches the Description mode used for layout above.
-                    SignatureRenderingMode mode2 = signature == null ? SignatureRenderingMode.Description : signature.RenderingMode;
-                    switch (mode2)
+                    SignatureRenderingMode signatureMode = signature == null ? SignatureRenderingMode.Description : signature.RenderingMode;
+                    switch (signatureMode)
                     {
                         case SignatureRenderingMode.DescriptionAtBottom:
                             return new SizeF(Math.Max(textSize.Width, imgSize.Width), canvasHeight);

@@ -477,16 +477,16 @@ namespace LibWS
 			string protocol = header["Sec-WebSocket-Protocol"];
 			if (string.IsNullOrEmpty(protocol) == false)
 			{
-				using (IProtocol obj = GetProtocol(protocol))
+				using (IProtocol handler = GetProtocol(protocol))
 				{
-					if (obj == null)
+					if (handler == null)
 					{
 						Send(AP_IGNORED);
 					}
-					else if (obj.SecurityCheck(header))
+					else if (handler.SecurityCheck(header))
 					{
 						Send(AP_ACCEPTED);
-						obj.Perform(this, header);
+						handler.Perform(this, header);
 					}
 					else
 					{

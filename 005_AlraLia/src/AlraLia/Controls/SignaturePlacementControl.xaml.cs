@@ -27,8 +27,8 @@ namespace AlraLia.Controls
             var model = (SignaturesVM)this.DataContext;
             if (model != null)
             {
-                var SignaturePlacementVM = new SignaturePlacementVM(null, model.Placement, null, null);
-                this.pdfViewer.Signature = SignaturePlacementVM;
+                var placementVM = new SignaturePlacementVM(null, model.Placement, null, null);
+                this.pdfViewer.Signature = placementVM;
             }
         }
     }
