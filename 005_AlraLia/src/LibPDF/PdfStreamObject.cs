@@ -8,7 +8,7 @@ using System.IO.Compression;
 namespace LibPDF
 {
     /// <summary>
-    /// A stream object whose raw bytes are copied out of _Jtf._P7f and written back unchanged.
+    /// A stream object whose raw bytes are copied out of _source._stream and written back unchanged.
     /// </summary>
     internal class PdfStreamObject : PageEntry
     {
@@ -22,11 +22,11 @@ namespace LibPDF
          */
         internal PdfStreamObject(PageEntry obj)
         {
-            _Pe = obj._Pe;
-            _Sd = obj._Sd;
-            _vGb = obj._vGb;
+            _position = obj._position;
+            _length = obj._length;
+            _text = obj._text;
             _r = obj._r;
-            _Jtf = obj._Jtf;
+            _source = obj._source;
 
             LoadStream();
   
@@ -34,16 +34,16 @@ namespace LibPDF
         private void LoadStream()
         {
             // The header runs through the stream keyword and the whitespace after it.
-            Match match = Regex.Match(_vGb, @"stream\s*");
+            Match match = Regex.Match(_text, @"stream\s*");
 
 
             this._headerLength= match.Index+match.Value.Length;
 
-            this._streamLength= this._Sd - this._headerLength;
+            this._streamLength= this._length - this._headerLength;
 
-            // Clamps the body length to the bytes left in _P7f after its start, and to at least
-            // zero: with length 1000, _Pe 900 and header 60, 40 bytes remain.
-            long available = this._Jtf._P7f.Length - ((long)this._Pe + this._headerLength);
+            // Clamps the body length to the bytes left in _stream after its start, and to at least
+            // zero: with length 1000, _position 900 and header 60, 40 bytes remain.
+            long available = this._source._stream.Length - ((long)this._position + this._headerLength);
             if (available < 0)
             {
                 available = 0;
@@ -60,15 +60,15 @@ namespace LibPDF
             this._streamData = new byte[this._streamLength];
 
             
-            this._Jtf._P7f.Seek(this._Pe + this._headerLength, SeekOrigin.Begin);
+            this._source._stream.Seek(this._position + this._headerLength, SeekOrigin.Begin);
 
-            this._Jtf._P7f.Read(this._streamData, 0, _streamLength);
+            this._source._stream.Read(this._streamData, 0, _streamLength);
 
-            // Seeks back and rereads the header text into _vGb.
-            this._Jtf._P7f.Seek(this._Pe, SeekOrigin.Begin);
+            // Seeks back and rereads the header text into _text.
+            this._source._stream.Seek(this._position, SeekOrigin.Begin);
             
 
-            System.IO.StreamReader reader = new StreamReader(this._Jtf._P7f);
+            System.IO.StreamReader reader = new StreamReader(this._source._stream);
 
             char[]  c = new char[_headerLength];
 
@@ -76,7 +76,7 @@ namespace LibPDF
 
             StringBuilder builder = new StringBuilder();
             builder.Append(c);
-            this._vGb = builder.ToString();
+            this._text = builder.ToString();
         }
 
 
@@ -91,7 +91,7 @@ namespace LibPDF
             StreamWriter writer = new StreamWriter(stream);
 
 
-            writer.Write(this._vGb);
+            writer.Write(this._text);
             // Flushed before the raw bytes go straight to stream, so the header lands first;
             // closing the writer would also close stream.
             writer.Flush();
@@ -101,7 +101,7 @@ namespace LibPDF
             writer.Flush();
 
             // Counts header characters, not encoded bytes.
-            return (long)(this._streamLength + this._vGb.Length);
+            return (long)(this._streamLength + this._text.Length);
         }
     }
 }
