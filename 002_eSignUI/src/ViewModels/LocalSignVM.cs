@@ -428,15 +428,15 @@ namespace eSign.UI.ViewModels
 				return;
 			}
 
-			int c = 0;
+			int unsignedCount = 0;
 			foreach (var d in Documents)
 			{
 				// Pending and failed documents both count; only successful ones are skipped.
 				if (d.SignedState != DocumentSignedState.Success) //Chua ky
-					c += 1;
+					unsignedCount += 1;
 			}
 
-			if (c == 0)
+			if (unsignedCount == 0)
 			{
 				MessageBox.Show("Tất cả văn bản đã được ký.");
 				return;
@@ -742,22 +742,22 @@ namespace eSign.UI.ViewModels
 		/// </summary>
 		private string GenerateOutputFileName(string path)
 		{
-			int i = path.LastIndexOf('.');
+			int dot = path.LastIndexOf('.');
 
-			string str1 = path.Substring(0, i);
-			string str2 = path.Substring(i);
-			str1 += "_signed";
+			string baseName = path.Substring(0, dot);
+			string ext = path.Substring(dot);
+			baseName += "_signed";
 
-			string str3 = str1 + str2;
+			string outFile = baseName + ext;
 
-			int j = 0;
-			while (File.Exists(str3))
+			int n = 0;
+			while (File.Exists(outFile))
 			{
-				j++;
-				str3 = str1 + "(" + j + ")" + str2;
+				n++;
+				outFile = baseName + "(" + n + ")" + ext;
 			}
 
-			return str3;
+			return outFile;
 		}
 
 		/// <summary>
