@@ -20,12 +20,12 @@ namespace eSign.UI
         public WndPicker()
         {
             {
-                var store = new Core.Signatures.SignatureAppearanceProvider();
+                var provider = new Core.Signatures.SignatureAppearanceProvider();
 
-                Signatures = (from x in store.Items select new SignatureAppearanceVM(x, false)).ToList();
+                Signatures = (from x in provider.Items select new SignatureAppearanceVM(x, false)).ToList();
 
                 // Null when no signature matches the default id.
-                SelectedSignature = Signatures.FirstOrDefault(x => x.ID == store.DefaultId);
+                SelectedSignature = Signatures.FirstOrDefault(x => x.ID == provider.DefaultId);
             }
 
             // Passing null as the issuer turns off issuer filtering.

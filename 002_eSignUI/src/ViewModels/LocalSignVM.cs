@@ -77,7 +77,7 @@ namespace eSign.UI.ViewModels
 
 		/// <summary>
 		/// The appearance chosen in the selector dialog, reused for every later file in the same
-		/// sign run; ResetSignatureStore clears it.
+		/// sign run; ResetSignatureProvider clears it.
 		/// </summary>
 		private SignatureAppearanceVM _cacheSgn = null;
 
@@ -452,7 +452,7 @@ namespace eSign.UI.ViewModels
 
 			// A new run drops the cached appearance and provider, so changes to the signature
 			// settings take effect.
-			ResetSignatureStore();
+			ResetSignatureProvider();
 
 			foreach (DocumentModel m in Documents)
 			{
@@ -502,7 +502,7 @@ namespace eSign.UI.ViewModels
 
 							Signature = GetSignature(),
 
-							SignaturePlacement = EnsureSignatureStore().Placement
+							SignaturePlacement = EnsureSignatureProvider().Placement
 						};
 
 						signer = pdfSigner;
@@ -766,7 +766,7 @@ namespace eSign.UI.ViewModels
 		/// </summary>
 		private Signature GetSignature()
 		{
-			var provider = EnsureSignatureStore();
+			var provider = EnsureSignatureProvider();
 
 			var sgn = this._cacheSgn;
 
@@ -790,16 +790,16 @@ namespace eSign.UI.ViewModels
 			return sgn?.Signature;
 		}
 
-		private void ResetSignatureStore()
+		private void ResetSignatureProvider()
 		{
 			this._cacheSgn = null;
 			this._signatureProvider = null;
 		}
 
 		/// <summary>
-		/// Created lazily and shared for the rest of the run until ResetSignatureStore clears it.
+		/// Created lazily and shared for the rest of the run until ResetSignatureProvider clears it.
 		/// </summary>
-		private SignatureAppearanceProvider EnsureSignatureStore()
+		private SignatureAppearanceProvider EnsureSignatureProvider()
 		{
 			if (this._signatureProvider != null)
 				return this._signatureProvider;
