@@ -483,7 +483,7 @@ namespace eSign.UI.ViewModels
 			{
 				case DocumentType.PDF:
 					{
-						var pdfSigner = new PDFSigner
+						signer = new PDFSigner
 						{
 							AppName = Resources.AppName,
 							CryptoStandard = Settings.SignatureStandard,
@@ -504,8 +504,6 @@ namespace eSign.UI.ViewModels
 
 							SignaturePlacement = EnsureSignatureProvider().Placement
 						};
-
-						signer = pdfSigner;
 
 						break;
 					}
