@@ -32,17 +32,17 @@ namespace eSign.UI
             eSign.Core.Helper.ForwardEntryAssembly(appDomain);
 
             // creates a new instance of MainUIProgram inside the new AppDomain  
-            var t = typeof(MainUIProgram);
+            var type = typeof(MainUIProgram);
             var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
                 | System.Reflection.BindingFlags.CreateInstance;  
             // MainUIProgram is Serializable rather than MarshalByRefObject. Unwrapping therefore
             // copies it into this domain, and DoCallBack serializes it back, so Run executes
             // inside the new domain.
-            var ap = (MainUIProgram)appDomain.CreateInstanceAndUnwrap(t.Assembly.FullName, t.FullName,
+            var program = (MainUIProgram)appDomain.CreateInstanceAndUnwrap(type.Assembly.FullName, type.FullName,
                                 false, flags, null, new object[] { args }, System.Globalization.CultureInfo.CurrentCulture, null);
 
             // now run MainUIPorgram.Run in the new domain  
-            appDomain.DoCallBack(ap.Run);
+            appDomain.DoCallBack(program.Run);
         }
     }
 
