@@ -223,12 +223,12 @@ namespace eSign.UI.ViewModels
 
 		private void DoAddDocument()
 		{
-			var d = new OpenFileDialog { Filter = "All supported file|*.pdf;*.docx;*.xlsx;*.pptx|PDF documents|*.pdf|Word documents|*.docx|Excel documents|*.xlsx|Powerpoint slide|*.pptx|All files|*.*", Multiselect = true };
-			if (d.ShowDialog() == true)
+			var dlg = new OpenFileDialog { Filter = "All supported file|*.pdf;*.docx;*.xlsx;*.pptx|PDF documents|*.pdf|Word documents|*.docx|Excel documents|*.xlsx|Powerpoint slide|*.pptx|All files|*.*", Multiselect = true };
+			if (dlg.ShowDialog() == true)
 			{
-				foreach (string a in d.FileNames)
+				foreach (string file in dlg.FileNames)
 				{
-					AddDocument(a);
+					AddDocument(file);
 				}
 			}
 		}
