@@ -10,6 +10,13 @@ namespace eSign.Components
     /// </summary>
     public static class Dpis
     {
+        /// <summary>
+        /// Core's screen (WPF) and document (PDF point) resolutions, per inch.
+        /// </summary>
+        public const float Screen = Core.Signatures.Dpis.Screen;
+
+        public const float Document = Core.Signatures.Dpis.Document;
+
         public static float Convert(float value, float fromDpi, float toDpi)
         {
             return Core.Signatures.Dpis.Convert(value, fromDpi, toDpi);

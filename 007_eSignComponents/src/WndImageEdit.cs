@@ -55,11 +55,11 @@ namespace eSign.Components {
         public float EditWidth {
             get {
                 float unit = UnitPerInch(SizeUnit);
-                return Dpis.Convert(_signature.ImageWidth, 72, unit);
+                return Dpis.Convert(_signature.ImageWidth, Dpis.Document, unit);
             }
             set {
                 float unit = UnitPerInch(SizeUnit);
-                float wdValue = Dpis.Convert(value, unit, 72);
+                float wdValue = Dpis.Convert(value, unit, Dpis.Document);
                 // The ratio is taken from the old size before either field is overwritten, so the
                 // aspect ratio holds: 144×72 pt set to 288 wide becomes 288×144.
                 float htValue = wdValue * (_signature.ImageHeight / _signature.ImageWidth);
@@ -73,11 +73,11 @@ namespace eSign.Components {
         public float EditHeight {
             get {
                 float unit = UnitPerInch(SizeUnit);
-                return Dpis.Convert(_signature.ImageHeight, 72, unit);
+                return Dpis.Convert(_signature.ImageHeight, Dpis.Document, unit);
             }
             set {
                 float unit = UnitPerInch(SizeUnit);
-                float htValue = Dpis.Convert(value, unit, 72);
+                float htValue = Dpis.Convert(value, unit, Dpis.Document);
                 float wdValue = htValue * (_signature.ImageWidth / _signature.ImageHeight);
                 _signature.ImageWidth = wdValue;
                 _signature.ImageHeight = htValue;
@@ -98,12 +98,12 @@ namespace eSign.Components {
         /// </summary>
         public double PrevImgWidth {
             get {
-                return Dpis.Convert(_signature.ImageWidth, 72, 96);
+                return Dpis.Convert(_signature.ImageWidth, Dpis.Document, Dpis.Screen);
             }
         }
         public double PrevImgHeight {
             get {
-                return Dpis.Convert(_signature.ImageHeight, 72, 96);
+                return Dpis.Convert(_signature.ImageHeight, Dpis.Document, Dpis.Screen);
             }
         }
         public int Dpi {
@@ -132,7 +132,7 @@ namespace eSign.Components {
                 SizeUnit = value.Value;
                 // Writing the width back in the new unit round-trips to the same size in points,
                 // but runs the setter so both edit boxes are raised again in the new unit.
-                EditWidth = Dpis.Convert(_signature.ImageWidth, 72, unit);
+                EditWidth = Dpis.Convert(_signature.ImageWidth, Dpis.Document, unit);
             }
         }
         /// <summary>
@@ -142,17 +142,17 @@ namespace eSign.Components {
         private float UnitPerInch(ImageSizeunit unit) {
             switch (unit) {
                 case ImageSizeunit.Centimeter:
-                    return 2.54F;
+                    return Core.Signatures.Dpis.Cm;
                 case ImageSizeunit.Inch:
-                    return 1.0F;
+                    return Core.Signatures.Dpis.Inch;
                 case ImageSizeunit.Millimeter:
-                    return 25.4F;
+                    return Core.Signatures.Dpis.Mm;
                 case ImageSizeunit.Pixel:
-                    return 96;
+                    return Core.Signatures.Dpis.Screen;
                 case ImageSizeunit.Point:
-                    return 72;
+                    return Core.Signatures.Dpis.Document;
             }
-            return 1.0F;
+            return Core.Signatures.Dpis.Inch;
         }
 
         private void NotifyImgWidthChanged() {
@@ -182,8 +182,8 @@ namespace eSign.Components {
         private void btn100_Click(object sender, RoutedEventArgs e) {
             // Resets to the bitmap's own pixel size taken at 96 per inch, e.g. 192 px becomes 144
             // pt.
-            _signature.ImageWidth = Dpis.Convert(_signature.Image.Width, 96, 72);
-            _signature.ImageHeight = Dpis.Convert(_signature.Image.Height, 96, 72);
+            _signature.ImageWidth = Dpis.Convert(_signature.Image.Width, Dpis.Screen, Dpis.Document);
+            _signature.ImageHeight = Dpis.Convert(_signature.Image.Height, Dpis.Screen, Dpis.Document);
             this.Dpi = 96;
             NotifyImgWidthChanged();
             NotifyImgHeightChanged();

@@ -357,8 +357,8 @@ namespace eSign.Components
             var placement = ((SignTaskOptionsVM)((Step)cp.Content).Tag).SignaturePlacement;
             // The canvas Left/Top values go through Dpis.Convert with 96 and 72, moving from WPF
             // units to the PDF point units the placement is stored in.
-            placement.X = (float)Dpis.Convert((double)cp.GetValue(Canvas.LeftProperty), 96, 72);
-            placement.Y = (float)Dpis.Convert((double)cp.GetValue(Canvas.TopProperty), 96, 72);
+            placement.X = (float)Dpis.Convert((double)cp.GetValue(Canvas.LeftProperty), Dpis.Screen, Dpis.Document);
+            placement.Y = (float)Dpis.Convert((double)cp.GetValue(Canvas.TopProperty), Dpis.Screen, Dpis.Document);
             // A dragged box is positioned absolutely from the top-left corner, so any earlier
             // alignment is reset.
             placement.HAlignment = Alignment.Near;

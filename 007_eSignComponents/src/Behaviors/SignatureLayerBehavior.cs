@@ -110,10 +110,10 @@ namespace eSign.Components.Behaviors
             var args = new DrawSignatureArgs
             {
                 PageInfo = element.DataContext as PdfViewer.PageInfo,
-                X = (float)Dpis.Convert(Math.Min(start.X, end.X), 96, 72),
-                Y = (float)Dpis.Convert(Math.Min(start.Y, end.Y), 96, 72),
-                Width = (float)Dpis.Convert(Math.Abs(end.X - start.X), 96, 72),
-                Height = (float)Dpis.Convert(Math.Abs(end.Y - start.Y), 96, 72)
+                X = (float)Dpis.Convert(Math.Min(start.X, end.X), Dpis.Screen, Dpis.Document),
+                Y = (float)Dpis.Convert(Math.Min(start.Y, end.Y), Dpis.Screen, Dpis.Document),
+                Width = (float)Dpis.Convert(Math.Abs(end.X - start.X), Dpis.Screen, Dpis.Document),
+                Height = (float)Dpis.Convert(Math.Abs(end.Y - start.Y), Dpis.Screen, Dpis.Document)
             };
             Execute(GetDrawCommand(element), args);
             e.Handled = true;

@@ -51,7 +51,7 @@ namespace eSign.Components.Commands
             return new AddAnnotationArgs
             {
                 Page = Page,
-                Y = Dpis.Convert(p.Y, 96, 72)
+                Y = Dpis.Convert(p.Y, Dpis.Screen, Dpis.Document)
             };
         }
 

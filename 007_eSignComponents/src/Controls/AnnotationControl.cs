@@ -50,8 +50,8 @@ namespace eSign.Components.Controls
             Focusable = true;
             // The minimum size is given at 72 dpi and converted to 96 dpi units, e.g. 8 × 96 / 72
             // ≈ 10.67 high and 10 × 96 / 72 ≈ 13.33 wide.
-            MinHeight = Dpis.Convert(8, 72, 96);
-            MinWidth = Dpis.Convert(10, 72, 96);
+            MinHeight = Dpis.Convert(8, Dpis.Document, Dpis.Screen);
+            MinWidth = Dpis.Convert(10, Dpis.Document, Dpis.Screen);
             CornerRadius = new CornerRadius(6);
 
             // Aliased edges and pixel snapping keep the one-pixel dashed frame crisp rather than

@@ -14,7 +14,7 @@ namespace eSign.Components.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Dpis.Convert(System.Convert.ToDouble(value) * 1.2, 72, 96);
+            return Dpis.Convert(System.Convert.ToDouble(value) * 1.2, Dpis.Document, Dpis.Screen);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

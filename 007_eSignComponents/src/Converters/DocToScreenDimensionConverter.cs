@@ -14,12 +14,12 @@ namespace eSign.Components.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Dpis.Convert(System.Convert.ToDouble(value), 72, 96);
+            return Dpis.Convert(System.Convert.ToDouble(value), Dpis.Document, Dpis.Screen);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Dpis.Convert(System.Convert.ToDouble(value), 96, 72);
+            return Dpis.Convert(System.Convert.ToDouble(value), Dpis.Screen, Dpis.Document);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace eSign.Components.Converters
             else if (value is float) val = (float)value;
             else if (value is int) val = (int)value;
             // E.g. 12 pt becomes 16 px; ConvertBack reverses it, 16 px to 12 pt.
-            return Dpis.Convert(val, 72f, 96f);
+            return Dpis.Convert(val, Dpis.Document, Dpis.Screen);
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -26,7 +26,7 @@ namespace eSign.Components.Converters
             if (value is double) val = (double)value;
             else if (value is float) val = (float)value;
             else if (value is int) val = (int)value;
-            return Dpis.Convert(val, 96f, 72f);
+            return Dpis.Convert(val, Dpis.Screen, Dpis.Document);
         }
         #endregion
     }

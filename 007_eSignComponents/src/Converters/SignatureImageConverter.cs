@@ -35,7 +35,7 @@ namespace eSign.Components.Converters
             {
                 // 72 dpi makes one pixel one point, so placement sizes in points draw at the same
                 // size.
-                bmp.SetResolution(72, 72);
+                bmp.SetResolution(Dpis.Document, Dpis.Document);
                 using (var gfx = Graphics.FromImage(bmp))
                 {
                     gfx.SmoothingMode = SmoothingMode.HighQuality;

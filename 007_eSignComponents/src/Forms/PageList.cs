@@ -104,8 +104,8 @@ namespace eSign.Components.Forms
         private Pdf.Rectangle GetRenderArea(int pageIndex)
         {
             SizeF size = _renderer.GetPageSize(pageIndex);
-            double width = Dpis.Convert((double)size.Width, 72, 96) * _renderQuality;
-            double height = Dpis.Convert((double)size.Height, 72, 96) * _renderQuality;
+            double width = Dpis.Convert((double)size.Width, Dpis.Document, Dpis.Screen) * _renderQuality;
+            double height = Dpis.Convert((double)size.Height, Dpis.Document, Dpis.Screen) * _renderQuality;
             if (_maxRenderPixels > 0 && width * height > _maxRenderPixels)
             {
                 double shrink = Math.Sqrt(_maxRenderPixels / (width * height));

@@ -230,10 +230,10 @@ namespace eSign.Components.Views
             // Screen pixels (96 per inch) become PDF points (72 per inch), then zoom is divided
             // out. For example, 192 px is 144 pt, which at zoom 2 is 72 pt.
             var r = (1 / vm.Zoom);
-            vm.Signature.SetBound((float)(Dpis.Convert((float)w, 96, 72) * r), (float)(Dpis.Convert((float)h, 96, 72) * r));
+            vm.Signature.SetBound((float)(Dpis.Convert((float)w, Dpis.Screen, Dpis.Document) * r), (float)(Dpis.Convert((float)h, Dpis.Screen, Dpis.Document) * r));
 
-            var sx = Dpis.Convert((float)x, 96, 72) * r;
-            var sy = Dpis.Convert((float)y, 96, 72) * r;
+            var sx = Dpis.Convert((float)x, Dpis.Screen, Dpis.Document) * r;
+            var sy = Dpis.Convert((float)y, Dpis.Screen, Dpis.Document) * r;
             if (clicked)
             {
                 // Centring uses the size as it stands after SetBound above, not the requested w
@@ -263,8 +263,8 @@ namespace eSign.Components.Views
                 var p = Dpis.RoundToDevicePixel(e.GetPosition(this), this);
                 var ann = new PdfAnnotation() { 
                     Text = "Nhập ghi chú",
-                    Left = Dpis.Convert(p.X, 96, 72),
-                    Top = Dpis.Convert(p.Y, 96, 72),
+                    Left = Dpis.Convert(p.X, Dpis.Screen, Dpis.Document),
+                    Top = Dpis.Convert(p.Y, Dpis.Screen, Dpis.Document),
                     FontSize = 14,
                     Color = 0xFF0070C0u};
                 PageVm.AddAnnotation(ann);
@@ -314,8 +314,8 @@ namespace eSign.Components.Views
 
                 // The model is updated once from the total drag, converted to points and clamped
                 // to the page.
-                var dx = Dpis.Convert((float)e.HorizontalChange, 96, 72) * r;
-                var dy = Dpis.Convert((float)e.VerticalChange, 96, 72) * r;
+                var dx = Dpis.Convert((float)e.HorizontalChange, Dpis.Screen, Dpis.Document) * r;
+                var dy = Dpis.Convert((float)e.VerticalChange, Dpis.Screen, Dpis.Document) * r;
 
                 double x, y;
                 CalcPos(sgn.X, sgn.Y, 0, 0, vm.PageWidth - sgn.Width, vm.PageHeight - sgn.Height, dx, dy, out x, out y);
@@ -343,7 +343,7 @@ namespace eSign.Components.Views
             // The left edge stays between 0 and the right edge minus the minimum width; at zoom 1,
             // 50 pt is about 66.7 px. The width shrinks by the applied delta, so the right edge
             // stays put.
-            CalcPosH(grid.Margin.Left, 0, grid.Margin.Left + grid.ActualWidth - Dpis.Convert(MIN_SGN_WIDTH, 72, 96) * vm.Zoom, e.HorizontalChange, out x, out dx);
+            CalcPosH(grid.Margin.Left, 0, grid.Margin.Left + grid.ActualWidth - Dpis.Convert(MIN_SGN_WIDTH, Dpis.Document, Dpis.Screen) * vm.Zoom, e.HorizontalChange, out x, out dx);
             grid.Margin = new Thickness(x, grid.Margin.Top, 0, 0);
             grid.Width = Math.Max(0, grid.Width - dx);
         }
@@ -358,7 +358,7 @@ namespace eSign.Components.Views
                 var sgn = vm.Signature;
                 var r = 1 / vm.Zoom;
 
-                var dx = Dpis.Convert((float)e.HorizontalChange, 96, 72) * r;
+                var dx = Dpis.Convert((float)e.HorizontalChange, Dpis.Screen, Dpis.Document) * r;
 
                 double x, dw;
                 // This is the same west-edge rule, in points against the model.
@@ -385,7 +385,7 @@ namespace eSign.Components.Views
             double x, dx;
             // The right edge stays between left plus the minimum width and the image width. Only
             // the width changes.
-            CalcPosH(grid.Margin.Left + grid.ActualWidth, grid.Margin.Left + Dpis.Convert(MIN_SGN_WIDTH, 72, 96) * vm.Zoom, img.ActualWidth, e.HorizontalChange, out x, out dx);
+            CalcPosH(grid.Margin.Left + grid.ActualWidth, grid.Margin.Left + Dpis.Convert(MIN_SGN_WIDTH, Dpis.Document, Dpis.Screen) * vm.Zoom, img.ActualWidth, e.HorizontalChange, out x, out dx);
             grid.Width = Math.Max(0, grid.Width + dx);
         }
 
@@ -399,7 +399,7 @@ namespace eSign.Components.Views
                 var sgn = vm.Signature;
                 var r = 1 / vm.Zoom;
 
-                var dx = Dpis.Convert((float)e.HorizontalChange, 96, 72) * r;
+                var dx = Dpis.Convert((float)e.HorizontalChange, Dpis.Screen, Dpis.Document) * r;
 
                 double x, dw;
                 // The right edge is limited to between X plus the minimum width and the page

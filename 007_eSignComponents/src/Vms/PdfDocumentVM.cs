@@ -323,8 +323,8 @@ namespace eSign.Components.Vms
             // Page size is in PDF points (72 per inch) and is converted to 96-per-inch pixels
             // before zoom is applied. A 612 x 792 point page at zoom 1.5 gives 612 * 96 / 72 * 1.5
             // = 1224 by 792 * 96 / 72 * 1.5 = 1584 pixels, rounded to whole pixels.
-            var width = (float)System.Math.Round(Dpis.Convert((float)p.PageWidth, 72, 96) * Zoom);
-            var height = (float)System.Math.Round(Dpis.Convert((float)p.PageHeight, 72, 96) * Zoom);
+            var width = (float)System.Math.Round(Dpis.Convert((float)p.PageWidth, Dpis.Document, Dpis.Screen) * Zoom);
+            var height = (float)System.Math.Round(Dpis.Convert((float)p.PageHeight, Dpis.Document, Dpis.Screen) * Zoom);
             var zoom = width / p.PageWidth;
             // The page is rendered at exactly the target pixel size, so the bitmap needs no
             // further scaling in the view.

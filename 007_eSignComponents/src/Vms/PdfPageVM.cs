@@ -65,7 +65,7 @@ namespace eSign.Components.Vms
             {
                 // Converts points to 96-per-inch units. A 612 point page width gives 612 * 96 / 72
                 // = 816.
-                return Dpis.Convert(PageWidth, 72, 96);
+                return Dpis.Convert(PageWidth, Dpis.Document, Dpis.Screen);
             }
         }
 
@@ -73,7 +73,7 @@ namespace eSign.Components.Vms
         {
             get
             {
-                return Dpis.Convert(PageHeight, 72, 96);
+                return Dpis.Convert(PageHeight, Dpis.Document, Dpis.Screen);
             }
         }
 

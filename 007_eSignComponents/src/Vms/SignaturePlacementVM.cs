@@ -159,7 +159,7 @@ namespace eSign.Components.Vms
                         // At 72 DPI, one pixel equals one PDF point, so the bitmap has the
                         // placement size in points. For example, a 150 x 60 placement becomes a
                         // 150 x 60 pixel image.
-                        bmp.SetResolution(72, 72);
+                        bmp.SetResolution(Dpis.Document, Dpis.Document);
                         using (var g = System.Drawing.Graphics.FromImage(bmp))
                         {
                             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
@@ -185,7 +185,7 @@ namespace eSign.Components.Vms
             // Measures the content at 72 DPI, matching the point units of the placement. With
             // neither a signature nor data, the requested size is used as it is.
             var size = Signature != null || _data != null ?
-                    SignatureRenderer.MeasureSignature(Signature, _data, _options, width, height, 72.0f) : new System.Drawing.SizeF(width, height);
+                    SignatureRenderer.MeasureSignature(Signature, _data, _options, width, height, SignaturePlacement.Resolution) : new System.Drawing.SizeF(width, height);
 
             // An unusable measured size leaves the placement untouched.
             if (!SignatureRenderer.IsValidSize(size.Width, size.Height))
