@@ -408,9 +408,8 @@ namespace eSign.Components
 
         private void InitTasks(List<SignatureOptions> signOptions, int defaultSignatureIndex, SignatureData signData)
         {
-            List<SignatureAppearanceVM> signAps = null;
             SignatureAppearanceProvider provider = new SignatureAppearanceProvider();
-            signAps = provider.Items.Select(x => new SignatureAppearanceVM(x, false)).ToList();
+            List<SignatureAppearanceVM> signAps = provider.Items.Select(x => new SignatureAppearanceVM(x, false)).ToList();
 
             Certificates = DigitalCertificate.GetCertificates(Core.Settings.ShowValidCert,
                 Core.Settings.FilterByCertIssuer ? Core.Settings.CertIssuer : null,

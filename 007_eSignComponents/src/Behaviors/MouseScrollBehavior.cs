@@ -25,7 +25,7 @@ namespace eSign.Components.Behaviors
         /// </summary>
         public static readonly DependencyProperty ScrollOffsetProperty = DependencyProperty.RegisterAttached(
             "ScrollOffset", typeof(double), typeof(MouseScrollBehavior),
-            new FrameworkPropertyMetadata((double)0.0, new PropertyChangedCallback(OnScrollOffsetChanged)));
+            new FrameworkPropertyMetadata(0.0, new PropertyChangedCallback(OnScrollOffsetChanged)));
 
         public static readonly DependencyProperty CanClickProperty =
             DependencyProperty.RegisterAttached("CanClick", typeof(bool), typeof(MouseScrollBehavior));

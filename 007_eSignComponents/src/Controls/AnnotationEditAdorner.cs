@@ -96,7 +96,7 @@ namespace eSign.Components.Controls
             _textBox.TextAlignment = _control.Annotation.Alignment.ToUiTextAlign();
             // Font size is stored in points and WPF measures in 1/96 inch, so for example 12 pt
             // becomes 16 device-independent units.
-            _textBox.FontSize = (double)Dpis.Convert(_control.Annotation.FontSize, Dpis.Document, Dpis.Screen);
+            _textBox.FontSize = Dpis.Convert(_control.Annotation.FontSize, Dpis.Document, Dpis.Screen);
             // ActualWidth and ActualHeight are zero before the control's first layout pass, which
             // would give an empty box.
             _textBox.Width = _control.ActualWidth;

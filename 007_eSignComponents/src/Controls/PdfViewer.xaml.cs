@@ -354,7 +354,7 @@ namespace eSign.Components.Controls
 
         private static void SourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as PdfViewer) as PdfViewer).ApplySource((string)e.NewValue);
+            (d as PdfViewer).ApplySource((string)e.NewValue);
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace eSign.Components.Controls
         /// </summary>
         private static void QualityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as PdfViewer) as PdfViewer).ApplySource(((d as PdfViewer) as PdfViewer).Source);
+            (d as PdfViewer).ApplySource((d as PdfViewer).Source);
         }
 
         private void PdfViewer_Loaded(object sender, RoutedEventArgs e)

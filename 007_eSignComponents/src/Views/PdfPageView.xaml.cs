@@ -229,7 +229,7 @@ namespace eSign.Components.Views
 
             // Screen pixels (96 per inch) become PDF points (72 per inch), then zoom is divided
             // out. For example, 192 px is 144 pt, which at zoom 2 is 72 pt.
-            var r = (1 / vm.Zoom);
+            var r = 1 / vm.Zoom;
             vm.Signature.SetBound((float)(Dpis.Convert((float)w, Dpis.Screen, Dpis.Document) * r), (float)(Dpis.Convert((float)h, Dpis.Screen, Dpis.Document) * r));
 
             var sx = Dpis.Convert((float)x, Dpis.Screen, Dpis.Document) * r;

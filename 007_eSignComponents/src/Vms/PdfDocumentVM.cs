@@ -165,7 +165,7 @@ namespace eSign.Components.Vms
             // Any previously open renderer is disposed first, so a view model holds at most one
             // open document at a time.
             Reset();
-            _renderer = (PDFRender)PDFRender.FromFile(path);
+            _renderer = PDFRender.FromFile(path);
             LoadPages();
         }
 
@@ -176,7 +176,7 @@ namespace eSign.Components.Vms
         public void Open(Stream stream)
         {
             Reset();
-            _renderer = (PDFRender)PDFRender.FromStream(stream);
+            _renderer = PDFRender.FromStream(stream);
             LoadPages();
         }
 
@@ -187,7 +187,7 @@ namespace eSign.Components.Vms
         public void Open(byte[] data)
         {
             Reset();
-            _renderer = (PDFRender)PDFRender.FromData(data);
+            _renderer = PDFRender.FromData(data);
             LoadPages();
         }
 
@@ -323,9 +323,8 @@ namespace eSign.Components.Vms
             // Page size is in PDF points (72 per inch) and is converted to 96-per-inch pixels
             // before zoom is applied. A 612 x 792 point page at zoom 1.5 gives 612 * 96 / 72 * 1.5
             // = 1224 by 792 * 96 / 72 * 1.5 = 1584 pixels, rounded to whole pixels.
-            var width = (float)System.Math.Round(Dpis.Convert((float)p.PageWidth, Dpis.Document, Dpis.Screen) * Zoom);
-            var height = (float)System.Math.Round(Dpis.Convert((float)p.PageHeight, Dpis.Document, Dpis.Screen) * Zoom);
-            var zoom = width / p.PageWidth;
+            var width = (float)System.Math.Round(Dpis.Convert(p.PageWidth, Dpis.Document, Dpis.Screen) * Zoom);
+            var height = (float)System.Math.Round(Dpis.Convert(p.PageHeight, Dpis.Document, Dpis.Screen) * Zoom);
             // The page is rendered at exactly the target pixel size, so the bitmap needs no
             // further scaling in the view.
             return ImgSource(

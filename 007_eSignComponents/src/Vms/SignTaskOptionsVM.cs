@@ -36,7 +36,7 @@ namespace eSign.Components.Vms
         {
             _signatureVm = CreateSignatureVM();
             _signatureCreated = true;
-            ManageSignaturesCommand = new Command(new Action<object>(ManageSignatures), true);
+            ManageSignaturesCommand = new Command(ManageSignatures, true);
         }
 
         public bool ShowSignatureSelect { get; set; }

@@ -154,7 +154,7 @@ namespace eSign.Components.Vms
                     }
 
                     using (var bmp = new System.Drawing.Bitmap(
-                        (int)Math.Round((double)width), (int)Math.Round((double)height)))
+                        (int)Math.Round(width), (int)Math.Round(height)))
                     {
                         // At 72 DPI, one pixel equals one PDF point, so the bitmap has the
                         // placement size in points. For example, a 150 x 60 placement becomes a
@@ -204,7 +204,7 @@ namespace eSign.Components.Vms
                 //resize based on the measured size
                 if (size.Width != _placement.Width)
                 {
-                    _placement.Width = (float)size.Width;
+                    _placement.Width = size.Width;
                     NotifyWidthChanged();
                 }
                 // Y is captured before the height changes, so it can be compared after the resize.
@@ -215,7 +215,7 @@ namespace eSign.Components.Vms
                 }
                 if (size.Height != _placement.Height)
                 {
-                    _placement.Height = (float)size.Height;
+                    _placement.Height = size.Height;
                     NotifyHeightChanged();
                 }
                 if (Page != null)

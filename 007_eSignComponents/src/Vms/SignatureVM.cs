@@ -95,7 +95,7 @@ namespace eSign.Components.Vms
 			{
 				// Without a page the zoom is 1, e.g. X = 72 points gives a left margin of 96.
 				double zoom = ((Page == null) ? 1.0 : Page.Zoom);
-				return new Thickness((double)Dpis.Convert(X, Dpis.Document, Dpis.Screen) * zoom, (double)Dpis.Convert(Y, Dpis.Document, Dpis.Screen) * zoom, 0.0, 0.0);
+				return new Thickness(Dpis.Convert(X, Dpis.Document, Dpis.Screen) * zoom, Dpis.Convert(Y, Dpis.Document, Dpis.Screen) * zoom, 0.0, 0.0);
 			}
 		}
 
@@ -104,7 +104,7 @@ namespace eSign.Components.Vms
 			get
 			{
 				double zoom = ((Page == null) ? 1.0 : Page.Zoom);
-				return (double)Dpis.Convert(Width, Dpis.Document, Dpis.Screen) * zoom;
+				return Dpis.Convert(Width, Dpis.Document, Dpis.Screen) * zoom;
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace eSign.Components.Vms
 			get
 			{
 				double zoom = ((Page == null) ? 1.0 : Page.Zoom);
-				return (double)Dpis.Convert(Height, Dpis.Document, Dpis.Screen) * zoom;
+				return Dpis.Convert(Height, Dpis.Document, Dpis.Screen) * zoom;
 			}
 		}
 

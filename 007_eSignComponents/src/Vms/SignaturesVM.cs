@@ -91,7 +91,7 @@ namespace eSign.Components.Vms
 			_store.DefaultSignatureChanged += Store_DefaultSignatureChanged;
 			// Items wraps the store's signatures; Signature objects are shared, so edits through a
 			// wrapper change the store's instances before saving.
-			_items = new ObservableCollection<SignatureAppearanceVM>(_store.Items.Select((Signature x) => new SignatureAppearanceVM(x, false)).ToList());
+			_items = new ObservableCollection<SignatureAppearanceVM>(_store.Items.Select(x => new SignatureAppearanceVM(x, false)).ToList());
 			InitCommands();
 		}
 
@@ -100,7 +100,7 @@ namespace eSign.Components.Vms
 			_folder = store.Folder;
 			_store = store;
 			_store.DefaultSignatureChanged += Store_DefaultSignatureChanged;
-			_items = new ObservableCollection<SignatureAppearanceVM>(_store.Items.Select((Signature x) => new SignatureAppearanceVM(x, false)).ToList());
+			_items = new ObservableCollection<SignatureAppearanceVM>(_store.Items.Select(x => new SignatureAppearanceVM(x, false)).ToList());
 			InitCommands();
 		}
 
@@ -111,10 +111,10 @@ namespace eSign.Components.Vms
 		public SignaturesVM(SignatureAppearanceProvider provider, bool loadBuiltIn = true)
 		{
 			_store = provider.UserStore;
-			IEnumerable<SignatureAppearanceVM> items = provider.UserStore.Items.Select((Signature x) => new SignatureAppearanceVM(x, false));
+			IEnumerable<SignatureAppearanceVM> items = provider.UserStore.Items.Select(x => new SignatureAppearanceVM(x, false));
 			if (loadBuiltIn)
 			{
-				items = items.Concat(provider.BuiltInStore.Items.Select((Signature x) => new SignatureAppearanceVM(x, true)));
+				items = items.Concat(provider.BuiltInStore.Items.Select(x => new SignatureAppearanceVM(x, true)));
 			}
 			// The query is enumerated once here, so each wrapper is created once.
 			_items = new ObservableCollection<SignatureAppearanceVM>(items);
@@ -134,9 +134,9 @@ namespace eSign.Components.Vms
 			AddCommand = new Command(DoAddCommand, true);
 			SelectNoneCommand = new Command(DoSelectNone, true);
 			AddFieldCommand = new Command(DoAddField, true);
-			RemoveFieldCommand = new Command(new Action<object>(DoRemoveField), true);
-			FieldUpCommand = new Command(new Action<object>(DoFieldUp), true);
-			FieldDownCommand = new Command(new Action<object>(DoFieldDown), true);
+			RemoveFieldCommand = new Command(DoRemoveField, true);
+			FieldUpCommand = new Command(DoFieldUp, true);
+			FieldDownCommand = new Command(DoFieldDown, true);
 		}
 
 		private void DoSelectImage()
@@ -300,7 +300,7 @@ namespace eSign.Components.Vms
 			_store.DefaultSignatureChanged -= Store_DefaultSignatureChanged;
 			_store = SignatureAppearanceStore.OpenStore(_folder, false);
 			_store.DefaultSignatureChanged += Store_DefaultSignatureChanged;
-			Items = new ObservableCollection<SignatureAppearanceVM>(_store.Items.Select((Signature x) => new SignatureAppearanceVM(x, false)).ToList());
+			Items = new ObservableCollection<SignatureAppearanceVM>(_store.Items.Select(x => new SignatureAppearanceVM(x, false)).ToList());
 		}
 
 		public void SaveAll()
