@@ -137,7 +137,7 @@ namespace eSign.Tests
             var task = (SignTaskOptionsVM)FormatterServices.GetUninitializedObject(typeof(SignTaskOptionsVM));
             void Set(string field, object value) => typeof(SignTaskOptionsVM).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(task, value);
             Set("_signatureOptions", Invoke(program, "GetSignatureOptions", dto));
-            Set("_signatureApprarance", new SignatureAppearanceVM(AppearanceTests.PlainAppearance()));
+            Set("_signatureAppearance", new SignatureAppearanceVM(AppearanceTests.PlainAppearance()));
             Set("_signatureData", new SignatureData { SignedBy = "eSign Signer Test" });
             return (program, task, dto.AutoPosition);
         }

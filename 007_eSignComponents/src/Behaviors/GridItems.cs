@@ -102,14 +102,14 @@ namespace eSign.Components.Behaviors
                 var itemPanel = itemTemplate.LoadContent() as PhantomPanel;
                 // The children are copied to a list first so the panel's collection is not changed
                 // while it is being enumerated.
-                var items1 = new List<FrameworkElement>();
+                var children = new List<FrameworkElement>();
 
                 foreach (FrameworkElement childItem in itemPanel.Children)
                 {
-                    items1.Add(childItem);
+                    children.Add(childItem);
                 }
 
-                foreach (var frameworkElement in items1)
+                foreach (var frameworkElement in children)
                 {
                    // An element can have only one visual parent, so it must leave the template
                    // panel before joining the grid.

@@ -42,7 +42,7 @@ namespace eSign.Components.Controls
 
         #endregion
 
-        #region Constructacion
+        #region Constructor
 
         public AnnotationControl()
         {

@@ -15,7 +15,7 @@ namespace eSign.Components.Helpers
         public static string GetImageFilter(string ext, out int index)
         {
             StringBuilder filterImg = new StringBuilder();
-            String ISEP = "";
+            String separator = "";
 
             System.Drawing.Imaging.ImageCodecInfo[] info = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
             Dictionary<string, string> filters = new Dictionary<string, string>();
@@ -32,9 +32,9 @@ namespace eSign.Components.Helpers
             if (ext == "*img") index = 0;
             foreach (var codec in info)
             {
-                filterImg.Append(ISEP);
+                filterImg.Append(separator);
                 filterImg.Append(codec.FilenameExtension);
-                ISEP = ";";
+                separator = ";";
                 filters.Add($"{codec.FormatDescription} Files: ({codec.FilenameExtension})", codec.FilenameExtension);
                 // Counting stops after the first match, so index keeps that position.
                 if (index < 0)

@@ -33,7 +33,7 @@ namespace eSign.Components.Views
         private Binding _sgnMarginBinding;
         private Binding _sgnWidthBinding;
 
-        private bool _dragSlt;
+        private bool _dragSelect;
         private double _sdx;
         private double _sdy;
         private double _sx;
@@ -49,12 +49,12 @@ namespace eSign.Components.Views
 
         public bool DragSelect
         {
-            get { return _dragSlt; }
+            get { return _dragSelect; }
             set
             {
-                if (value != _dragSlt)
+                if (value != _dragSelect)
                 {
-                    _dragSlt = value;
+                    _dragSelect = value;
                     NotifyPropertyChanged("DragSelect");
                 }
             }

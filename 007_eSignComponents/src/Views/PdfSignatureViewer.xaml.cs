@@ -54,13 +54,12 @@ namespace eSign.Components.Views
 
         private static void OnSignatureChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as PdfSignatureViewer;
-            obj.OnSetTextChanged(e);
+            (d as PdfSignatureViewer).OnSignatureChanged(e);
         }
         /// <summary>
         /// The value is read from the property, not from the event args.
         /// </summary>
-        private void OnSetTextChanged(DependencyPropertyChangedEventArgs e)
+        private void OnSignatureChanged(DependencyPropertyChangedEventArgs e)
         {
             vm.Signature = Signature;
         }

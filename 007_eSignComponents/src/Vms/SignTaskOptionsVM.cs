@@ -22,7 +22,7 @@ namespace eSign.Components.Vms
         bool _signatureCreated;
 
 
-        SignatureAppearanceVM _signatureApprarance;
+        SignatureAppearanceVM _signatureAppearance;
         SignaturePlacement _signaturePlacement;
         SignatureOptions _signatureOptions;
         SignatureData _signatureData;
@@ -43,12 +43,12 @@ namespace eSign.Components.Vms
         public List<SignatureAppearanceVM> Signatures { get; set; }
         public SignatureAppearanceVM SignatureAppearance
         {
-            get { return _signatureApprarance; }
+            get { return _signatureAppearance; }
             set
             {
-                if (value != _signatureApprarance)
+                if (value != _signatureAppearance)
                 {
-                    _signatureApprarance = value;
+                    _signatureAppearance = value;
                     // Clearing the appearance caches a null preview; changing it updates the
                     // existing preview in place, or marks a missing one for rebuilding.
                     if (value == null)

@@ -72,54 +72,54 @@ DependencyProperty.Register(nameof(SignedTime), typeof(DateTime), typeof(Signatu
         /// </summary>
         private static void SignedByChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as SignatureDataBuilder;
+            var builder = d as SignatureDataBuilder;
             // The cast assumes d is always a SignatureDataBuilder. The callback is registered only
             // for this type.
-            obj.SignatureData.SignedBy = (string)e.NewValue;
+            builder.SignatureData.SignedBy = (string)e.NewValue;
 
             // The notification names SignatureData, not SignedBy, because the exposed object was
             // mutated in place.
-            obj.NotifyPropertyChanged(nameof(SignatureData));
+            builder.NotifyPropertyChanged(nameof(SignatureData));
         }
 
         private static void OrgnizationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as SignatureDataBuilder;
-            obj.SignatureData.Orgnization = (string)e.NewValue;
+            var builder = d as SignatureDataBuilder;
+            builder.SignatureData.Orgnization = (string)e.NewValue;
 
-            obj.NotifyPropertyChanged(nameof(SignatureData));
+            builder.NotifyPropertyChanged(nameof(SignatureData));
         }
 
         private static void ReasonChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as SignatureDataBuilder;
-            obj.SignatureData.Reason = (string)e.NewValue;
+            var builder = d as SignatureDataBuilder;
+            builder.SignatureData.Reason = (string)e.NewValue;
 
-            obj.NotifyPropertyChanged(nameof(SignatureData));
+            builder.NotifyPropertyChanged(nameof(SignatureData));
         }
 
         private static void LocationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as SignatureDataBuilder;
-            obj.SignatureData.Location = (string)e.NewValue;
+            var builder = d as SignatureDataBuilder;
+            builder.SignatureData.Location = (string)e.NewValue;
 
-            obj.NotifyPropertyChanged(nameof(SignatureData));
+            builder.NotifyPropertyChanged(nameof(SignatureData));
         }
 
         private static void EmailChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as SignatureDataBuilder;
-            obj.SignatureData.Email = (string)e.NewValue;
+            var builder = d as SignatureDataBuilder;
+            builder.SignatureData.Email = (string)e.NewValue;
 
-            obj.NotifyPropertyChanged(nameof(SignatureData));
+            builder.NotifyPropertyChanged(nameof(SignatureData));
         }
 
         private static void SignedTimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as SignatureDataBuilder;
-            obj.SignatureData.SignedTime = (DateTime)e.NewValue;
+            var builder = d as SignatureDataBuilder;
+            builder.SignatureData.SignedTime = (DateTime)e.NewValue;
 
-            obj.NotifyPropertyChanged(nameof(SignatureData));
+            builder.NotifyPropertyChanged(nameof(SignatureData));
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
