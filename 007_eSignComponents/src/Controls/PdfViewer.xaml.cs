@@ -61,13 +61,13 @@ namespace eSign.Components.Controls
             set { SetValue(SourceProperty, value); }
         }
 
-        public static readonly DependencyProperty Layer2TemplateProperty =
-            DependencyProperty.Register(nameof(Layer2Template), typeof(DataTemplate), typeof(PdfViewer));
+        public static readonly DependencyProperty PageLayerTemplateProperty =
+            DependencyProperty.Register(nameof(PageLayerTemplate), typeof(DataTemplate), typeof(PdfViewer));
 
-        public DataTemplate Layer2Template
+        public DataTemplate PageLayerTemplate
         {
-            get { return (DataTemplate)GetValue(Layer2TemplateProperty); }
-            set { SetValue(Layer2TemplateProperty, value); }
+            get { return (DataTemplate)GetValue(PageLayerTemplateProperty); }
+            set { SetValue(PageLayerTemplateProperty, value); }
         }
 
         public static readonly DependencyProperty ZoomProperty
