@@ -14,7 +14,7 @@ namespace eSign.Components.Vms
         : ViewModelBase
     {
         /// <summary>
-        /// Initializes new instance of <see cref=”PdfDocumentVM”/>.
+        /// Initializes new instance of <see cref="PdfDocumentVM"/>.
         /// </summary>
         public PdfDocumentVM()
         {
@@ -132,7 +132,7 @@ namespace eSign.Components.Vms
         }
 
         /// <summary>
-        /// Gets or sets list of available <see cref=”SignatureVM”/>.
+        /// Gets or sets list of available <see cref="SignatureVM"/>.
         /// </summary>
         public IEnumerable<SignatureVM> Signatures { get; set; }
 
@@ -159,7 +159,7 @@ namespace eSign.Components.Vms
         /// <summary>
         /// Opens PDF document from specified file path.
         /// </summary>
-        /// <param name=”path”>PDF file path.</param>
+        /// <param name="path">PDF file path.</param>
         public void Open(string path)
         {
             // Any previously open renderer is disposed first, so a view model holds at most one
@@ -170,9 +170,9 @@ namespace eSign.Components.Vms
         }
 
         /// <summary>
-        /// Opens PDF document from specified <see cref=”System.IO.Stream”/>.
+        /// Opens PDF document from specified <see cref="System.IO.Stream"/>.
         /// </summary>
-        /// <param name=”stream”><see cref=”System.IO.Stream”/> that contains PDF data.</param>
+        /// <param name="stream"><see cref="System.IO.Stream"/> that contains PDF data.</param>
         public void Open(Stream stream)
         {
             Reset();
@@ -183,7 +183,7 @@ namespace eSign.Components.Vms
         /// <summary>
         /// Opens PDF document from specified data.
         /// </summary>
-        /// <param name=”data”>Raw PDF data.</param>
+        /// <param name="data">Raw PDF data.</param>
         public void Open(byte[] data)
         {
             Reset();
@@ -223,8 +223,8 @@ namespace eSign.Components.Vms
         /// <summary>
         /// Gets the page image source from specified bitmap.
         /// </summary>
-        /// <param name=”image”>Bitmap that represent single PDF page.</param>
-        /// <returns>An <see cref=”ImageSource”/> that contains page image.</returns>
+        /// <param name="image">Bitmap that represent single PDF page.</param>
+        /// <returns>An <see cref="ImageSource"/> that contains page image.</returns>
         public static System.Windows.Media.ImageSource ImgSource(System.Drawing.Image image)
         {
             // Returns null for a null image and for any failure while encoding or decoding it.
@@ -315,8 +315,8 @@ namespace eSign.Components.Vms
         /// <summary>
         /// Gets rendered page at specified index.
         /// </summary>
-        /// <param name=”page”>Zero-based page index.</param>
-        /// <returns>An <see cref=”System.Windows.Media.ImageSource”/> that contains image of single page.</returns>
+        /// <param name="page">Zero-based page index.</param>
+        /// <returns>An <see cref="System.Windows.Media.ImageSource"/> that contains image of single page.</returns>
         public System.Windows.Media.ImageSource RenderPage(int page)
         {
             var p = Pages[page];
