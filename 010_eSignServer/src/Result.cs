@@ -64,7 +64,7 @@ namespace eSign.Server
             return new Result<object>()
             {
                 Success = false,
-                Error = "#canceled"
+                Error = Errors.Canceled
             };
         }
 

@@ -172,7 +172,7 @@ namespace eSign.Server.Services
             var destFileName = info.Name + "." + format.ToString() + ".p7s";
             // Blocks on the async call, and GetAwaiter().GetResult() rethrows its exception
             // unwrapped rather than as an AggregateException.
-            var outFile = _storage.CreateFile(destFileName, "application/pkcs7-signature").GetAwaiter().GetResult();
+            var outFile = _storage.CreateFile(destFileName, eSign.Server.Files.FileHelpers.MIM_P7S).GetAwaiter().GetResult();
             var destFile = _storage.ResolveFileLocation(outFile.Id);
             try
             {

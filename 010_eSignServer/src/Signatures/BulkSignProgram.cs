@@ -140,22 +140,22 @@ namespace eSign.Server.Signatures
 
                     switch (dataType)
                     {
-                        case "xml":
+                        case SignableDataTypes.DT_XML:
                             SignXml(certificate, inputPath, outpuPath);
                             results.Add(null);
                             break;
 
-                        case "pdf":
+                        case SignableDataTypes.DT_PDF:
                             SignPdf(task, certificate, inputPath, outpuPath, _signature.AutoPosition);
                             results.Add(null);
                             break;
 
-                        case "msoffice":
+                        case SignableDataTypes.DT_MSOFFICE:
                             SignMsOffice(certificate, inputPath, outpuPath);
                             results.Add(null);
                             break;
 
-                        case "data":
+                        case SignableDataTypes.DT_DATA:
                         default:
                             // "data" and null types both end up here and become a failed entry for
                             // that file.

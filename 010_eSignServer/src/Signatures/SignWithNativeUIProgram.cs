@@ -111,11 +111,11 @@ namespace eSign.Server.Signatures
             var docType = SignatureHelpers.GetSignableDataType(Mime.Lookup(_inputPath));
             switch (docType)
             {
-                case "xml":
+                case SignableDataTypes.DT_XML:
                     return SignXml();
-                case "pdf":
+                case SignableDataTypes.DT_PDF:
                     return SignPdf();
-                case "msoffice":
+                case SignableDataTypes.DT_MSOFFICE:
                     return SignMsOffice();
                 default:
                     throw new DataTypeNotSupportedException($"Data type \"{docType}\" is not supported");

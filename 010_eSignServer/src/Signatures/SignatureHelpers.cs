@@ -100,16 +100,16 @@ namespace eSign.Server.Signatures
         public static string GetSignableDataType(string type)
         {
             if (Mime.IsUnspecifiedType(type))
-                return "data";
+                return SignableDataTypes.DT_DATA;
 
-            if (type == "application/pdf")
-                return "pdf";
+            if (type == FileHelpers.MIM_PDF)
+                return SignableDataTypes.DT_PDF;
 
             if (FileHelpers.IsOfficeType(type))
-                return "msoffice";
+                return SignableDataTypes.DT_MSOFFICE;
 
             if (FileHelpers.IsXmlType(type))
-                return "xml";
+                return SignableDataTypes.DT_XML;
 
             return null;
         }
