@@ -29,13 +29,13 @@ namespace eSign.Server.Signatures
         /// The two lists are matched by index; the output list must be at least as long as the
         /// input list, or indexing throws.
         /// </summary>
-        readonly List<string> _inputPaths, _outpuPaths;
+        readonly List<string> _inputPaths, _outputPaths;
 
-        public BulkSignProgram(string origin, List<string> inputPaths, List<string> outpuPaths, eSign.Server.Dtos.SignatureDto signature)
+        public BulkSignProgram(string origin, List<string> inputPaths, List<string> outputPaths, eSign.Server.Dtos.SignatureDto signature)
         {
             _origin = origin;
             _inputPaths = inputPaths;
-            _outpuPaths = outpuPaths;
+            _outputPaths = outputPaths;
             _signature = signature;
         }
 
@@ -130,7 +130,7 @@ namespace eSign.Server.Signatures
                 try
                 {
                     var inputPath = _inputPaths[i];
-                    var outpuPath = _outpuPaths[i];
+                    var outputPath = _outputPaths[i];
 
                     // A missing input file becomes a failed entry for that file, and the batch
                     // goes on.
@@ -141,17 +141,17 @@ namespace eSign.Server.Signatures
                     switch (dataType)
                     {
                         case SignableDataTypes.DT_XML:
-                            SignXml(certificate, inputPath, outpuPath);
+                            SignXml(certificate, inputPath, outputPath);
                             results.Add(null);
                             break;
 
                         case SignableDataTypes.DT_PDF:
-                            SignPdf(task, certificate, inputPath, outpuPath, _signature.AutoPosition);
+                            SignPdf(task, certificate, inputPath, outputPath, _signature.AutoPosition);
                             results.Add(null);
                             break;
 
                         case SignableDataTypes.DT_MSOFFICE:
-                            SignMsOffice(certificate, inputPath, outpuPath);
+                            SignMsOffice(certificate, inputPath, outputPath);
                             results.Add(null);
                             break;
 
@@ -198,13 +198,13 @@ namespace eSign.Server.Signatures
         /// The return value of Sign is passed back, but the caller ignores it; only exceptions mark
         /// a file as failed.
         /// </summary>
-        bool SignXml(System.Security.Cryptography.X509Certificates.X509Certificate2 cert, string inputPath, string outpuPath)
+        bool SignXml(System.Security.Cryptography.X509Certificates.X509Certificate2 cert, string inputPath, string outputPath)
         {
             var signer = new XmlSigner()
             {
                 Certificate = cert,
                 InputFile = inputPath,
-                OutputFile = outpuPath,
+                OutputFile = outputPath,
             };
 
             bool signed = false;
@@ -218,13 +218,13 @@ namespace eSign.Server.Signatures
             return signed;
         }
 
-        bool SignMsOffice(X509Certificate2 cert, string inputPath, string outpuPath)
+        bool SignMsOffice(X509Certificate2 cert, string inputPath, string outputPath)
         {
             var signer = new OfficeSigner()
             {
                 Certificate = cert,
                 InputFile = inputPath,
-                OutputFile = outpuPath,
+                OutputFile = outputPath,
             };
 
             bool signed = false;
@@ -238,7 +238,7 @@ namespace eSign.Server.Signatures
             return signed;
         }
 
-        bool SignPdf(SignTaskOptionsVM task, X509Certificate2 certificate, string inputPath, string outpuPath, SignatureAutoPosition apos)
+        bool SignPdf(SignTaskOptionsVM task, X509Certificate2 certificate, string inputPath, string outputPath, SignatureAutoPosition apos)
         {
             /*---Appearance----------*/
             Signature appearance = task.SignatureAppearance?.Signature;
@@ -251,7 +251,7 @@ namespace eSign.Server.Signatures
             {
                 Certificate = certificate,
                 InputFile = inputPath,
-                OutputFile = outpuPath,
+                OutputFile = outputPath,
 
                 AppName = "Daldaza eSign 2.0",
 

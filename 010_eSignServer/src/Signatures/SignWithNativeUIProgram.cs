@@ -26,11 +26,11 @@ namespace eSign.Server.Signatures
     /// </summary>
     internal class SignWithNativeUIProgram : GUIProgram
     {
-        public SignWithNativeUIProgram(string origin, string inputPath, string outpuPath, SignOptionsDto options)
+        public SignWithNativeUIProgram(string origin, string inputPath, string outputPath, SignOptionsDto options)
         {
             _origin = origin;
             _inputPath = inputPath;
-            _outpuPath = outpuPath;
+            _outputPath = outputPath;
             _options = options;
         }
 
@@ -143,7 +143,7 @@ namespace eSign.Server.Signatures
             SignatureHelpers.VerifyCertAndAsk(cert, Log.Logger);
             signer.Certificate = cert;
             signer.InputFile = _inputPath;
-            signer.OutputFile = _outpuPath;
+            signer.OutputFile = _outputPath;
             SignatureHelpers.TrySign(() => { signed = signer.Sign(); }, Log.Logger);
             return signed;
         }
@@ -162,7 +162,7 @@ namespace eSign.Server.Signatures
             SignatureHelpers.VerifyCertAndAsk(cert, Log.Logger);
             signer.Certificate = cert;
             signer.InputFile = _inputPath;
-            signer.OutputFile = _outpuPath;
+            signer.OutputFile = _outputPath;
             SignatureHelpers.TrySign(() => { signed = signer.Sign(); }, Log.Logger);
             return signed;
         }
@@ -222,7 +222,7 @@ namespace eSign.Server.Signatures
             for (var i = 0; i < tasks.Count; i++)
             {
                 var currentInput = i == 0 ? _inputPath : nextInput;
-                var currentOutput = i == tasks.Count - 1 ? _outpuPath : GenerateTmplFile();
+                var currentOutput = i == tasks.Count - 1 ? _outputPath : GenerateTempFile();
                 
                 try
                 {
@@ -257,7 +257,7 @@ namespace eSign.Server.Signatures
             return signed;
         }
 
-        private bool ExecPdfSignTask(SignTaskOptionsVM task, X509Certificate2 certificate, string inputPath, string outpuPath)
+        private bool ExecPdfSignTask(SignTaskOptionsVM task, X509Certificate2 certificate, string inputPath, string outputPath)
         {
             var signer = new PDFSigner
             {
@@ -276,14 +276,14 @@ namespace eSign.Server.Signatures
             SignatureHelpers.VerifyCertAndAsk(certificate, Log.Logger);
             signer.Certificate = certificate;
             signer.InputFile = inputPath;
-            signer.OutputFile = outpuPath;
+            signer.OutputFile = outputPath;
             bool signed = false;
 
             SignatureHelpers.TrySign(() => { signed = signer.Sign(); }, Log.Logger);
             return signed;
         }
 
-        private string GenerateTmplFile()
+        private string GenerateTempFile()
         {
             // Path.GetTempFileName creates an empty file, so each intermediate path exists before
             // the signer writes to it.
@@ -509,7 +509,7 @@ namespace eSign.Server.Signatures
 
         private readonly string _origin;
         private readonly string _inputPath;
-        private readonly string _outpuPath;
+        private readonly string _outputPath;
         private SignOptionsDto? _options;
         private eSign.Core.Signatures.PdfSignatureLocater? _sgnLocater;
         private eSign.Core.Signatures.SignatureAppearanceProvider? _sgnProvider;
