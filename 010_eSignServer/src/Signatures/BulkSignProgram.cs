@@ -368,8 +368,8 @@ namespace eSign.Server.Signatures
                     RenderingMode = SignatureRenderingMode.Description,
                     Fields = visual.Fields,
 
-                    TextAlign = (TextAlign)(visual.TextAlign ?? TextAlign.Center),
-                    VerticalAlign = (VerticalAlign)(visual.VerticalAlign ?? VerticalAlign.Bottom),
+                    TextAlign = visual.TextAlign ?? TextAlign.Center,
+                    VerticalAlign = visual.VerticalAlign ?? VerticalAlign.Bottom,
                     WrapText = visual.WrapText ?? true
                 };
             }

@@ -376,9 +376,9 @@ namespace eSign.Server.Signatures
                         if (apm != null)
                         {
                             if (apm.TextAlign != null)
-                                sgnOpts.TextAlign = (Core.Signatures.TextAlign?)apm.TextAlign;
+                                sgnOpts.TextAlign = apm.TextAlign;
                             if (apm.VerticalAlign != null)
-                                sgnOpts.VerticalAlign = (Core.Signatures.VerticalAlign?)apm.VerticalAlign;
+                                sgnOpts.VerticalAlign = apm.VerticalAlign;
                             if (apm.WrapText != null)
                                 sgnOpts.WrapText = apm.WrapText;
                         }
@@ -391,7 +391,7 @@ namespace eSign.Server.Signatures
                         {
                             if (apm.FontFamily != null) sgnOpts.FontFamily = apm.FontFamily;
                             if (apm.FontSize != null) sgnOpts.FontSize = apm.FontSize;
-                            if (apm.FontStyle != null) sgnOpts.FontStyle = (Core.Signatures.FontStyle?)apm.FontStyle;
+                            if (apm.FontStyle != null) sgnOpts.FontStyle = apm.FontStyle;
                             if (apm.TextColor != null) sgnOpts.TextColor = apm.TextColor;
                         }
                     }
