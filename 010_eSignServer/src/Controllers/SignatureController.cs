@@ -47,14 +47,12 @@ namespace eSign.Server.Controllers
 		{
 			var hashData = Convert.FromBase64String(hash);
 			var (signValue, userCert) = _signService.SignHash(hashData, certThumbprint);
-			var signature = new SignHashResult
+			return new SignHashResult
 			{
 				Signature = Convert.ToBase64String(signValue),
 				Certificate = Convert.ToBase64String(userCert.Export(X509ContentType.Cert)),
 				CertFormat = CryptoMessageFormat.DER
 			};
-
-			return signature;
 		}
 	}
 }

@@ -115,8 +115,7 @@ namespace eSign.Server.Infrastructures
                 {
                     ts.Add(p.ParameterType);
                 }
-                object[] args;
-                args = new object[ts.Count];
+                var args = new object[ts.Count];
                 for (int i = 0; i < ts.Count; i++)
                 {
                     args[i] = Resolve(ts[i]);

@@ -39,10 +39,6 @@ namespace eSign.Server.Services
                 }
                 return null;
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 store?.Close();
