@@ -41,7 +41,7 @@ namespace eSign.Server.Infrastructures
         /// </summary>
         public ServiceContainerBuilder Register<T>(Type tTo) where T : class
         {
-            return Register<T>(services => (T)((ServiceContainer)services).ActiveInstance(tTo));
+            return Register<T>(services => (T)((ServiceContainer)services).CreateInstance(tTo));
         }
 
         public IServiceContainer Build()
@@ -87,7 +87,7 @@ namespace eSign.Server.Infrastructures
                 {
                     // An unregistered concrete type is built directly. An unregistered interface
                     // or abstract type resolves to null.
-                    rs = ActiveInstance(type);
+                    rs = CreateInstance(type);
                 }
 
                 _cache[key] = rs;
@@ -99,17 +99,17 @@ namespace eSign.Server.Infrastructures
                 return (T)Resolve(typeof(T));
             }
 
-            public object ActiveInstance(Type type)
+            public object CreateInstance(Type type)
             {
-                var cors = type.GetConstructors(BindingFlags.Public | BindingFlags.Instance);
-                if (cors.Length == 0)
+                var ctors = type.GetConstructors(BindingFlags.Public | BindingFlags.Instance);
+                if (ctors.Length == 0)
                 {
                     throw new InvalidOperationException(type.FullName + " must have a constructor.");
                 }
                 // Only the first public constructor is used. Each of its parameters is resolved
                 // recursively through this container.
-                var cor = cors[0];
-                var ps = cor.GetParameters();
+                var ctor = ctors[0];
+                var ps = ctor.GetParameters();
                 var ts = new List<Type>();
                 foreach (var p in ps)
                 {
@@ -121,7 +121,7 @@ namespace eSign.Server.Infrastructures
                     args[i] = Resolve(ts[i]);
                 }
 
-                return cor.Invoke(args);
+                return ctor.Invoke(args);
             }
 
             Func<IServiceContainer, object> ResolveFactory(string key)
