@@ -7,7 +7,7 @@ namespace eSign.Server.Abstraction;
 /// </summary>
 public interface IEventCommonGenerator
 {
-	event Action<string, object?>? NameGenerator;
+	event Action<string, object?>? EventFired;
 
 	void FireEvent(string name, object? args);
 }

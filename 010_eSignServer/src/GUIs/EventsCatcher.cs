@@ -20,7 +20,7 @@ namespace eSign.Server.GUIs
         {
             if (commonGenerator != null)
             {
-                commonGenerator.NameGenerator += OnEventReceived;
+                commonGenerator.EventFired += OnEventReceived;
             }
         }
 

@@ -11,9 +11,9 @@ namespace eSign.Server.GUIs
     {
         public void FireEvent(string name, object args)
         {
-            NameGenerator?.Invoke(name, args);
+            EventFired?.Invoke(name, args);
         }
 
-        public event Action<string, object> NameGenerator;
+        public event Action<string, object> EventFired;
     }
 }
