@@ -23,9 +23,9 @@ namespace eSign.Server
                 }
                 // For DelegateException, uses the wrapped exception's type name rather than
                 // DelegateException itself.
-                var exClaz = ex is DelegateException ? (ex as DelegateException).Type : ex.GetType().Name;
+                var typeName = ex is DelegateException ? (ex as DelegateException).Type : ex.GetType().Name;
 
-                Type = GetErrorType(exClaz);
+                Type = GetErrorType(typeName);
                 Message = ex.Message;
             }
         }

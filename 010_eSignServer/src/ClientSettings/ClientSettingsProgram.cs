@@ -69,19 +69,19 @@ namespace eSign.Server.ClientSettings
 		private void ClientSetting()
 		{
 			var stMgr = ClientSettingsManager.Default;
-			var st = stMgr.GetSchema(_origin);
+			var schema = stMgr.GetSchema(_origin);
 			// With no schema for the origin, nothing is shown and the result is still success.
-			if (st is null) return;
+			if (schema is null) return;
 
 			var settings = stMgr.GetSettings(_origin);
 
 			var appearances = SignatureAppearanceStore.OpenStore(Helper.GetSignatureDir(), false);
-			var dialog = new ClientSettingsWindow(st, settings, appearances.Items, true);
+			var dialog = new ClientSettingsWindow(schema, settings, appearances.Items, true);
 			// Settings are saved only when the dialog is confirmed; closing it discards changes.
 			if (dialog.ShowDialog() == true)
 			{
 				var result = dialog.Result;
-				stMgr.SaveSettings(st.Origin, result);
+				stMgr.SaveSettings(schema.Origin, result);
 			}
 		}
 	}

@@ -117,23 +117,23 @@ namespace eSign.Server.GUIs
         static bool IsSerializable(object obj)
         {
             var type = obj.GetType();
-            var serialable = type.IsSerializable;
+            var serializable = type.IsSerializable;
             // A serializable type without the (SerializationInfo, StreamingContext) constructor
             // cannot be rebuilt on deserialization.
-            if (serialable && type.GetConstructor(new Type[] { typeof(SerializationInfo), typeof(StreamingContext) }) == null)
+            if (serializable && type.GetConstructor(new Type[] { typeof(SerializationInfo), typeof(StreamingContext) }) == null)
             {
                 return false;
             }
-            if (serialable && obj is XamlParseException)
+            if (serializable && obj is XamlParseException)
             {
                 return false;
             }
             // A non-serializable inner exception would fail the whole event as well.
-            if (serialable && obj is Exception { InnerException: not null } ex)
+            if (serializable && obj is Exception { InnerException: not null } ex)
             {
                 return IsSerializable(ex.InnerException);
             }
-            return serialable;
+            return serializable;
         }
     }
 }

@@ -19,15 +19,15 @@ namespace eSign.Server.Services
         /// A blank origin is ignored. The schema is stored and the settings window opened only when
         /// this schema version has not yet been applied for the origin.
         /// </summary>
-        public async Task ApplySchema(string origin, ClientSettingsSchema settings)
+        public async Task ApplySchema(string origin, ClientSettingsSchema schema)
         {
             if (string.IsNullOrWhiteSpace(origin))
             {
                 return;
             }
-            if (!_mgr.IsApplied(origin, settings.Version))
+            if (!_mgr.IsApplied(origin, schema.Version))
             {
-                _mgr.ApplySchema(origin, settings);
+                _mgr.ApplySchema(origin, schema);
                 await GUIProgram.Start<ClientSettingsProgram>(origin);
             }
         }
