@@ -426,17 +426,17 @@ namespace eSign.Server.Signatures
                     //Invisible signature has no location
                     return null;
                 case SignatureSelection.Preset:
-                    var scale = eSign.Core.Signatures.SignatureRenderer.MeasureSignature(sgn, sgnData, opts, 300, 200);
+                    var presetSize = eSign.Core.Signatures.SignatureRenderer.MeasureSignature(sgn, sgnData, opts, 300, 200);
                     if (apos != null)
                     {
                         // If no location is found, the size is still returned so the user can
                         // place the signature by hand.
-                        if (!EnsureSgnLocater().TryFindLocation(apos, scale.Width, scale.Height, out var location))
+                        if (!EnsureSgnLocater().TryFindLocation(apos, presetSize.Width, presetSize.Height, out var location))
                         {
                             return new eSign.Core.Signatures.SignaturePlacement()
                             {
-                                Width = scale.Width,
-                                Height = scale.Height
+                                Width = presetSize.Width,
+                                Height = presetSize.Height
                             };
                         }
                         return location;
@@ -445,8 +445,8 @@ namespace eSign.Server.Signatures
                     {
                         return new eSign.Core.Signatures.SignaturePlacement()
                         {
-                            Width = scale.Width,
-                            Height = scale.Height
+                            Width = presetSize.Width,
+                            Height = presetSize.Height
                         };
                     }
                 case SignatureSelection.User:
@@ -455,8 +455,8 @@ namespace eSign.Server.Signatures
                     {
                         if (apos != null)
                         {
-                            var scale2 = eSign.Core.Signatures.SignatureRenderer.MeasureSignature(sgn, sgnData, opts, 300, 200);
-                            if (!EnsureSgnLocater().TryFindLocation(apos, scale2.Width, scale2.Height, out var location))
+                            var userSize = eSign.Core.Signatures.SignatureRenderer.MeasureSignature(sgn, sgnData, opts, 300, 200);
+                            if (!EnsureSgnLocater().TryFindLocation(apos, userSize.Width, userSize.Height, out var location))
                             {
                                 // Falls back to a clone of the store's stored placement so that
                                 // resizing it does not change the shared instance.
