@@ -210,7 +210,7 @@ namespace eSign.Core
             {
                 // A missing key or an unparsable value leaves OCSP. Any parsed integer is cast
                 // without a range check.
-                var type = VerificationType.OCSP;
+                var type = DEF_VERIFYTYPE;
                 var v = Config.GetValue(CK_CERTIFICATE_VERIFICATION_TYPE);
                 if (v != null)
                 {
@@ -255,8 +255,8 @@ namespace eSign.Core
                         }
                         catch { }
                     }
-                    // Fallback for a missing key or a non-integer value. It matches DEF_TSHA.
-                    return HashAlgorithm.SHA1;
+                    // Fallback for a missing key or a non-integer value.
+                    return DEF_TSHA;
                 }
             }
             set

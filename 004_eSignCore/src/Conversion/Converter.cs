@@ -13,24 +13,24 @@ namespace eSign.Core.Conversion
         {
             return new OfficeToPDFConverterOptions()
             {
-                ProcessPath = Path.Combine("tools", "OfficeToPDF.exe"),
-                Timeout = 180000
+                ProcessPath = Path.Combine(Config.ToolsDir, "OfficeToPDF.exe"),
+                Timeout = Config.CONV_TIMEOUT
             };
         }
         private static DoctoConverterOptions GetDoctoConfig()
         {
             return new DoctoConverterOptions()
             {
-                ProcessPath = Path.Combine("tools", "docto.exe"),
-                Timeout = 180000
+                ProcessPath = Path.Combine(Config.ToolsDir, "docto.exe"),
+                Timeout = Config.CONV_TIMEOUT
             };
         }
         private static OpenOfficeConverterOptions GetOpenOfficeConfig()
         {
             return new OpenOfficeConverterOptions()
             {
-                UnoconvPath = Path.Combine("tools", "unoconv.py"),
-                Timeout = 180000
+                UnoconvPath = Path.Combine(Config.ToolsDir, "unoconv.py"),
+                Timeout = Config.CONV_TIMEOUT
             };
         }
 

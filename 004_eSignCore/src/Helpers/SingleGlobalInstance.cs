@@ -53,7 +53,7 @@ namespace eSign.Core.Helpers
             try
             {
                 // A negative timeout waits forever.
-                _hasHandle = timeOut >= 0 ? _mutex.WaitOne(timeOut, false) : _mutex.WaitOne(-1, false);
+                _hasHandle = timeOut >= 0 ? _mutex.WaitOne(timeOut, false) : _mutex.WaitOne(Timeout.Infinite, false);
             }
             catch (AbandonedMutexException)
             {

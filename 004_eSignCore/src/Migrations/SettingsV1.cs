@@ -209,7 +209,7 @@ namespace eSign.Core.Migrations
             {
                 // A missing or unparsable value leaves OCSP. Any integer that parses is cast
                 // through without a range check.
-                VerificationType verify_type = VerificationType.OCSP;
+                VerificationType verify_type = DEF_VERIFYTYPE;
                 INIConfigValue verify_type_ini = Config.GetValue(CK_CERTIFICATE_VERIFICATION_TYPE);
                 if (verify_type_ini != null)
                 {
@@ -261,7 +261,7 @@ namespace eSign.Core.Migrations
                     catch { }
                 }
                 // Falls back to SHA1 here, while SignatureHashAlgorithm falls back to SHA256.
-                return HashAlgorithm.SHA1;
+                return DEF_TSHA;
             }
             set
             {

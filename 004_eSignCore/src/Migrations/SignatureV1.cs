@@ -101,7 +101,7 @@ namespace eSign.Core.Migrations
                 // pixel size, converted from 96 to 72 per inch. For example, 200 px becomes 150.
                 if (imgWidth <= 0 && Image != null)
                 {
-                    imgWidth = Dpis.Convert(Image.Width, 96F, 72F);
+                    imgWidth = Dpis.Convert(Image.Width, Dpis.Screen, Dpis.Document);
                 }
                 return imgWidth;
             }
@@ -114,7 +114,7 @@ namespace eSign.Core.Migrations
             {
                 if (imgHeight <= 0 && Image != null)
                 {
-                    imgHeight = Dpis.Convert(Image.Height, 96F, 72F);
+                    imgHeight = Dpis.Convert(Image.Height, Dpis.Screen, Dpis.Document);
                 }
                 return imgHeight;
             }

@@ -169,11 +169,11 @@ namespace eSign.Core.Signatures
                 foreach (DistributionPoint distributionPoint in CrlDistPoint.GetInstance(extensionValue).GetDistributionPoints())
                 {
                     DistributionPointName distributionPointName = distributionPoint.DistributionPointName;
-                    if (distributionPointName.PointType == 0)
+                    if (distributionPointName.PointType == DistributionPointName.FullName)
                     {
                         foreach (GeneralName generalName in ((GeneralNames)distributionPointName.Name).GetNames())
                         {
-                            if (generalName.TagNo == 6)
+                            if (generalName.TagNo == GeneralName.UniformResourceIdentifier)
                             {
                                 DerIA5String instance = DerIA5String.GetInstance((Asn1TaggedObject)generalName.ToAsn1Object(), false);
                                 list.Add(instance.GetString());

@@ -32,17 +32,17 @@ namespace eSign.Core.Signatures
         /// </summary>
         public Signature()
         {
-            RenderingMode = SignatureRenderingMode.DescriptionAtRight;
+            RenderingMode = DEFAULT_RENDERING_MODE;
             Image = null;
             WrapText = true;
-            VerticalAlign = VerticalAlign.Bottom;
+            VerticalAlign = DEFAULT_VERTICAL_ALIGN;
         }
 
         public string Id { get; set; }
         public string Label { get; set; }
 
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Populate), JsonConverter(typeof(StringEnumConverter), true)]
-        [DefaultValue(SignatureRenderingMode.DescriptionAtRight)]
+        [DefaultValue(DEFAULT_RENDERING_MODE)]
         public SignatureRenderingMode RenderingMode { get; set; }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace eSign.Core.Signatures
             get
             {
                 if (imgWidth <= 0 && Image != null)
-                    imgWidth = Dpis.Convert(Image.Width, 96f, 72f); // Convert pixels to points
+                    imgWidth = Dpis.Convert(Image.Width, Dpis.Screen, Dpis.Document); // Convert pixels to points
                 return imgWidth;
             }
             set
@@ -134,7 +134,7 @@ namespace eSign.Core.Signatures
             get
             {
                 if (imgHeight <= 0 && Image != null)
-                    imgHeight = Dpis.Convert(Image.Height, 96f, 72f); // Convert pixels to points
+                    imgHeight = Dpis.Convert(Image.Height, Dpis.Screen, Dpis.Document); // Convert pixels to points
                 return imgHeight;
             }
             set
@@ -153,7 +153,7 @@ namespace eSign.Core.Signatures
         public TextAlign TextAlign { get; set; }
         [JsonConverter(typeof(StringEnumConverter), true)]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Populate)]
-        [DefaultValue(VerticalAlign.Bottom)]
+        [DefaultValue(DEFAULT_VERTICAL_ALIGN)]
         public VerticalAlign VerticalAlign { get; set; }
         public bool WrapText { get; set; }
     }
