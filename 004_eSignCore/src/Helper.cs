@@ -168,7 +168,7 @@ namespace eSign.Core
         }
         public static string GetSettingsPath()
         {
-            return Path.Combine(GetUserDataDir(), "settings.ini");
+            return Path.Combine(GetUserDataDir(), Config.SettingsFileName);
         }
         public static string GetLogsPath()
         {

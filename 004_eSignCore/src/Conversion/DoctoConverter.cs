@@ -98,7 +98,7 @@ namespace eSign.Core.Conversion
                     // The process is killed on timeout before throwing, so no hung Office job is
                     // left running.
                     process.Kill();
-                    Log.Logger.Debug("DoctoConverter: docto execution timeout");
+                    Log.Logger.Debug($"{TAG}: docto execution timeout");
                     throw new TimeoutException("docto execution timeout");
                 }
             }

@@ -63,7 +63,7 @@ namespace eSign.Core.Conversion
                 {
                     // On timeout the process is killed before the exception is thrown.
                     process.Kill();
-                    Log.Logger.Debug("MsOfficeConverter: OfficeToPDF execution timeout");
+                    Log.Logger.Debug($"{TAG}: OfficeToPDF execution timeout");
                     throw new TimeoutException("OfficeToPDF execution timeout");
                 }
             }

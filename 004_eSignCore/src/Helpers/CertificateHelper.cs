@@ -1,3 +1,4 @@
+using eSign.Core.Signatures;
 using iTextSharp.text.pdf.security;
 using Org.BouncyCastle.Security;
 using System.Security.Cryptography;
@@ -84,9 +85,9 @@ namespace eSign.Core.Helpers
             // The OIDs are RSA and EC public keys. Any other key type throws.
             switch (cert.PublicKey.Oid.Value)
             {
-                case "1.2.840.113549.1.1.1":
+                case Oids.RSA:
                     return cert.GetRSAPrivateKey();
-                case "1.2.840.10045.2.1":
+                case Oids.ECDSA:
                     return cert.GetECDsaPrivateKey();
                 default:
                     throw new System.NotSupportedException($"Public key algorithm {cert.PublicKey.Oid.FriendlyName} is not supported.");

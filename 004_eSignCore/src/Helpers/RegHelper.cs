@@ -18,11 +18,11 @@ namespace eSign.Core.Helpers
         }
         public static void EnableUpdaterStartup(bool enabled)
         {
-            Win32Helper.EnableStartup(RK_STARTUP_UPDATE, "update", enabled);
+            Win32Helper.EnableStartup(RK_STARTUP_UPDATE, Config.VERB_UPDATER, enabled);
         }
         public static void EnableWsServerStartup(bool enabled)
         {
-            Win32Helper.EnableStartup(RK_STARTUP_WS, "ws", enabled);
+            Win32Helper.EnableStartup(RK_STARTUP_WS, Config.VERB_WS_SERVER, enabled);
         }
 
         public static RegistryKey OpenInstalltionKey(bool writable)

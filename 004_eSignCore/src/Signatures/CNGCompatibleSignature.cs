@@ -40,12 +40,12 @@ namespace eSign.Core.Signatures
             string oid = publicKey.Oid.Value;
 
             // RSA: 1.2.840.113549.1.1.x
-            if (oid.StartsWith("1.2.840.113549.1.1"))
+            if (oid.StartsWith(Oids.RsaSignAlgPrefix))
             {
                 return "RSA";
             }
             // ECDSA: 1.2.840.10045.2.1 (id-ecPublicKey) or 1.2.840.10045.4.x
-            else if (oid.StartsWith("1.2.840.10045.4") || oid == "1.2.840.10045.2.1")
+            else if (oid.StartsWith(Oids.EcdsaSignAlgPrefix) || oid == Oids.ECDSA)
             {
                 return "ECDSA";
             }

@@ -59,7 +59,7 @@ namespace eSign.Core.Signatures
 
         public static Oid OidMD5 => new Oid(MD5);
 
-        public static Oid OidPkcs7Data => new Oid("1.2.840.113549.1.7.1", "PKCS #7 Data");
+        public static Oid OidPkcs7Data => new Oid(DataOid, "PKCS #7 Data");
 
         /// <summary>
         /// Gets hash algorithm name from OID
