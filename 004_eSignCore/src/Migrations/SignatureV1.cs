@@ -159,7 +159,7 @@ namespace eSign.Core.Migrations
                 {
                     // Every child node is cast to XmlElement. A comment or text node throws here,
                     // and the catch-all below ends parsing at that point.
-                    System.Xml.XmlElement el = (System.Xml.XmlElement)(System.Xml.XmlNode)item;
+                    System.Xml.XmlElement el = (System.Xml.XmlElement)item;
                     // Element names are matched without regard to case. Unknown elements are
                     // skipped.
                     switch (el.Name.ToLower())

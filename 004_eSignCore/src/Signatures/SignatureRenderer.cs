@@ -78,7 +78,7 @@ namespace eSign.Core.Signatures
             float boundWidth, float boundHeight)
         {
             return MeasureSignature(signature, data, options, boundWidth, boundHeight,
-                out RectangleF imgSize, out RectangleF txtSize, (Graphics)null);
+                out RectangleF imgSize, out RectangleF txtSize, null);
         }
 
         public static SizeF MeasureSignature(Signature signature, SignatureData data, SignatureOptions options,
