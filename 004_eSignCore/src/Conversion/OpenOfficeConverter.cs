@@ -154,10 +154,8 @@ namespace eSign.Core.Conversion
                 var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                 var hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
                 // main
-                var libreOfficePath = FindLibreOffice(hkcu)
+                return FindLibreOffice(hkcu)
                     ?? FindLibreOffice(hklm);
-                
-                return libreOfficePath;
             }
             return string.Empty;
         }
@@ -196,13 +194,10 @@ namespace eSign.Core.Conversion
                 var hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
 
                 // main
-                var openOfficePath = 
-                       FindOpenOffice3(hkcu)
+                return FindOpenOffice3(hkcu)
                     ?? FindOpenOffice3(hklm)
                     ?? FindOpenOffice2(hkcu)
                     ?? FindOpenOffice2(hklm);
-
-                return openOfficePath;
             }
             return string.Empty;
         }

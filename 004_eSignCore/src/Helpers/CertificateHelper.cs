@@ -76,8 +76,7 @@ namespace eSign.Core.Helpers
         }
         public static string GetEmail(X509Certificate2 cert)
         {
-            string uid = cert?.GetNameInfo(X509NameType.EmailName, false);
-            return uid;
+            return cert?.GetNameInfo(X509NameType.EmailName, false);
         }
 
         public static AsymmetricAlgorithm GetPrivateKeyCNG(this X509Certificate2 cert)

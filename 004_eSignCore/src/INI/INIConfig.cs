@@ -222,10 +222,9 @@ namespace eSign.Core.INI
         {
             foreach (INIConfigGroup g in _groups)
             {
-                bool v = g.HasKey(key);
-                if (v)
+                if (g.HasKey(key))
                 {
-                    return v;
+                    return true;
                 }
             }
             return false;

@@ -41,8 +41,7 @@ namespace eSign.Core.INI
                 // Unparsable or null text reads as 0, so 0 cannot be told apart from a missing
                 // value.
                 int n;
-                bool x = int.TryParse(Value, out n);
-                if (x)
+                if (int.TryParse(Value, out n))
                 {
                     return n;
                 }
@@ -54,8 +53,7 @@ namespace eSign.Core.INI
             get
             {
                 DateTime d;
-                bool x = DateTime.TryParse(Value, out d);
-                if (x)
+                if (DateTime.TryParse(Value, out d))
                 {
                     return d;
                 }

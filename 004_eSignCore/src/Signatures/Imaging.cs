@@ -12,9 +12,7 @@ namespace eSign.Core.Signatures
             using (MemoryStream m = new MemoryStream())
             {
                 img.Save(m, ImageFormat.Png);
-                byte[] imgData = m.ToArray();
-                m.Close();
-                return imgData;
+                return m.ToArray();
             }
         }
 
@@ -33,8 +31,7 @@ namespace eSign.Core.Signatures
             {
                 byte[] imageBytes = Convert.FromBase64String(data);
                 MemoryStream ms = new MemoryStream(imageBytes);
-                Image image = Image.FromStream(ms);
-                return image;
+                return Image.FromStream(ms);
             }
             catch { return null; }
         }
