@@ -7,7 +7,6 @@ using iTextSharp.text.pdf;
 using System.Text.RegularExpressions;
 using System.Linq;
 using Font = System.Drawing.Font;
-using DataServices = eSign.Core.Signatures;
 
 namespace eSign.Core.Signatures
 {
@@ -178,7 +177,7 @@ namespace eSign.Core.Signatures
 
                     VerticalAlign verAlign = options?.VerticalAlign ?? signature?.VerticalAlign ?? VerticalAlign.Bottom;
                     float fullHeight, imgTop = 0, txtTop = 0;
-                    float imgLeft = 0;
+                    float txtLeft = 0;
 
                     if (mode == SignatureRenderingMode.DescriptionAtBottom)
                     {
@@ -195,9 +194,8 @@ namespace eSign.Core.Signatures
                         fullHeight = Math.Max(sizeImg.Height, sizeTxt.Height);
                         if (mode == SignatureRenderingMode.DescriptionAtRight)
                         {
-                            // imgLeft is the text's left offset past the image and gap, even
-                            // though the name says image. rectTxt uses it.
-                            imgLeft = sizeImg.Width + (sizeImg.Width > 0f ? IMG_TXT_SPACE : 0);
+                            // The text starts past the image and the gap.
+                            txtLeft = sizeImg.Width + (sizeImg.Width > 0f ? IMG_TXT_SPACE : 0);
                             // Vertical alignment of image and text within the taller of the two
                             // applies only to DescriptionAtRight. Other side-by-side modes keep
                             // both at top 0.
@@ -220,7 +218,7 @@ namespace eSign.Core.Signatures
                     }
 
                     rectImg = new RectangleF(0, imgTop, sizeImg.Width, sizeImg.Height);
-                    rectTxt = new RectangleF(imgLeft, txtTop, sizeTxt.Width, sizeTxt.Height);
+                    rectTxt = new RectangleF(txtLeft, txtTop, sizeTxt.Width, sizeTxt.Height);
 
                     if (mode == SignatureRenderingMode.Graphics)
                     {
@@ -234,7 +232,7 @@ namespace eSign.Core.Signatures
                     }
                     else
                     {
-                        return new SizeF(imgLeft + sizeTxt.Width, fullHeight);
+                        return new SizeF(txtLeft + sizeTxt.Width, fullHeight);
                     }
                 }
             }
@@ -449,24 +447,24 @@ namespace eSign.Core.Signatures
         {
             string family = options?.FontFamily ?? signature?.FontFamily ?? DEF_FONT;
             float size = options?.FontSize ?? signature?.FontSize ?? 0;
-            DataServices.FontStyle style = options?.FontStyle ?? signature?.FontStyle ?? DataServices.FontStyle.Regular;
+            Signatures.FontStyle style = options?.FontStyle ?? signature?.FontStyle ?? Signatures.FontStyle.Regular;
             System.Drawing.FontStyle fontStyle = ConvertFontStyle(style);
             if (size <= 0) { size = DEF_FONT_SIZE; }
             return new Font(family, size, fontStyle, GraphicsUnit.Pixel);
         }
 
-        private static System.Drawing.FontStyle ConvertFontStyle(DataServices.FontStyle fromStyle)
+        private static System.Drawing.FontStyle ConvertFontStyle(Signatures.FontStyle fromStyle)
         {
             System.Drawing.FontStyle fontStyle = System.Drawing.FontStyle.Regular;
-            if ((fromStyle & DataServices.FontStyle.Bold) == DataServices.FontStyle.Bold)
+            if ((fromStyle & Signatures.FontStyle.Bold) == Signatures.FontStyle.Bold)
             {
                 fontStyle |= System.Drawing.FontStyle.Bold;
             }
-            if ((fromStyle & DataServices.FontStyle.Italic) == DataServices.FontStyle.Italic)
+            if ((fromStyle & Signatures.FontStyle.Italic) == Signatures.FontStyle.Italic)
             {
                 fontStyle |= System.Drawing.FontStyle.Italic;
             }
-            if ((fromStyle & DataServices.FontStyle.Underline) == DataServices.FontStyle.Underline)
+            if ((fromStyle & Signatures.FontStyle.Underline) == Signatures.FontStyle.Underline)
             {
                 fontStyle |= System.Drawing.FontStyle.Underline;
             }
