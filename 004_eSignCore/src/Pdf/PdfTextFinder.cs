@@ -86,8 +86,8 @@ namespace eSign.Core.Pdf
                 {
                     // Re-runs the pattern on the merged line text, so the group's index is
                     // relative to that line.
-                    var mg = pattern.Match(bound.Text).Groups[group];
-                    return bound.Subbound(mg.Index, mg.Length);
+                    var matchGroup = pattern.Match(bound.Text).Groups[group];
+                    return bound.Subbound(matchGroup.Index, matchGroup.Length);
                 }
                 return bound.PadLeft(' ', minLeadingSpace, maxLeadingSpace).PadRight(' ', minTrailingSpace, maxTrailingSpace);
             });
@@ -207,7 +207,7 @@ namespace eSign.Core.Pdf
                 // Otherwise the run is appended to the current line's bound.
                 if (currentBlock == null || !chunk.SameLine(prevChunk))
                 {
-                    boundinalResult.Add(bound);
+                    lineBounds.Add(bound);
                     currentBlock = bound;
                 }
                 else
@@ -217,19 +217,19 @@ namespace eSign.Core.Pdf
                 prevChunk = chunk;
             }
 
-            private readonly List<TextBound> boundinalResult = new List<TextBound>();
+            private readonly List<TextBound> lineBounds = new List<TextBound>();
             public IReadOnlyList<TextBound> FilterTextBounds(Func<string, bool> filter)
             {
-                return boundinalResult.Where(x => filter(x.Text)).ToList();
+                return lineBounds.Where(x => filter(x.Text)).ToList();
             }
             public TextBound GetOne<TSort>(Func<string, bool> filter, Func<TextBound, TSort> order = null)
             {
                 if (order != null)
                 {
                     // OrderBy is stable, so lines with the same bottom keep their drawing order.
-                    return boundinalResult.OrderBy(order).FirstOrDefault(x => filter(x.Text));
+                    return lineBounds.OrderBy(order).FirstOrDefault(x => filter(x.Text));
                 }
-                return boundinalResult.FirstOrDefault(x => filter(x.Text));
+                return lineBounds.FirstOrDefault(x => filter(x.Text));
             }
         }
     }
@@ -358,13 +358,13 @@ namespace eSign.Core.Pdf
 
             int numChar = 0;
 
-            int prependCount = Text.TakeWhile(x => x == padChar).Count();
+            int leadingCount = Text.TakeWhile(x => x == padChar).Count();
             // For example, 5 leading spaces with max 2 gives numChar -3, which removes 3. With 1
             // leading space and min 3, numChar becomes +2.
-            if (max > -1 && prependCount > max) numChar -= prependCount - max;
-            if (prependCount + numChar < min) numChar += min - (prependCount + numChar);
+            if (max > -1 && leadingCount > max) numChar -= leadingCount - max;
+            if (leadingCount + numChar < min) numChar += min - (leadingCount + numChar);
 
-            if (prependCount + numChar < 0) numChar += prependCount + numChar;
+            if (leadingCount + numChar < 0) numChar += leadingCount + numChar;
 
             if (numChar == 0) return this;
 
@@ -393,7 +393,7 @@ namespace eSign.Core.Pdf
                 }
                 else
                 {
-                    int childRight = 0, childLeft = 0, genRemoval = -numChar;
+                    int childRight = 0, childLeft = 0, removeCount = -numChar;
                     float delta = 0f;
                     deltaWidth = 0f;
                     child = null;
@@ -404,9 +404,9 @@ namespace eSign.Core.Pdf
                         childRight = childLeft + child.Text.Length;
                         // Walks whole children until the one that holds the last removed
                         // character. delta is then the removed width within it.
-                        if (childRight >= genRemoval)
+                        if (childRight >= removeCount)
                         {
-                            childLeft = child.Text.Length - (childRight - genRemoval);
+                            childLeft = child.Text.Length - (childRight - removeCount);
                             delta = child._font.GetWidthPoint(child.Text.Substring(0, childLeft), child._fontSize);
                             deltaWidth += delta;
                             break;
@@ -449,11 +449,11 @@ namespace eSign.Core.Pdf
             int numChar = 0;
 
             // Counts trailing pad characters, because the text is reversed.
-            int prependCount = Text.Reverse().TakeWhile(x => x == padChar).Count();
-            if (max > -1 && prependCount > max) numChar -= prependCount - max;
-            if (prependCount + numChar < min) numChar += min - (prependCount + numChar);
+            int trailingCount = Text.Reverse().TakeWhile(x => x == padChar).Count();
+            if (max > -1 && trailingCount > max) numChar -= trailingCount - max;
+            if (trailingCount + numChar < min) numChar += min - (trailingCount + numChar);
 
-            if (prependCount + numChar < 0) numChar += prependCount + numChar;
+            if (trailingCount + numChar < 0) numChar += trailingCount + numChar;
 
             if (numChar == 0) return this;
 
@@ -482,7 +482,7 @@ namespace eSign.Core.Pdf
                 }
                 else
                 {
-                    int childRight = 0, childLeft = 0, genRemoval = -numChar;
+                    int childRight = 0, childLeft = 0, removeCount = -numChar;
                     float delta = 0f;
                     deltaWidth = 0f;
                     child = null;
@@ -491,9 +491,9 @@ namespace eSign.Core.Pdf
                     {
                         child = children[index];
                         childRight = childLeft + child.Text.Length;
-                        if (childRight >= genRemoval)
+                        if (childRight >= removeCount)
                         {
-                            childLeft = child.Text.Length - (childRight - genRemoval);
+                            childLeft = child.Text.Length - (childRight - removeCount);
                             delta = child._font.GetWidthPoint(child.Text.Substring(child.Text.Length - childLeft), child._fontSize);
                             deltaWidth += delta;
                             break;
@@ -511,9 +511,9 @@ namespace eSign.Core.Pdf
                     if (childLeft < child.Text.Length)
                     {
                         var newChildText = child.Text.Substring(0, child.Text.Length - childLeft);
-                        var rightRect = new RealCordRect(child.Rect.Left, child.Rect.Top, child.Rect.Right - delta, child.Rect.Bottom);
+                        var keptRect = new RealCordRect(child.Rect.Left, child.Rect.Top, child.Rect.Right - delta, child.Rect.Bottom);
 
-                        children.Add(new TextBound(rightRect, newChildText, child._font, child._fontSize));
+                        children.Add(new TextBound(keptRect, newChildText, child._font, child._fontSize));
                     }
                 }
             }
