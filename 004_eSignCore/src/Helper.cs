@@ -191,7 +191,7 @@ namespace eSign.Core
             // Throws NullReferenceException when no entry assembly is known.
             string path = GetEntryAssembly().Location;
 
-            var dx = Path.GetFileName(path);
+            var fileName = Path.GetFileName(path);
             if (instRegKey != null)
             {
                 var locationObj = instRegKey.GetValue("InstallLocation");
@@ -202,16 +202,16 @@ namespace eSign.Core
                     {
                         // An InstallLocation value in the registry wins even if the file is not
                         // there.
-                        return Path.Combine(location, dx);
+                        return Path.Combine(location, fileName);
                     }
                 }
             }
             // Looks for a file of the same name two levels up, the launcher beside the app-*
             // folders, and keeps the current path if it is absent.
-            var path2 = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(path)), dx);
-            if (File.Exists(path2))
+            var launcherPath = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(path)), fileName);
+            if (File.Exists(launcherPath))
             {
-                path = path2;
+                path = launcherPath;
             }
 
             return path;

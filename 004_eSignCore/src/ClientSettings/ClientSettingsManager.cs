@@ -187,7 +187,7 @@ namespace eSign.Core.ClientSettings
         {
             var dir = GetClientSpecDirectory(origin);
             var filePath = Path.Combine(dir, fileName);
-            var serializedSchema = DataSerializer.Serialize(settings);
+            var json = DataSerializer.Serialize(settings);
 
             // The JSON is serialized before the directory is created, so a serialization failure
             // leaves no empty folder behind.
@@ -195,7 +195,7 @@ namespace eSign.Core.ClientSettings
             {
                 Directory.CreateDirectory(dir);
             }
-            File.WriteAllText(filePath, serializedSchema);
+            File.WriteAllText(filePath, json);
         }
 
         private string GetClientSpecDirectory(string origin)

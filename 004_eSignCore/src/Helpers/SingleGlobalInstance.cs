@@ -24,7 +24,7 @@ namespace eSign.Core.Helpers
 
         private void InitMutex(string name)
         {
-            string mutexId = GetMutextID(name);
+            string mutexId = GetMutexId(name);
             // The mutex is created without ownership. Ownership comes only from the WaitOne call
             // in the constructor.
             _mutex = new Mutex(false, mutexId);
@@ -89,12 +89,12 @@ namespace eSign.Core.Helpers
             return sgi.HasHandle == false;
         }
 
-        private static string GetMutextID(string name)
+        private static string GetMutexId(string name)
         {
             // The mutex name comes from the entry assembly's GuidAttribute. An assembly without
             // one fails here when index 0 is read.
-            var attributes = (GuidAttribute)(Helper.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0);
-            string guid = attributes.Value;
+            var guidAttribute = (GuidAttribute)(Helper.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0);
+            string guid = guidAttribute.Value;
             // The "Global\" prefix puts the name in the session-wide namespace, so instances in
             // other sessions collide with each other too.
             return @"Global\{" + guid + "}-" + name;

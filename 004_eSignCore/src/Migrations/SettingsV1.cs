@@ -209,17 +209,17 @@ namespace eSign.Core.Migrations
             {
                 // A missing or unparsable value leaves OCSP. Any integer that parses is cast
                 // through without a range check.
-                VerificationType verify_type = DEF_VERIFYTYPE;
-                INIConfigValue verify_type_ini = Config.GetValue(CK_CERTIFICATE_VERIFICATION_TYPE);
-                if (verify_type_ini != null)
+                VerificationType type = DEF_VERIFYTYPE;
+                INIConfigValue v = Config.GetValue(CK_CERTIFICATE_VERIFICATION_TYPE);
+                if (v != null)
                 {
                     try
                     {
-                        verify_type = (VerificationType)int.Parse(verify_type_ini.Value);
+                        type = (VerificationType)int.Parse(v.Value);
                     }
                     catch { }
                 }
-                return verify_type;
+                return type;
             }
             set
             {

@@ -220,12 +220,12 @@ namespace eSign.Core.Migrations
                             }
                             break;
                         case "renmode":
-                            string render_mode_attr = el.GetAttribute("value");
+                            string renderMode = el.GetAttribute("value");
                             try
                             {
                                 // If the value is missing or not a number, the rendering mode
                                 // falls back to DescriptionAtRight.
-                                s.RenderingMode = (SignatureRenderingMode)int.Parse(render_mode_attr);
+                                s.RenderingMode = (SignatureRenderingMode)int.Parse(renderMode);
                             }
                             catch
                             {

@@ -95,11 +95,11 @@ namespace eSign.Core.Signatures
         /// Xác thực chứng thư số ký
         /// </summary>
         /// <returns></returns>
-        public bool Validate(bool CLRCheck)
+        public bool Validate(bool crlCheck)
         {
             if (!CheckValidityCert(_cert)) return false;
             if (CheckCertOCSP(_cert)) return true;
-            return CLRCheck && CheckCertCRL(_cert);
+            return crlCheck && CheckCertCRL(_cert);
         }
 
         public bool Validate()
@@ -254,12 +254,12 @@ namespace eSign.Core.Signatures
                 var issuerCert = GetChain()[1] as X509Certificate2;
 
                 var certParser = new X509CertificateParser();
-                var cert0 = certParser.ReadCertificate(cert.RawData);
-                var issuerCert0 = certParser.ReadCertificate(issuerCert.RawData);
+                var bcCert = certParser.ReadCertificate(cert.RawData);
+                var bcIssuerCert = certParser.ReadCertificate(issuerCert.RawData);
 
-                var basicOcspResp = GetBasicOCSPResp(cert0, issuerCert0, uri);
+                var basicOcspResp = GetBasicOCSPResp(bcCert, bcIssuerCert, uri);
 
-                bResult = VerifyOCSP(basicOcspResp, cert0, issuerCert0, DateTime.Now, out revoked);
+                bResult = VerifyOCSP(basicOcspResp, bcCert, bcIssuerCert, DateTime.Now, out revoked);
             }
             catch
             {

@@ -6,13 +6,13 @@ namespace eSign.Core.Signatures
     {
         public static PointF GetCoordinates(
             float x, float y, float width, float height,
-            Alignment aAlign, Alignment vAlign,
+            Alignment hAlign, Alignment vAlign,
             float vpWidth, float vpHeight,
             bool useDeviceLocation = false,
             float fromDpi = Dpis.Document, float toDpi = Dpis.Document)
         {
             return new PointF(
-                GetCoordinateX(x, width, aAlign, vpWidth, useDeviceLocation, fromDpi, toDpi),
+                GetCoordinateX(x, width, hAlign, vpWidth, useDeviceLocation, fromDpi, toDpi),
                 GetCoordinateY(y, height, vAlign, vpHeight, useDeviceLocation, fromDpi, toDpi)
             );
         }

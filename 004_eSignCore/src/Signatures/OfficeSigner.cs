@@ -92,11 +92,11 @@ namespace eSign.Core.Signatures
         /// Every relationship visited is selected for signing, even external ones; only internal
         /// targets add a part and recurse.
         /// </summary>
-        private static void CreateListOfSignableItems(PackageRelationship relationship, List<Uri> PartstobeSigned, List<PackageRelationshipSelector> SignableReleationships)
+        private static void CreateListOfSignableItems(PackageRelationship relationship, List<Uri> partsToSign, List<PackageRelationshipSelector> relationshipSelectors)
         {
             //Add the pack:Id="rId1" of this relationship to the list of items to be signed
             var pkrs = new PackageRelationshipSelector(relationship.SourceUri, PackageRelationshipSelectorType.Id, relationship.Id);
-            SignableReleationships.Add(pkrs);
+            relationshipSelectors.Add(pkrs);
 
             if (relationship.TargetMode == TargetMode.Internal)
             {
@@ -105,13 +105,13 @@ namespace eSign.Core.Signatures
 
                 // The already-listed check stops the recursion on cycles and keeps each part URI
                 // once.
-                if (!PartstobeSigned.Contains(part.Uri))
+                if (!partsToSign.Contains(part.Uri))
                 {
-                    PartstobeSigned.Add(part.Uri);
+                    partsToSign.Add(part.Uri);
                     //If this part has any relationships, sign those too
                     foreach (var r in part.GetRelationships())
                     {
-                        CreateListOfSignableItems(r, PartstobeSigned, SignableReleationships);
+                        CreateListOfSignableItems(r, partsToSign, relationshipSelectors);
                     }
                 }
             }

@@ -209,11 +209,11 @@ namespace eSign.Core.Signatures
                                 catch { SignaturePlacement.Page = 1; }
                                 try { SignaturePlacement.PageCountDirection = (PageOrder)int.Parse(e.GetAttribute("pcdirect")); }
                                 catch { }
-                                float num;
-                                if (Helper.TryParseDataFloat(e.GetAttribute("x"), out num)) { SignaturePlacement.X = num; }
-                                if (Helper.TryParseDataFloat(e.GetAttribute("y"), out num)) { SignaturePlacement.Y = num; }
-                                if (Helper.TryParseDataFloat(e.GetAttribute("width"), out num)) { SignaturePlacement.Width = num; }
-                                if (Helper.TryParseDataFloat(e.GetAttribute("height"), out num)) { SignaturePlacement.Height = num; }
+                                float value;
+                                if (Helper.TryParseDataFloat(e.GetAttribute("x"), out value)) { SignaturePlacement.X = value; }
+                                if (Helper.TryParseDataFloat(e.GetAttribute("y"), out value)) { SignaturePlacement.Y = value; }
+                                if (Helper.TryParseDataFloat(e.GetAttribute("width"), out value)) { SignaturePlacement.Width = value; }
+                                if (Helper.TryParseDataFloat(e.GetAttribute("height"), out value)) { SignaturePlacement.Height = value; }
                                 try { SignaturePlacement.HAlignment = (Alignment)int.Parse(e.GetAttribute("halign")); }
                                 catch { }
                                 try { SignaturePlacement.VAlignment = (Alignment)int.Parse(e.GetAttribute("valign")); }
