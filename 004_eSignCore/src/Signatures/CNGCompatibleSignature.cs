@@ -30,7 +30,7 @@ namespace eSign.Core.Signatures
                 throw new CryptographicException("Cannot access private key (CNG/CAPI incompatible).");
             }
 
-            // 从证书公钥确定算法
+            // The algorithm follows the certificate's public key.
             _encryptionAlgorithm = DetermineEncryptionAlgorithm();
         }
 
