@@ -356,7 +356,7 @@ namespace eSign.Core.Signatures
                 Group g = m.Groups[1];
                 SDText.StringBuilder sb = new SDText.StringBuilder();
                 int startPos = 0;
-                foreach (System.Text.RegularExpressions.Capture c in g.Captures.Cast<System.Text.RegularExpressions.Capture>())
+                foreach (Capture c in g.Captures)
                 {
                     int endPos = c.Index + c.Length - m.Index;
                     int thisLength = (c.Index - m.Index) - startPos;
