@@ -44,9 +44,9 @@ namespace eSign.Core
         /// </summary>
         public const string ARG_WS_NO_ALERT = "--no-alert";
         /// <summary>
-        /// UDP CLI argument to disable delay.
+        /// Updater CLI argument to disable delay.
         /// </summary>
-        public const string ARG_UDP_NO_DELAY = "--no-delay";
+        public const string ARG_UPDATER_NO_DELAY = "--no-delay";
         /// <summary>
         /// Updater module name.
         /// </summary>
