@@ -28,7 +28,13 @@ namespace eSign.Tests
         {
             var gen = new RsaKeyPairGenerator();
             gen.Init(new KeyGenerationParameters(Random, 1024));
-            return gen.GenerateKeyPair();
+            // Mono's key store can lose a private key whose exponent is a byte shorter than the
+            // modulus, so such a pair is drawn again.
+            AsymmetricCipherKeyPair keys;
+            do
+                keys = gen.GenerateKeyPair();
+            while (((RsaPrivateCrtKeyParameters)keys.Private).Exponent.BitLength <= 1024 - 8);
+            return keys;
         }
 
         /// <summary>
