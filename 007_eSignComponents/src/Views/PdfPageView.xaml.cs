@@ -34,8 +34,8 @@ namespace eSign.Components.Views
         private Binding _sgnWidthBinding;
 
         private bool _dragSelect;
-        private double _sdx;
-        private double _sdy;
+        private double _dragStartX;
+        private double _dragStartY;
         private double _sx;
         private double _sy;
         private double _sw;
@@ -135,8 +135,8 @@ namespace eSign.Components.Views
             var vm = (PdfPageVM)DataContext;
             // The anchor is taken in image coordinates, for a click as well as a drag-select.
             var p = Mouse.GetPosition(img);
-            _sdx = p.X;
-            _sdy = p.Y;
+            _dragStartX = p.X;
+            _dragStartY = p.Y;
             if (vm != null && vm.Document.DragSelect)
             {
                 // The selection starts as a zero-size box at the press point.
@@ -155,12 +155,12 @@ namespace eSign.Components.Views
             // Drag changes are measured from the start point, so the far corner is anchor plus
             // change. Min/max keep width and height non-negative when dragging up or left: start
             // (100,50) with change (-30,20) gives X=70, Y=50, W=30, H=20.
-            var ex = _sdx + e.HorizontalChange;
-            var ey = _sdy + e.VerticalChange;
-            var minX = Math.Min(ex, _sdx);
-            var maxX = Math.Max(ex, _sdx);
-            var minY = Math.Min(ey, _sdy);
-            var maxY = Math.Max(ey, _sdy);
+            var ex = _dragStartX + e.HorizontalChange;
+            var ey = _dragStartY + e.VerticalChange;
+            var minX = Math.Min(ex, _dragStartX);
+            var maxX = Math.Max(ex, _dragStartX);
+            var minY = Math.Min(ey, _dragStartY);
+            var maxY = Math.Max(ey, _dragStartY);
 
             SelectionX = minX;
             SelectionY = minY;
@@ -220,8 +220,8 @@ namespace eSign.Components.Views
             }
             else
             {
-                x = _sdx + e.HorizontalChange;
-                y = _sdy + e.VerticalChange;
+                x = _dragStartX + e.HorizontalChange;
+                y = _dragStartY + e.VerticalChange;
                 w = 0;
                 h = 0;
                 clicked = true;
